@@ -1,0 +1,2112 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.IO;
+
+namespace Zennoren
+{
+	public partial class Form1 : Form
+	{
+		private Button button1;
+
+		private Button button2;
+
+		private Button button3;
+
+		private Panel panNames;
+
+		private VScrollBar vScrollBar1;
+
+		private HScrollBar hScrollBar1;
+
+		public string param;
+
+		public string logFileName;
+
+		public FileStream fs;
+
+		public BinaryReader br;
+
+		public int logFileLength;
+
+		public bool badLogFile;
+
+		public string nodFileName;
+
+		public StreamReader srnodes;
+
+		public bool badNodFile;
+
+		public int nodeCount;
+
+		public bool[] nodeCurrentStatus;
+
+		public bool[] nodeLatestStatus;
+
+		public int busCount;
+
+		public int[] currentBusVal;
+
+		public int[] latestBusVal;
+
+		public int[] busBitCount;
+
+		public int[,] busNodeNumber;
+
+		public int frameCount;
+
+		public int[] frameVal;
+
+		public int[] frameValCopy;
+
+		public int[] frameNode;
+
+		public double[] frameBitTime;
+
+		public int[] frameRxBit;
+
+		public int[] frameRxByte;
+
+		public int[] frameLatestRxByte;
+
+		public bool[] frameAvailable;
+
+		public double[] frameNextSampleTime;
+
+		public double[] frameStartTime;
+
+		public double[] frameStartTimeCopy;
+
+		public double[] frameStopTime;
+
+		public int nodeBlockSize;
+
+		public int markSize;
+
+		public int markCount;
+
+		public int tabCount;
+
+		public double[] markTime;
+
+		public int indice;
+
+		public double time;
+
+		public double firstTime;
+
+		public double lastTime;
+
+		public int[] orden;
+
+		public int[] posic;
+
+		public string[] nodeNames;
+
+		public int[] pattern;
+
+		public double cursorTime;
+
+		public double refTime;
+
+		public int cursor;
+
+		public int cy;
+
+		public int zoom;
+
+		public int[] zoo;
+
+		public int[] ixfbus;
+
+		public int ixiold;
+
+		public int busBeingEdited;
+
+		public FormAux formAux1;
+
+		public CheckBox[] cb;
+
+		public Label[] nb;
+
+		public Label[] labTRel;
+
+		public Label[] labTAbs;
+
+		public double first;
+
+		public double last;
+
+		public double ti;
+
+		public double tf;
+
+		public int numnod;
+
+		public int cursormax;
+
+		public int zoomlimit;
+
+		public double zoolimit;
+
+		public int firstdrag;
+
+		public int dragx;
+
+		public int dragy;
+
+		public double ix;
+
+		public double iy;
+
+		public int lastcur;
+
+		public int oldcur;
+
+		public double lasttimecur;
+
+		public double oldtimecur;
+
+		public int pospat;
+
+		public int nodpat;
+
+		public int signalCount;
+
+		public int shownSignalCount;
+
+		public Graphics gc;
+
+		public bool stopDrawing;
+
+		public bool initialDrawing;
+
+		public bool stopFindingPattern;
+
+		public Label[] labNodeNames;
+
+		public Label[] labNodeNumbers;
+
+		public Label[] labNodePatterns;
+
+		public Pen penBackColor;
+
+		public Pen penBackColor1;
+
+		public Pen penBlue;
+
+		public Pen penRed;
+
+		public Pen penBlack;
+
+		public Pen penOrange;
+
+		public Pen penGreen;
+
+		public Pen penGray;
+
+		public Pen pen;
+
+		public SolidBrush brush;
+
+		public SolidBrush brushBlack;
+
+		public SolidBrush brushRed;
+
+		public Font fontCourier;
+
+		private Panel panNumbers;
+
+		private Panel panPatterns;
+
+		private Button button4;
+
+		private Button button5;
+
+		private Button button6;
+
+		private Button button7;
+
+		private Label labCursor;
+
+		public Container components;
+
+		public Form1(string str)
+		{
+			try
+			{
+				this.InitializeComponent();
+				this.param = str;
+			}
+			catch
+			{
+				base.Dispose(true);
+				throw;
+			}
+		}
+
+		public Form1()
+		{
+			try
+			{
+				this.InitializeComponent();
+			}
+			catch
+			{
+				base.Dispose(true);
+				throw;
+			}
+		}
+
+		private new void Dispose()
+		{
+			Container components = this.components;
+			if (components != null)
+			{
+				components.Dispose();
+			}
+		}
+
+		public void InitializeComponent()
+		{
+			this.button1 = new Button();
+			this.button2 = new Button();
+			this.button3 = new Button();
+			this.panNames = new Panel();
+			this.vScrollBar1 = new VScrollBar();
+			this.hScrollBar1 = new HScrollBar();
+			this.panNumbers = new Panel();
+			this.panPatterns = new Panel();
+			this.button4 = new Button();
+			this.button5 = new Button();
+			this.button6 = new Button();
+			this.button7 = new Button();
+			base.SuspendLayout();
+			this.button1.Location = new Point(13, 12);
+			this.button1.Name = "button1";
+			this.button1.Size = new Size(79, 26);
+			this.button1.TabIndex = 0;
+			this.button1.Text = "Zoom In";
+			this.button1.UseVisualStyleBackColor = true;
+			this.button1.Click += this.button1_Click;
+			this.button2.Location = new Point(98, 13);
+			this.button2.Name = "button2";
+			this.button2.Size = new Size(79, 26);
+			this.button2.TabIndex = 1;
+			this.button2.Text = "Zoom Out";
+			this.button2.UseVisualStyleBackColor = true;
+			this.button2.Click += this.button2_Click;
+			this.button3.Location = new Point(183, 13);
+			this.button3.Name = "button3";
+			this.button3.Size = new Size(79, 26);
+			this.button3.TabIndex = 2;
+			this.button3.Text = "Find Patt";
+			this.button3.UseVisualStyleBackColor = true;
+			this.button3.Click += this.button3_Click;
+			this.panNames.Location = new Point(13, 104);
+			this.panNames.Name = "panNames";
+			this.panNames.Size = new Size(99, 326);
+			this.panNames.TabIndex = 3;
+			this.vScrollBar1.Location = new Point(785, 104);
+			this.vScrollBar1.Name = "vScrollBar1";
+			this.vScrollBar1.Size = new Size(21, 326);
+			this.vScrollBar1.TabIndex = 4;
+			this.vScrollBar1.Scroll += new ScrollEventHandler(this.vScrollBar1_Scroll);
+			this.hScrollBar1.Location = new Point(234, 52);
+			this.hScrollBar1.Name = "hScrollBar1";
+			this.hScrollBar1.Size = new Size(539, 21);
+			this.hScrollBar1.TabIndex = 5;
+			this.hScrollBar1.Scroll += new ScrollEventHandler(this.hScrollBar1_Scroll);
+			this.panNumbers.Location = new Point(118, 104);
+			this.panNumbers.Name = "panNumbers";
+			this.panNumbers.Size = new Size(41, 326);
+			this.panNumbers.TabIndex = 13;
+			this.panPatterns.Location = new Point(165, 104);
+			this.panPatterns.Name = "panPatterns";
+			this.panPatterns.Size = new Size(38, 326);
+			this.panPatterns.TabIndex = 14;
+			this.button4.Location = new Point(469, 12);
+			this.button4.Name = "button4";
+			this.button4.Size = new Size(44, 26);
+			this.button4.TabIndex = 15;
+			this.button4.Text = "<<";
+			this.button4.UseVisualStyleBackColor = true;
+			this.button4.Click += this.button4_Click;
+			this.button5.Location = new Point(528, 12);
+			this.button5.Name = "button5";
+			this.button5.Size = new Size(44, 26);
+			this.button5.TabIndex = 16;
+			this.button5.Text = "<";
+			this.button5.UseVisualStyleBackColor = true;
+			this.button5.Click += this.button5_Click;
+			this.button6.Location = new Point(593, 12);
+			this.button6.Name = "button6";
+			this.button6.Size = new Size(44, 26);
+			this.button6.TabIndex = 17;
+			this.button6.Text = ">";
+			this.button6.UseVisualStyleBackColor = true;
+			this.button6.Click += this.button6_Click;
+			this.button7.Location = new Point(652, 12);
+			this.button7.Name = "button7";
+			this.button7.Size = new Size(44, 26);
+			this.button7.TabIndex = 18;
+			this.button7.Text = ">>";
+			this.button7.UseVisualStyleBackColor = true;
+			this.button7.Click += this.button7_Click;
+			this.AutoScaleMode = AutoScaleMode.None;
+			base.AutoValidate = AutoValidate.EnablePreventFocusChange;
+			base.ClientSize = new Size(842, 640);
+			base.Controls.Add(this.button7);
+			base.Controls.Add(this.button6);
+			base.Controls.Add(this.button5);
+			base.Controls.Add(this.button4);
+			base.Controls.Add(this.panPatterns);
+			base.Controls.Add(this.panNumbers);
+			base.Controls.Add(this.hScrollBar1);
+			base.Controls.Add(this.vScrollBar1);
+			base.Controls.Add(this.panNames);
+			base.Controls.Add(this.button3);
+			base.Controls.Add(this.button2);
+			base.Controls.Add(this.button1);
+			base.KeyPreview = true;
+			this.Name = "Form1";
+			this.Text = "Calnoren51: Logic Analyzer";
+			base.Load += new EventHandler(this.Form1_Load);
+			base.ResumeLayout(false);
+		}
+
+		private void Form1_Load(object sender, EventArgs e)
+		{
+			int num18 = 0;
+			int num19 = 0;
+			base.Size = new Size(1035, 680);
+			string str = this.param;
+			this.logFileName = str;
+			this.nodFileName = Path.ChangeExtension(str, "nod");
+			this.Text = "Logic Analyzer:  " + this.logFileName;
+			this.badLogFile = false;
+			if (File.Exists(this.logFileName))
+			{
+				FileStream fs = File.OpenRead(this.logFileName);
+				this.fs = fs;
+				this.br = new BinaryReader(fs);
+				// The log must hold at least the 42-byte header and one mark's time; shorter files
+				// are rejected before any seek.
+				int num = (int)this.fs.Length;
+				this.logFileLength = num;
+				if (num < 48)
+				{
+					this.badLogFile = true;
+				}
+				else
+				{
+					// Byte 41 holds the node count; the first mark starts right after it at offset
+					// 42, so the following ReadDouble yields the first mark's time.
+					this.fs.Seek(41L, SeekOrigin.Begin);
+					int num2 = this.fs.ReadByte();
+					this.nodeCount = num2;
+					// Node states are packed one bit per node, rounded up to whole bytes, e.g. 13
+					// nodes give 2 bytes and a mark size of 10 (8-byte time plus 2 bytes).
+					int num3 = (num2 + 7) / 8;
+					this.nodeBlockSize = num3;
+					this.markSize = num3 + 8;
+					this.firstTime = this.br.ReadDouble();
+					// The last mark sits at the end of the file, so seeking back one mark size
+					// lands on its time.
+					this.fs.Seek((long)(-(long)this.markSize), SeekOrigin.End);
+					this.lastTime = this.br.ReadDouble();
+					// Number of marks after the first 50 bytes (header, first time and one status
+					// byte), plus the first one, e.g. 1050 bytes with mark size 10 give 101 marks.
+					int num4 = checked(this.logFileLength - 50) / this.markSize + 1;
+					this.markCount = num4;
+					// Index table holding the time of every 1000th mark, capped at 1000 entries;
+					// files with fewer than 1000 marks get an empty table and FindMark scans from
+					// mark 0.
+					int num5 = num4 / 1000;
+					this.tabCount = num5;
+					if (num5 > 1000)
+					{
+						this.tabCount = 1000;
+					}
+					this.markTime = new double[this.tabCount];
+					this.fs.Seek(42L, SeekOrigin.Begin);
+					int num6 = 0;
+					if (num6 < this.tabCount)
+					{
+						do
+						{
+							this.markTime[num6] = this.br.ReadDouble();
+							// Skips the rest of this mark and the next 999 marks, so entry k holds
+							// the time of mark k*1000.
+							this.fs.Seek((long)(this.markSize * 1000 - 8), SeekOrigin.Current);
+							num6 = checked(num6 + 1);
+						}
+						while (num6 < this.tabCount);
+					}
+				}
+				this.nodeCurrentStatus = new bool[256];
+				this.nodeLatestStatus = new bool[256];
+				this.currentBusVal = new int[40];
+				this.latestBusVal = new int[40];
+				this.frameVal = new int[10];
+				this.frameValCopy = new int[10];
+				this.frameNode = new int[10];
+				this.frameBitTime = new double[10];
+				this.frameRxBit = new int[10];
+				this.frameRxByte = new int[10];
+				this.frameLatestRxByte = new int[10];
+				this.frameAvailable = new bool[10];
+				this.frameNextSampleTime = new double[10];
+				this.frameStartTime = new double[10];
+				this.frameStartTimeCopy = new double[10];
+				this.frameStopTime = new double[10];
+				this.orden = new int[256];
+				this.posic = new int[256];
+				this.nodeNames = new string[256];
+				this.busBitCount = new int[40];
+				this.busNodeNumber = new int[40, 16];
+				this.pattern = new int[256];
+				this.zoo = new int[28]
+				{
+					1,
+					2,
+					5,
+					10,
+					20,
+					50,
+					100,
+					200,
+					500,
+					1000,
+					2000,
+					5000,
+					10000,
+					20000,
+					50000,
+					100000,
+					200000,
+					500000,
+					1000000,
+					2000000,
+					5000000,
+					10000000,
+					20000000,
+					50000000,
+					100000000,
+					200000000,
+					500000000,
+					1000000000
+				};
+				// Each entry becomes ten times the one three places before it, which leaves the
+				// 1-2-5 sequence unchanged; all zoom steps stay within int range.
+				int[] array = this.zoo;
+				for (int i = 3; i <= checked(array.Length - 1); i = checked(i + 1))
+				{
+					array[i] = checked(array[i - 3] * 10);
+				}
+				this.ixfbus = new int[256];
+				this.penBackColor = new Pen(base.BackColor, 2f);
+				this.penBackColor1 = new Pen(base.BackColor, 1f);
+				this.penBlue = new Pen(Color.Blue, 2f);
+				this.penRed = new Pen(Color.Red, 2f);
+				this.penBlack = new Pen(Color.Black, 1f);
+				this.penOrange = new Pen(Color.Orange, 2f);
+				this.penGreen = new Pen(Color.Green, 2f);
+				this.penGray = new Pen(Color.Gray, 1f);
+				this.brush = new SolidBrush(Color.Black);
+				this.brushBlack = new SolidBrush(Color.Black);
+				this.brushRed = new SolidBrush(Color.Red);
+				this.gc = this.CreateGraphics();
+				// Scales the font so it keeps the same pixel size at any screen DPI; at 96 DPI it
+				// is 12.75 points.
+				double num7 = 120.0 / (double)this.gc.DpiY;
+				this.fontCourier = new Font("Courier New", (float)(num7 * 10.2));
+				Label label = new Label();
+				this.labCursor = label;
+				base.Controls.Add(label);
+				this.labCursor.AutoSize = true;
+				this.labCursor.BackColor = Color.White;
+				this.labCursor.Font = this.fontCourier;
+				this.labCursor.TextAlign = ContentAlignment.MiddleCenter;
+				this.panNames.Size = new Size(100, 477);
+				this.panNames.Location = new Point(10, 113);
+				this.panNumbers.Size = new Size(40, 477);
+				this.panNumbers.Location = new Point(106, 113);
+				this.panPatterns.Size = new Size(70, 477);
+				this.panPatterns.Location = new Point(152, 113);
+				this.labTRel = new Label[6];
+				this.labTAbs = new Label[6];
+				int num8 = 0;
+				int num9 = 0;
+				int num10;
+				do
+				{
+					this.labTRel[num8] = new Label();
+					this.labTRel[num8].AutoSize = true;
+					// Six time labels spaced 144 pixels apart (every second 72-pixel grid
+					// division) starting at the plot's left edge at x = 230.
+					num10 = num9 / 5 + 230;
+					this.labTRel[num8].Location = new Point(num10, 617);
+					this.labTRel[num8].Font = this.fontCourier;
+					this.labTRel[num8].BackColor = Color.White;
+					this.labTRel[num8].Text = "*****";
+					base.Controls.Add(this.labTRel[num8]);
+					this.labTAbs[num8] = new Label();
+					this.labTAbs[num8].AutoSize = true;
+					this.labTAbs[num8].Location = new Point(num10, 597);
+					this.labTAbs[num8].Font = this.fontCourier;
+					this.labTAbs[num8].BackColor = Color.White;
+					this.labTAbs[num8].Text = "*****";
+					base.Controls.Add(this.labTAbs[num8]);
+					num8 = checked(num8 + 1);
+					num9 = checked(num9 + 720);
+				}
+				while (num9 <= 4319);
+				this.labNodeNames = new Label[16];
+				this.labNodeNumbers = new Label[16];
+				this.labNodePatterns = new Label[16];
+				int num11 = 0;
+				int num12 = 0;
+				// Sixteen visible rows, 30 pixels apart, shared by the names, numbers and pattern
+				// panels; row k shows signal orden[cy + k].
+				do
+				{
+					this.labNodeNames[num11] = new Label();
+					this.labNodeNames[num11].Size = new Size(90, 18);
+					this.labNodeNames[num11].Location = new Point(0, num12);
+					this.labNodeNames[num11].Font = this.fontCourier;
+					this.labNodeNames[num11].BackColor = Color.White;
+					this.labNodeNames[num11].Text = "Nombre";
+					this.panNames.Controls.Add(this.labNodeNames[num11]);
+					this.labNodeNumbers[num11] = new Label();
+					this.labNodeNumbers[num11].Size = new Size(40, 18);
+					this.labNodeNumbers[num11].Location = new Point(0, num12);
+					this.labNodeNumbers[num11].Font = this.fontCourier;
+					this.labNodeNumbers[num11].BackColor = Color.White;
+					this.labNodeNumbers[num11].Text = "002";
+					this.panNumbers.Controls.Add(this.labNodeNumbers[num11]);
+					this.labNodePatterns[num11] = new Label();
+					this.labNodePatterns[num11].Size = new Size(50, 18);
+					this.labNodePatterns[num11].Location = new Point(0, num12);
+					this.labNodePatterns[num11].Font = this.fontCourier;
+					this.labNodePatterns[num11].BackColor = Color.White;
+					this.labNodePatterns[num11].Text = "XXXX";
+					this.panPatterns.Controls.Add(this.labNodePatterns[num11]);
+					this.labNodePatterns[num11].Click += this.labNodePat_Click;
+					num11 = checked(num11 + 1);
+					num12 += 30;
+				}
+				while (num12 <= 479);
+				this.hScrollBar1.Location = new Point(230, 50);
+				this.hScrollBar1.Size = new Size(720, 24);
+				this.vScrollBar1.Location = new Point(966, 110);
+				this.vScrollBar1.Size = new Size(24, 473);
+				// The vertical scroll bar moves one signal row per step and its value is the first
+				// shown row, cy.
+				this.vScrollBar1.LargeChange = 1;
+				this.vScrollBar1.SmallChange = 1;
+				this.vScrollBar1.Value = 0;
+				this.shownSignalCount = this.nodeCount;
+				this.busBeingEdited = -1;
+				this.indice = 0;
+				this.time = 0.0;
+				this.stopDrawing = false;
+			}
+			else
+			{
+				this.badLogFile = true;
+			}
+			if (this.badLogFile)
+			{
+				MessageBox.Show("Log file does not exist or is empty");
+				this.Close();
+				return;
+			}
+			this.badNodFile = false;
+			if (File.Exists(this.nodFileName))
+			{
+				StreamReader srnodes = File.OpenText(this.nodFileName);
+				this.srnodes = srnodes;
+				int num13 = 0;
+				// Signal ids: 0..199 are nodes (file node number minus 2), 200..239 are buses,
+				// 240..249 are serial frames; 255 in posic or orden marks an unused slot. orden
+				// maps display row to signal id and posic maps id back to row.
+				do
+				{
+					this.nodeNames[num13] = "";
+					this.posic[num13] = 255;
+					this.orden[num13] = 255;
+					num13 = checked(num13 + 1);
+				}
+				while (num13 <= 255);
+				int num14 = 0;
+				do
+				{
+					this.busBitCount[num14] = 0;
+					int num15 = 0;
+					do
+					{
+						this.busNodeNumber[num14, num15] = 0;
+						num15 = checked(num15 + 1);
+					}
+					while (num15 <= 15);
+					num14 = checked(num14 + 1);
+				}
+				while (num14 <= 39);
+				int num16 = 0;
+				do
+				{
+					this.frameNode[num16] = 0;
+					this.frameBitTime[num16] = 0.0;
+					this.frameAvailable[num16] = false;
+					this.frameRxBit[num16] = 0;
+					num16 = checked(num16 + 1);
+				}
+				while (num16 <= 9);
+				int num17 = 0;
+				num18 = 0;
+				num19 = 0;
+				// Frame ids start at 240; num17 counts display rows, num18 buses and num19 frames,
+				// in file order.
+				int num20 = 240;
+				do
+				{
+					string text = srnodes.ReadLine();
+					// An empty separator array makes Split break on any whitespace.
+					char[] separator = new char[0];
+					string[] array3 = text.Split(separator);
+					int num21 = array3.Length;
+					// Node line: "N<number> <name>", number 2..199. A node listed twice keeps the
+					// later name, but only the first row position is overwritten with a new row.
+					if (array3[0].StartsWith("N"))
+					{
+						if (num21 == 2 && array3[0].Length >= 2)
+						{
+							int num22 = Convert.ToInt32(array3[0].Substring(1));
+							if (num22 >= 2 && num22 <= 199)
+							{
+								this.nodeNames[checked(num22 - 2)] = array3[1];
+								if (num17 < 256)
+								{
+									this.posic[checked(num22 - 2)] = num17;
+									this.orden[num17] = checked(num22 - 2);
+									num17++;
+								}
+							}
+						}
+						else
+						{
+							MessageBox.Show("Bad format in Node file: Node");
+						}
+					}
+					else if (array3[0].StartsWith("B") && num18 < 40)
+					{
+						// Bus line: "B<name> <bitcount> <node> ...", one node per bit starting at
+						// bit 0; at most 16 bits, so the line has 3 to 18 tokens and exactly
+						// bitcount + 2.
+						if (num21 >= 3 && num21 <= 18 && array3[0].Length >= 2)
+						{
+							int num23 = Convert.ToInt32(array3[1]);
+							if (num21 == num23 + 2)
+							{
+								this.nodeNames[num18 + 200] = array3[0].Substring(1);
+								int num24 = 0;
+								bool badNode = false;
+								if (num24 < num23)
+								{
+									do
+									{
+										int num25 = Convert.ToInt32(array3[num24 + 2]) - 2;
+										if (num25 < 0 || num25 > 199)
+										{
+											badNode = true;
+											break;
+										}
+										this.busNodeNumber[num18, num24] = num25;
+										num24 = checked(num24 + 1);
+									}
+									while (num24 < num23);
+								}
+								if (badNode)
+								{
+									MessageBox.Show("Bad format in Node file: Bus: Node number out of range");
+									// A bus with any node outside 2..201 is dropped entirely;
+									// num18 is not advanced, so the next bus reuses its slot.
+									continue;
+								}
+								this.busBitCount[num18] = num23;
+								this.posic[num18 + 200] = num17;
+								this.orden[num17] = num18 + 200;
+								num17++;
+								num18++;
+							}
+							else
+							{
+								MessageBox.Show("Bad format in Node file: Bus: Invalid param count (2)");
+							}
+						}
+						else
+						{
+							MessageBox.Show("Bad format in Node file: Bus: Invalid param count (1)");
+						}
+					}
+					else if (array3[0].StartsWith("F"))
+					{
+						// Frame line: "F<name> <node> <baud>"; the bit time is in microseconds,
+						// e.g. 9600 baud gives about 104.17 us per bit.
+						if (num21 == 3 && array3[0].Length >= 2)
+						{
+							int num26 = Convert.ToInt32(array3[1]);
+							int num27 = Convert.ToInt32(array3[2]);
+							if (num27 > 0 && num26 >= 2 && num26 <= 201)
+							{
+								this.nodeNames[num20] = array3[0].Substring(1);
+								this.frameBitTime[num19] = 1000000.0 / (double)num27;
+								this.frameNode[num19] = checked(num26 - 2);
+								this.orden[num17] = num20;
+								this.posic[num20] = num17;
+								num17++;
+								num19++;
+								num20++;
+							}
+						}
+						else
+						{
+							MessageBox.Show("Bad format in Node file: Frame");
+						}
+					}
+				}
+				while (!srnodes.EndOfStream);
+				srnodes.Close();
+				// Total rows: every node plus the buses and frames read from the file.
+				this.shownSignalCount = checked(checked(checked(this.shownSignalCount + num19) + num18));
+				this.signalCount = num17;
+				// Nodes not named in the file are appended after the listed signals, in id order,
+				// so every node still has a row.
+				int num28 = 0;
+				while (num17 != 256)
+				{
+					if (this.posic[num28] == 255)
+					{
+						this.posic[num28] = num17;
+						this.orden[num17] = num28;
+						num17 += 1;
+					}
+					num28 = checked(num28 + 1);
+					if (num28 > 199)
+					{
+						break;
+					}
+				}
+			}
+			else
+			{
+				this.badNodFile = true;
+			}
+			if (this.badNodFile)
+			{
+				MessageBox.Show("Node file does not exist or is empty");
+				// Without a node file every id is shown in its own order with no names.
+				int num29 = 0;
+				do
+				{
+					this.nodeNames[num29] = "";
+					this.orden[num29] = num29;
+					this.posic[num29] = num29;
+					num29 = checked(num29 + 1);
+				}
+				while (num29 <= 255);
+			}
+			this.busCount = num18;
+			this.frameCount = num19;
+			// Pattern value per node: 0 and 1 must match that level, 2 means don't care; all start
+			// as don't care.
+			int num30 = 0;
+			do
+			{
+				this.pattern[num30] = 2;
+				num30 = checked(num30 + 1);
+			}
+			while (num30 <= 255);
+			this.cursorTime = this.firstTime;
+			this.refTime = 0.0;
+			this.cursor = 0;
+			double num31 = this.firstTime;
+			this.first = num31;
+			double num32 = this.lastTime;
+			this.last = num32;
+			this.numnod = this.nodeCount;
+			// The coarsest usable zoom is the first level whose 10-division window covers the
+			// whole log, e.g. a 3000 us log needs 300 us per division, so level 500.
+			double num33 = (num32 - num31) / 10.0;
+			this.zoolimit = num33;
+			int num34 = 0;
+			int[] array4 = this.zoo;
+			while (num34 <= 27 && array4[num34] < num33)
+			{
+				num34 = checked(num34 + 1);
+			}
+			this.zoomlimit = num34;
+			this.zoom = num34;
+			this.firstdrag = 1;
+			int num35 = this.detcurmax(num31, num32);
+			this.cursormax = num35;
+			this.hScrollBar1.Maximum = num35;
+			this.hScrollBar1.SmallChange = 1;
+			int num36 = this.shownSignalCount;
+			if (num36 > 16)
+			{
+				this.vScrollBar1.Maximum = num36 - 16;
+			}
+			else
+			{
+				this.vScrollBar1.Maximum = 0;
+			}
+			this.fs.Seek(0L, SeekOrigin.Begin);
+			this.MouseDown += this.MyMouseDown;
+			this.MouseMove += this.MyMouseMove;
+			this.Paint += this.MyPaint;
+			this.KeyDown += this.MyKey;
+			this.initialDrawing = true;
+		}
+
+		/// <summary>
+		/// Advances one mark: the current node states become the previous ones before the next mark
+		/// is loaded, which the frame decoder and the pattern edge test both rely on.
+		/// </summary>
+		public double MarkGoAhead()
+		{
+			int num;
+			if ((num = 0) < this.nodeCount)
+			{
+				do
+				{
+					this.nodeLatestStatus[num] = this.nodeCurrentStatus[num];
+					num = checked(num + 1);
+				}
+				while (num < this.nodeCount);
+			}
+			this.indice = checked(this.indice + 1);
+			if (this.MarkLoad() == -1)
+			{
+				return -1.0;
+			}
+			return this.time;
+		}
+
+		/// <summary>
+		/// Loads only the node bits of the last mark before t; bus values and frame decoders are
+		/// not updated here.
+		/// </summary>
+		public int MarkLoad(double t)
+		{
+			if (this.FindMark(t, 0) == -1)
+			{
+				return -1;
+			}
+			// Offset 50 is the first mark's status bytes: 42 for its start plus 8 for its time.
+			this.fs.Seek((long)checked(this.markSize * this.indice + 50), SeekOrigin.Begin);
+			byte b = 0;
+			byte b2 = 0;
+			int num = 0;
+			byte b3 = 0;
+			if (0 < this.nodeCount)
+			{
+				do
+				{
+					// Bits are read most significant first: node 0 is bit 7 of the first status
+					// byte.
+					if (b2 == 0)
+					{
+						b3 = (byte)this.fs.ReadByte();
+						b = 128;
+					}
+					if ((int)((byte)((int)b & (int)b3)) != 0)
+					{
+						this.nodeCurrentStatus[num] = true;
+					}
+					else
+					{
+						this.nodeCurrentStatus[num] = false;
+					}
+					b = (byte)((int)b >> 1);
+					b2 = (byte)unchecked((int)(b2 + 1 & 7));
+					num = checked(num + 1);
+				}
+				while (num < this.nodeCount);
+			}
+			return 0;
+		}
+
+		/// <summary>
+		/// Loads the mark at indice: its time, node states, bus values, and steps each frame
+		/// decoder. Returns -1 and rewinds once past the end of the file.
+		/// </summary>
+		public int MarkLoad()
+		{
+			if (checked(this.markSize * this.indice + 42) >= this.fs.Length)
+			{
+				this.fs.Seek(0L, SeekOrigin.Begin);
+				return -1;
+			}
+			unchecked
+			{
+				this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+				this.time = this.br.ReadDouble();
+				int num = 0;
+				int num2 = 0;
+				int bitIndex = 0;
+				int num3 = 0;
+				if (0 < this.nodeCount)
+				{
+					do
+					{
+						if (bitIndex == 0)
+						{
+							num = this.br.ReadByte();
+							num2 = 128;
+						}
+						if ((num2 & num) != 0)
+						{
+							this.nodeCurrentStatus[num3] = true;
+						}
+						else
+						{
+							this.nodeCurrentStatus[num3] = false;
+						}
+						num2 >>= 1;
+						bitIndex = (bitIndex + 1 & 7);
+						num3 = checked(num3 + 1);
+					}
+					while (num3 < this.nodeCount);
+				}
+				// Bus bit k is the state of busNodeNumber[bus, k]; both current and previous
+				// values are rebuilt from the node states on every mark.
+				num3 = 0;
+				if (0 < this.busCount)
+				{
+					do
+					{
+						this.currentBusVal[num3] = 0;
+						this.latestBusVal[num3] = 0;
+						int num4 = 0;
+						if (0 < this.busBitCount[num3])
+						{
+							do
+							{
+								int[] array = this.currentBusVal;
+								int num5 = num3;
+								array[num5] |= (this.nodeCurrentStatus[this.busNodeNumber[num3, num4]] ? 1 : 0) << num4;
+								array = this.latestBusVal;
+								num5 = num3;
+								array[num5] |= (this.nodeLatestStatus[this.busNodeNumber[num3, num4]] ? 1 : 0) << num4;
+								num4 = checked(num4 + 1);
+							}
+							while (num4 < this.busBitCount[num3]);
+						}
+						num3 = checked(num3 + 1);
+					}
+					while (num3 < this.busCount);
+				}
+				// Each frame is decoded as an asynchronous serial line: idle high, falling start
+				// bit, 8 data bits least significant first, one stop bit. frameRxBit is 0 when
+				// idle, 1 while waiting to check the start bit, 2..9 while collecting data and 10
+				// when the stop bit is due.
+				num3 = 0;
+				if (0 < this.frameCount)
+				{
+					do
+					{
+						int[] array2 = this.frameRxBit;
+						int num6;
+						switch (num6 = array2[num3])
+						{
+						case 0:
+						{
+							int num7 = this.frameNode[num3];
+							// A falling edge at this mark starts a frame; sampling is placed half
+							// a bit later, in the middle of the start bit.
+							if (this.nodeLatestStatus[num7] && !this.nodeCurrentStatus[num7])
+							{
+								this.frameStartTime[num3] = this.time;
+								this.frameNextSampleTime[num3] = this.frameBitTime[num3] * 0.5 + this.time;
+								this.frameVal[num3] = 0;
+								this.frameRxBit[num3]++;
+							}
+							break;
+						}
+						default:
+						{
+							// Number of sample points passed since the last one, counting one that
+							// falls exactly on this mark, e.g. with 100 us bits, next sample at
+							// 150 and a mark at 420 gives floor(270/100 + 1) = 3.
+							int num7 = (int)Math.Floor((this.time - this.frameNextSampleTime[num3]) / this.frameBitTime[num3] + 1.0);
+							if (num7 > 0)
+							{
+								if (num6 == 1)
+								{
+									// Samples use the previous state because a node holds its
+									// level until the mark that changes it, so the level before
+									// this mark is what the line had at any sample time in
+									// between.
+									if (this.nodeLatestStatus[this.frameNode[num3]])
+									{
+										// The line is high again at mid start bit, so the edge is
+										// treated as a glitch and the decoder returns to idle.
+										this.frameRxBit[num3] = 0;
+										break;
+									}
+									this.frameRxBit[num3] = 2;
+									this.frameNextSampleTime[num3] += this.frameBitTime[num3];
+									num7--;
+								}
+								int num5;
+								if ((num5 = 0) < num7)
+								{
+									do
+									{
+										if (this.frameRxBit[num3] < 10)
+										{
+											int[] array = this.frameVal;
+											int num8 = num3;
+											// Shifting right and setting bit 7 puts the first
+											// received bit in bit 0 once all 8 are in.
+											array[num8] >>= 1;
+											if (this.nodeLatestStatus[this.frameNode[num3]])
+											{
+												array = this.frameVal;
+												num8 = num3;
+												array[num8] |= 128;
+											}
+											this.frameRxBit[num3]++;
+											this.frameNextSampleTime[num3] += this.frameBitTime[num3];
+											num5 = checked(num5 + 1);
+											continue;
+										}
+										// The frame ends half a bit after the stop bit's sample
+										// point.
+										this.frameStopTime[num3] = this.frameBitTime[num3] * 0.5 + this.frameNextSampleTime[num3];
+										if (this.nodeLatestStatus[this.frameNode[num3]])
+										{
+											this.frameAvailable[num3] = true;
+											this.frameValCopy[num3] = this.frameVal[num3];
+											this.frameStartTimeCopy[num3] = this.frameStartTime[num3];
+										}
+										else
+										{
+											this.frameAvailable[num3] = true;
+											// Adding 256 flags a low stop bit (framing error)
+											// while keeping the received byte in the low 8 bits.
+											this.frameValCopy[num3] = this.frameVal[num3] + 256;
+											this.frameStartTimeCopy[num3] = this.frameStartTime[num3];
+										}
+										this.frameRxBit[num3] = 0;
+										// A new start bit may begin on the same mark that
+										// completes the stop bit, so the edge is checked again
+										// here instead of waiting for the next mark.
+										int num9 = this.frameNode[num3];
+										if (this.nodeLatestStatus[num9] && !this.nodeCurrentStatus[num9])
+										{
+											this.frameStartTime[num3] = this.time;
+											this.frameNextSampleTime[num3] = this.frameBitTime[num3] * 0.5 + this.time;
+											this.frameVal[num3] = 0;
+											this.frameRxBit[num3]++;
+										}
+										break;
+									}
+									while (num5 < num7);
+								}
+							}
+							break;
+						}
+						}
+						num3 = checked(num3 + 1);
+					}
+					while (num3 < this.frameCount);
+				}
+				return 0;
+			}
+		}
+
+		/// <summary>
+		/// Finds the last mark whose time is below t (or mark 0), sets indice and time to it and
+		/// returns its index. The begin argument is not used.
+		/// </summary>
+		public int FindMark(double t, int begin)
+		{
+			int num = 0;
+			if (0 < this.tabCount)
+			{
+				// Coarse step through the 1000-mark table; if t is at or past every entry the scan
+				// starts at the last entry's block.
+				while (this.markTime[num] <= t)
+				{
+					num = checked(num + 1);
+					if (num >= this.tabCount)
+					{
+						break;
+					}
+				}
+				if (num == 0)
+				{
+					this.indice = 0;
+				}
+				else
+				{
+					this.indice = checked(num * 1000 - 1000);
+				}
+			}
+			else
+			{
+				this.indice = 0;
+			}
+			this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+			double num2 = this.br.ReadDouble();
+			this.time = num2;
+			// Linear scan forward until a mark at or after t, then one step back below.
+			if (num2 < t)
+			{
+				do
+				{
+					this.indice = checked(this.indice + 1);
+					this.fs.Seek((long)(this.markSize - 8), SeekOrigin.Current);
+					this.time = this.br.ReadDouble();
+				}
+				while (this.time < t);
+			}
+			int num3 = this.indice;
+			if (num3 > 0)
+			{
+				this.indice = checked(num3 - 1);
+				this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+				this.time = this.br.ReadDouble();
+			}
+			return this.indice;
+		}
+
+		/// <summary>
+		/// Searches forward from just after the cursor for the next mark where the node states
+		/// start to match the pattern (they match now and did not on the previous mark). With flag
+		/// set the search may run past the shown window and scrolls to the hit; without it the
+		/// search stops at the window's right edge. Returns 0 when found, 1 otherwise.
+		/// </summary>
+		public int FindPattern([MarshalAs(UnmanagedType.U1)] bool flag)
+		{
+			int num = this.zoo[this.zoom];
+			// Right edge of the shown window: its start plus 10 divisions of zoo[zoom]
+			// microseconds.
+			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime + (double)num * 10.0;
+			// Starting 0.01 us after the cursor keeps a repeated search from finding the same edge
+			// again.
+			double num3 = this.cursorTime + 0.01;
+			if (num3 > this.lastTime)
+			{
+				return 1;
+			}
+			if (this.MarkLoad(num3) == -1)
+			{
+				return 1;
+			}
+			bool flag2;
+			while (true)
+			{
+				flag2 = false;
+				num3 = this.MarkGoAhead();
+				if (num3 > this.lastTime || num3 == -1.0)
+				{
+					break;
+				}
+				flag2 = true;
+				int[] array = this.pattern;
+				int num6 = 0;
+				while (num6 < this.nodeCount)
+				{
+					int num8 = array[num6];
+					// Only nodes set to 0 or 1 take part; a 1 must see true and a 0 must see
+					// false.
+					if (num8 != 2 && num8 == 1 != this.nodeCurrentStatus[num6])
+					{
+						flag2 = false;
+						break;
+					}
+					num6 = checked(num6 + 1);
+				}
+				if (flag2)
+				{
+					bool flag3 = false;
+					num6 = 0;
+					while (num6 < this.nodeCount)
+					{
+						int num9 = array[num6];
+						if (num9 != 2 && num9 == 1 != this.nodeLatestStatus[num6])
+						{
+							flag3 = true;
+							break;
+						}
+						num6 = checked(num6 + 1);
+					}
+					if (flag3)
+					{
+						break;
+					}
+				}
+				if (num3 >= num2 && !flag)
+				{
+					break;
+				}
+			}
+			if (flag)
+			{
+				if (flag2)
+				{
+					this.cursorTime = num3;
+					if (num3 > num2)
+					{
+						// Places the hit about one division from the window's left edge, clamped
+						// to the valid scroll range.
+						int num10 = (int)((num3 - this.firstTime) * 10.0 / (double)checked(this.zoo[this.zoom] * 10) - 1.0);
+						this.cursor = num10;
+						if (num10 < 0)
+						{
+							this.cursor = 0;
+						}
+						int num11 = this.detcurmax(this.firstTime, this.lastTime);
+						if (this.cursor > num11)
+						{
+							this.cursor = num11;
+						}
+						this.hScrollBar1.Value = this.cursor;
+						Color backColor = base.BackColor;
+						this.gc.Clear(backColor);
+						this.UpdateViewer();
+					}
+					else
+					{
+						this.DrawCursor();
+					}
+					return 0;
+				}
+				return 1;
+			}
+			if (flag2)
+			{
+				if (num3 < num2)
+				{
+					this.cursorTime = num3;
+				}
+				this.DrawCursor();
+				return 0;
+			}
+			return 1;
+		}
+
+		/// <summary>
+		/// The window starts cursor divisions after the first time and is 10 divisions wide; the
+		/// cursor time is clamped into it before drawing.
+		/// </summary>
+		public void UpdateViewer()
+		{
+			int num = this.zoo[this.zoom];
+			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
+			double num3 = (double)checked(num * 10) + num2;
+			if (this.cursorTime < num2)
+			{
+				this.cursorTime = num2;
+			}
+			else if (this.cursorTime > num3)
+			{
+				this.cursorTime = num3;
+			}
+			this.DrawGraph();
+			this.DrawGrid();
+			this.DrawCursor();
+		}
+
+		public void UpdateNodes()
+		{
+			this.ShowNodeNames();
+			this.DrawPattern();
+		}
+
+		public void UpdateAll()
+		{
+			int num = this.zoo[this.zoom];
+			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
+			double num3 = (double)checked(num * 10) + num2;
+			if (this.cursorTime < num2)
+			{
+				this.cursorTime = num2;
+				this.DrawCursor();
+			}
+			else if (this.cursorTime > num3)
+			{
+				this.cursorTime = num3;
+				this.DrawCursor();
+			}
+			else
+			{
+				this.DrawCursor();
+			}
+			this.DrawGrid();
+			this.UpdateNodes();
+			this.DrawGraph();
+		}
+
+		/// <summary>
+		/// Packs the pattern of a bus: bit k of the low 16 bits is the required level of bus bit k,
+		/// and bit 16 + k is set when that bit is don't care.
+		/// </summary>
+		public int GetBusPattern(int nb)
+		{
+			int num = 0;
+			int num2;
+			if ((num2 = 0) < this.busBitCount[nb])
+			{
+				do
+				{
+					int num3 = this.pattern[this.busNodeNumber[nb, num2]];
+					if (num3 == 2)
+					{
+						num |= 65536 << num2;
+					}
+					else
+					{
+						num |= num3 << num2;
+					}
+					num2 = checked(num2 + 1);
+				}
+				while (num2 < this.busBitCount[nb]);
+			}
+			return num;
+		}
+
+		/// <summary>
+		/// Largest scroll position, in divisions, that still keeps the window inside the log,
+		/// rounded up, e.g. a 1000 us span at 10 us per division gives (1000/100 - 1) * 10 = 90, a
+		/// window from 900 to 1000. Never negative.
+		/// </summary>
+		public int detcurmax(double first, double last)
+		{
+			double num = (last - first) / (double)checked(this.zoo[this.zoom] * 10) - 1.0;
+			double num2 = num * 10.0;
+			int num3 = checked((int)Math.Floor(num2));
+			checked
+			{
+				if (num2 > (double)num3)
+				{
+					num3++;
+				}
+				if (num3 < 0)
+				{
+					num3 = 0;
+				}
+				return num3;
+			}
+		}
+
+		public void DrawVerticalGrid()
+		{
+			// Ten vertical divisions 72 pixels apart across the 720-pixel plot, drawn as short
+			// ticks on every row line.
+			int num = 302;
+			do
+			{
+				int num2 = 131;
+				checked
+				{
+					do
+					{
+						this.gc.DrawLine(this.penGray, num, num2, num, num2 + 2);
+						num2 += 30;
+					}
+					while (num2 <= 581);
+					num += 72;
+				}
+			}
+			while (num < 950);
+		}
+
+		public void DrawGrid()
+		{
+			this.gc.DrawString("tcur(us)->", this.fontCourier, this.brushBlack, 30f, 82f);
+			this.gc.DrawString("tabs(us)->", this.fontCourier, this.brushBlack, 30f, 590f);
+			this.gc.DrawString("trel(us)->", this.fontCourier, this.brushBlack, 30f, 612f);
+			int num = 131;
+			checked
+			{
+				do
+				{
+					this.gc.DrawLine(this.penGray, 230, num, 950, num);
+					num += 30;
+				}
+				while (num < 611);
+				this.DrawVerticalGrid();
+			}
+		}
+
+		public void DrawPattern()
+		{
+			int num = 0;
+			int num2 = 0;
+			checked
+			{
+				do
+				{
+					int num3 = this.orden[this.cy + num];
+					if (num3 >= 200)
+					{
+						if (num3 >= 240)
+						{
+							this.labNodePatterns[num].Size = new Size(30, 18);
+							this.labNodePatterns[num].Location = new Point(20, num2);
+							this.labNodePatterns[num].Text = "NA";
+						}
+						else
+						{
+							int busPattern = this.GetBusPattern(num3 - 200);
+							// num4..num7 are the value nibbles and num8..num11 the don't-care
+							// nibbles, least significant first.
+							int num4 = busPattern & 15;
+							busPattern >>= 4;
+							int num5 = busPattern & 15;
+							busPattern >>= 4;
+							int num6 = busPattern & 15;
+							busPattern >>= 4;
+							int num7 = busPattern & 15;
+							busPattern >>= 4;
+							int num8 = busPattern & 15;
+							busPattern >>= 4;
+							int num9 = busPattern & 15;
+							busPattern >>= 4;
+							int num10 = busPattern & 15;
+							int num11 = busPattern >> 4 & 15;
+							int num14 = this.busBitCount[num3 - 200];
+							string text;
+							// Shows as many hex digits as the bus width needs, right aligned in
+							// four characters.
+							if (num14 > 12)
+							{
+								text = string.Format("{0:X1}{1:X1}{2:X1}{3:X1}", num7, num6, num5, num4);
+							}
+							else if (num14 > 8)
+							{
+								text = string.Format(" {0:X1}{1:X1}{2:X1}", num6, num5, num4);
+							}
+							else if (num14 > 4)
+							{
+								text = string.Format("  {0:X1}{1:X1}", num5, num4);
+							}
+							else
+							{
+								text = string.Format("   {0:X1}", num4);
+							}
+							// num15 becomes a mask of busBitCount ones, e.g. 10 bits give 0x3FF,
+							// split into per-digit nibbles below.
+							uint num15 = 1u;
+							int num16 = this.busBitCount[num3 - 200] - 1;
+							if (0 < num16)
+							{
+								int num17 = num16;
+								do
+								{
+									num15 |= num15 << 1;
+									num17--;
+								}
+								while (num17 != 0);
+							}
+							uint num18 = num15 >> 12;
+							int num19 = (int)(num15 >> 8) & 15;
+							int num20 = (int)(num15 >> 4) & 15;
+							int num21 = (int)num15 & 15;
+							// A digit whose bits are all don't care shows X; one with only some
+							// don't-care bits shows ?. Digit positions here are fixed, assuming
+							// the four-character text.
+							if (num11 != 0)
+							{
+								if (num11 == (int)num18)
+								{
+									text = "X" + text.Substring(1);
+								}
+								else
+								{
+									text = "?" + text.Substring(1);
+								}
+							}
+							if (num10 != 0)
+							{
+								if (num10 == num19)
+								{
+									text = text.Substring(0, 1) + "X" + text.Substring(2);
+								}
+								else
+								{
+									text = text.Substring(0, 1) + "?" + text.Substring(2);
+								}
+							}
+							if (num9 != 0)
+							{
+								if (num9 == num20)
+								{
+									text = text.Substring(0, 2) + "X" + text.Substring(3);
+								}
+								else
+								{
+									text = text.Substring(0, 2) + "?" + text.Substring(3);
+								}
+							}
+							if (num8 != 0)
+							{
+								if (num8 == num21)
+								{
+									text = text.Substring(0, 3) + "X";
+								}
+								else
+								{
+									text = text.Substring(0, 3) + "?";
+								}
+							}
+							this.labNodePatterns[num].Size = new Size(50, 18);
+							this.labNodePatterns[num].Location = new Point(0, num2);
+							this.labNodePatterns[num].Text = text;
+						}
+					}
+					else
+					{
+						int num22 = this.pattern[num3];
+						if (num22 == 0)
+						{
+							this.labNodePatterns[num].Text = "0";
+						}
+						else if (num22 == 1)
+						{
+							this.labNodePatterns[num].Text = "1";
+						}
+						else
+						{
+							this.labNodePatterns[num].Text = "X";
+						}
+						this.labNodePatterns[num].Size = new Size(18, 18);
+						this.labNodePatterns[num].Location = new Point(32, num2);
+					}
+					num++;
+					num2 += 30;
+				}
+				while (num2 <= 479);
+			}
+		}
+
+		public void ShowNodeNames()
+		{
+			int num = 0;
+			do
+			{
+				int num2 = this.orden[checked(this.cy + num)];
+				if (num2 < 200)
+				{
+					this.labNodeNames[num].Text = this.nodeNames[num2];
+					// Shown node numbers are the ids plus 2, the same numbering as in the node
+					// file.
+					this.labNodeNumbers[num].Text = checked(checked((uint)num2) + 2u).ToString("d3");
+				}
+				else
+				{
+					this.labNodeNames[num].Text = this.nodeNames[num2];
+					this.labNodeNumbers[num].Text = "";
+				}
+				// Frames show the number of the node they decode.
+				if (num2 >= 240)
+				{
+					this.labNodeNumbers[num].Text = checked(checked((uint)this.frameNode[checked(num2 - 240)]) + 2u).ToString("d3");
+				}
+				num = checked(num + 1);
+			}
+			while (num <= 15);
+		}
+
+		public void MoveCursor(int x, int y)
+		{
+			int num = this.zoo[this.zoom];
+			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.first;
+			double num3 = (double)checked(num * 10) + num2;
+			this.lasttimecur = this.cursorTime;
+			double num4 = num3 - num2;
+			// Converts the click's x offset from the plot's left edge into time and snaps it to
+			// 1/200 of the window width, e.g. 36 pixels into a 1000 us window gives 50 us past the
+			// window start.
+			double num5 = checked((int)Math.Floor(((double)(x - 230) * num4) / 720.0 / (num4 / 200.0) + 0.5)) * num4 / 200.0 + num2;
+			this.cursorTime = num5;
+			if (num5 < num2)
+			{
+				this.cursorTime = num2;
+			}
+			else if (num5 > num3)
+			{
+				this.cursorTime = num3;
+			}
+			this.lasttimecur = this.cursorTime;
+			this.DrawCursor();
+		}
+
+		public void MyMouseDown(object __unnamed000, MouseEventArgs e)
+		{
+			int x = e.X;
+			int num = e.Y;
+			// Unsigned compare tests both ranges at once: x within 226..954 and y within 81..606.
+			// Shift makes the current cursor the reference time, Control clears it.
+			if (unchecked((uint)(x - 226) <= 728u && (uint)(num - 81) <= 525u))
+			{
+				if (Control.ModifierKeys == Keys.Shift)
+				{
+					this.refTime = this.cursorTime;
+				}
+				else if (Control.ModifierKeys == Keys.Control)
+				{
+					this.refTime = 0.0;
+				}
+				this.MoveCursor(x, num);
+			}
+		}
+
+		public void MyMouseMove(object __unnamed000, MouseEventArgs e)
+		{
+			int x = e.X;
+			int num = e.Y;
+			if (unchecked((uint)(x - 225) <= 730u && (uint)(num - 80) <= 527u) && e.Button == MouseButtons.Left)
+			{
+				this.MoveCursor(x, num);
+			}
+		}
+
+		public void MyPaint(object __unnamed000, PaintEventArgs e)
+		{
+			if (this.initialDrawing)
+			{
+				this.UpdateAll();
+				this.initialDrawing = false;
+			}
+			else
+			{
+				this.UpdateViewer();
+			}
+		}
+
+		public void MyKey(object __unnamed000, KeyEventArgs e)
+		{
+			this.ServeKey(e.KeyCode);
+		}
+
+		public void ServeKey(Keys key)
+		{
+			int oldCursor = this.cursor;
+			this.lastcur = oldCursor;
+			int lastZoom = this.zoom;
+			checked
+			{
+				int cursorMax = this.detcurmax(this.first, this.last);
+				this.cursormax = cursorMax;
+				if (oldCursor > cursorMax)
+				{
+					this.cursor = cursorMax;
+				}
+				int[] zoomLevels = this.zoo;
+				int currentCursor = this.cursor;
+				// Window start and end before the key is applied, in microseconds.
+				double num = (double)zoomLevels[lastZoom] * (double)currentCursor * 10.0 / 10.0 + this.first;
+				this.ti = num;
+				this.tf = (double)(zoomLevels[lastZoom] * 10) + num;
+				bool zoomKey = false;
+				if (key == Keys.Add)
+				{
+					// Lower index is a finer zoom; zooming out stops at the level that already
+					// shows the whole log.
+					if (lastZoom > 0)
+					{
+						this.zoom = lastZoom - 1;
+					}
+					zoomKey = true;
+				}
+				else if (key == Keys.Subtract)
+				{
+					if (lastZoom < this.zoomlimit && lastZoom < 27)
+					{
+						this.zoom = lastZoom + 1;
+					}
+					zoomKey = true;
+				}
+				else if (key == Keys.F12)
+				{
+					this.cursor = currentCursor + 1;
+					if (currentCursor + 1 > cursorMax)
+					{
+						this.cursor = cursorMax;
+					}
+				}
+				else if (key == Keys.F11)
+				{
+					this.cursor = currentCursor - 1;
+					if (currentCursor - 1 < 0)
+					{
+						this.cursor = 0;
+					}
+				}
+				else if (key == Keys.Home)
+				{
+					if (currentCursor != 0)
+					{
+						this.cursor = 0;
+					}
+				}
+				else if (key == Keys.End)
+				{
+					if (currentCursor != cursorMax)
+					{
+						this.cursor = cursorMax;
+					}
+				}
+				else if (key == Keys.Delete)
+				{
+					this.stopDrawing = true;
+				}
+				else if (key == Keys.Prior)
+				{
+					int num2 = this.cy;
+					int num3 = num2;
+					// Page Up and Page Down move the shown rows by one page of 16, clamped to
+					// 0..shownSignalCount - 16.
+					int num4 = num3 - 16;
+					this.cy = num4;
+					if (num4 < 0)
+					{
+						this.cy = 0;
+					}
+					int num5 = this.cy;
+					if (num5 != num3)
+					{
+						this.vScrollBar1.Value = num5;
+						Color backColor = base.BackColor;
+						this.gc.Clear(backColor);
+						this.UpdateAll();
+					}
+				}
+				else if (key == Keys.Next)
+				{
+					int num6 = this.cy;
+					int num7 = num6;
+					int num8 = num6 + 16;
+					this.cy = num8;
+					int num10 = this.shownSignalCount - 16;
+					if (num8 > num10)
+					{
+						this.cy = num10;
+					}
+					if (this.cy < 0)
+					{
+						this.cy = 0;
+					}
+					int num11 = this.cy;
+					if (num11 != num7)
+					{
+						this.vScrollBar1.Value = num11;
+						Color backColor = base.BackColor;
+						this.gc.Clear(backColor);
+						this.UpdateAll();
+					}
+				}
+				if (zoomKey)
+				{
+					// After a zoom the window is rescrolled so the cursor time sits about 4
+					// divisions from the left edge, then clamped to the valid range.
+					this.cursor = unchecked((int)((this.cursorTime - this.first) * 10.0 / (double)checked(zoomLevels[this.zoom] * 10) - 4.0));
+					int num12 = this.detcurmax(this.first, this.last);
+					this.cursormax = num12;
+					if (this.cursor < 0)
+					{
+						this.cursor = 0;
+					}
+					if (this.cursor > num12)
+					{
+						this.cursor = num12;
+					}
+				}
+				if (this.zoom != lastZoom)
+				{
+					Color backColor = base.BackColor;
+					this.gc.Clear(backColor);
+					int num13 = this.detcurmax(this.first, this.last);
+					this.cursormax = num13;
+					// The extra 9 offsets the scroll bar's LargeChange, which defaults to 10, so
+					// its value can still reach cursormax.
+					this.hScrollBar1.Maximum = num13 + 9;
+					int num14 = this.cursormax;
+					if (this.cursor > num14)
+					{
+						this.cursor = num14;
+					}
+					this.hScrollBar1.Value = this.cursor;
+					this.UpdateViewer();
+				}
+				else if (this.cursor != this.lastcur)
+				{
+					Color backColor = base.BackColor;
+					this.gc.Clear(backColor);
+					this.hScrollBar1.Value = this.cursor;
+					this.UpdateViewer();
+				}
+			}
+		}
+
+		public void ModifyPattern(object sender)
+		{
+			int num = 0;
+			Label[] array;
+			do
+			{
+				array = this.labNodePatterns;
+				if ((object)array[num] == sender)
+				{
+					break;
+				}
+				num = checked(num + 1);
+			}
+			while (num <= 15);
+			if (num < 16)
+			{
+				this.pospat = num;
+				int num2 = this.orden[checked(this.cy + num)];
+				this.nodpat = num2;
+				if (num2 < 200)
+				{
+					int[] array2 = this.pattern;
+					// Clicking a node's pattern cycles 0, 1, don't care and back to 0.
+					array2[num2] = array2[num2] + 1;
+					int num3 = this.nodpat;
+					int[] array3 = this.pattern;
+					if (array3[num3] > 2)
+					{
+						array3[num3] = 0;
+					}
+					this.DrawPattern();
+					return;
+				}
+				// A bus opens a separate editor, one at a time; busBeingEdited stays set until it
+				// is cleared elsewhere, and frames have no pattern.
+				if (num2 < 240 && this.busBeingEdited == -1)
+				{
+					this.busBeingEdited = checked(num2 - 200);
+					this.formAux1 = new FormAux(this);
+					this.formAux1.Size = new Size(300, checked((this.busBitCount[checked(this.nodpat - 200)] + 5) * 20));
+					this.formAux1.Visible = true;
+					this.formAux1.Text = "Edit Bus: " + this.nodeNames[this.nodpat];
+					this.formAux1.Visible = true;
+					this.formAux1.Closing += this.formAux1.FormAux_Closing;
+					this.cb = new CheckBox[16];
+					this.nb = new Label[16];
+					int num4 = 0;
+					checked
+					{
+						if (0 < this.busBitCount[this.nodpat - 200])
+						{
+							do
+							{
+								int num5 = this.busNodeNumber[this.nodpat - 200, num4];
+								this.cb[num4] = new CheckBox();
+								// Bit 0 is placed lowest so the most significant bit appears at
+								// the top, matching the MSB and LSB labels.
+								this.cb[num4].Location = new Point(70, (this.busBitCount[this.nodpat - 200] - num4) * 20 + 11);
+								this.cb[num4].Size = new Size(16, 16);
+								this.cb[num4].Visible = true;
+								this.cb[num4].Font = new Font("Courier New", 10f);
+								this.cb[num4].Text = string.Format("{0:d}  ", num5 + 2) + this.nodeNames[num5];
+								this.cb[num4].TextAlign = ContentAlignment.MiddleLeft;
+								this.cb[num4].AutoSize = true;
+								this.cb[num4].ThreeState = true;
+								int num6 = this.pattern[num5];
+								if (num6 == 2)
+								{
+									this.cb[num4].CheckState = CheckState.Indeterminate;
+								}
+								else if (num6 == 1)
+								{
+									this.cb[num4].CheckState = CheckState.Checked;
+								}
+								else
+								{
+									this.cb[num4].CheckState = CheckState.Unchecked;
+								}
+								this.formAux1.Controls.Add(this.cb[num4]);
+								this.cb[num4].CheckedChanged += this.pat_Changed;
+								this.nb[num4] = new Label();
+								this.nb[num4].Location = new Point(10, (this.busBitCount[this.nodpat - 200] - num4) * 20 + 11);
+								this.nb[num4].Size = new Size(16, 16);
+								this.nb[num4].Visible = true;
+								this.nb[num4].Font = new Font("Courier New", 10f);
+								this.nb[num4].Text = string.Format("{0:d}", num4);
+								this.nb[num4].TextAlign = ContentAlignment.MiddleRight;
+								this.nb[num4].AutoSize = true;
+								this.formAux1.Controls.Add(this.nb[num4]);
+								num4++;
+							}
+							while (num4 < this.busBitCount[this.nodpat - 200]);
+						}
+						Label label = new Label();
+						label.Location = new Point(59, 8);
+						label.Font = new Font("Courier New", 10f);
+						label.Text = "MSB";
+						label.AutoSize = true;
+						this.formAux1.Controls.Add(label);
+						Label label2 = new Label();
+						label2.Location = new Point(59, this.busBitCount[this.nodpat - 200] * 20 + 35);
+						label2.Font = new Font("Courier New", 10f);
+						label2.Text = "LSB";
+						label2.AutoSize = true;
+						this.formAux1.Controls.Add(label2);
+					}
+				}
+			}
+		}
+
+		private void button1_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.Add);
+		}
+
+		private void button2_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.Subtract);
+		}
+
+		private void hScrollBar1_Scroll(object sender, ScrollEventArgs e)
+		{
+			this.lastcur = this.cursor;
+			checked
+			{
+				int value = this.hScrollBar1.Value;
+				this.cursor = value;
+				if (value < 0)
+				{
+					this.cursor = 0;
+				}
+				int num = this.cursormax;
+				if (this.cursor > num)
+				{
+					this.cursor = num;
+				}
+				if (this.cursor != this.lastcur)
+				{
+					Color backColor = base.BackColor;
+					this.gc.Clear(backColor);
+					this.UpdateViewer();
+				}
+			}
+		}
+
+		private void vScrollBar1_Scroll(object sender, ScrollEventArgs e)
+		{
+			int cy = this.cy;
+			int num = checked(this.cy = this.vScrollBar1.Value);
+			if (num != cy)
+			{
+				Color backColor = base.BackColor;
+				this.gc.Clear(backColor);
+				this.UpdateAll();
+			}
+		}
+
+		private void button4_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.Home);
+		}
+
+		private void button5_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.F11);
+		}
+
+		private void button6_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.F12);
+		}
+
+		private void button7_Click(object sender, EventArgs e)
+		{
+			this.ServeKey(Keys.End);
+		}
+
+		private void labNodePat_Click(object sender, EventArgs e)
+		{
+			this.ModifyPattern(sender);
+		}
+
+		private void pat_Changed(object sender, EventArgs e)
+		{
+			checked
+			{
+				// Maps the changed check box back to its bus bit; the three states set the node's
+				// pattern to don't care, 1 or 0.
+				int num = this.busBitCount[this.busBeingEdited];
+				int num2 = 0;
+				if (0 < num)
+				{
+					CheckBox[] array;
+					do
+					{
+						array = this.cb;
+						if (sender == (object)array[num2])
+						{
+							break;
+						}
+						num2++;
+					}
+					while (num2 < num);
+					if (num2 < num)
+					{
+						CheckState checkState = array[num2].CheckState;
+						int num3 = this.busNodeNumber[this.busBeingEdited, num2];
+						switch (checkState)
+						{
+						case CheckState.Indeterminate:
+							this.pattern[num3] = 2;
+							break;
+						case CheckState.Checked:
+							this.pattern[num3] = 1;
+							break;
+						default:
+							this.pattern[num3] = 0;
+							break;
+						}
+						this.DrawPattern();
+					}
+				}
+			}
+		}
+
+		private void button3_Click(object sender, EventArgs e)
+		{
+			if (Control.ModifierKeys == Keys.Shift)
+			{
+				this.FindPattern(flag: true);
+			}
+			else
+			{
+				this.FindPattern(flag: false);
+			}
+		}
+
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool Disposing)
+		{
+			try
+			{
+				if (Disposing)
+				{
+					this.Dispose();
+				}
+			}
+			finally
+			{
+				base.Dispose(Disposing);
+			}
+		}
+	}
+}
