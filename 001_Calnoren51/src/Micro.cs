@@ -41,7 +41,7 @@ namespace Calnoren51
         public static string simularFileName = "simular.bat";
         public static string depurarFileName = "depurar.bat";
         public static string terminalFileName = "terminal.bat";
-        public static string ayudaFileName = "ayuda.bat";
+        public static string ayudaFileName = "ayuda.txt";
         public static string simulatorApp = "";
         public static string debuggerApp = "";
         public static string editApp = "";
@@ -83,19 +83,16 @@ namespace Calnoren51
             lstIsNotUpdated = false;
             lstDoesNotExist = false;
             someFileNotFound = false;
-            disableRun = false;
 
             // Vemos si algún .lst tiene errores
             if (File.Exists(lstFileName))
             {
                 lstSR = File.OpenText(lstFileName);
                 string s = lstSR.ReadLine();
-                // The first line is read before the loop and each later line is read at the
-                // bottom, so the loop checks every line except the last one; a file with a single
-                // line is never scanned.
-                if (!lstSR.EndOfStream)
+                // The first line is read before the loop and each later line at the bottom, so
+                // every line is checked, the last one (a C listing's summary) included.
                 {
-                    do
+                    while (s != null)
                     {
                         if (isC == false)
                         {
@@ -122,7 +119,7 @@ namespace Calnoren51
                             }
                         }
                         s = lstSR.ReadLine();
-                    } while (!lstSR.EndOfStream);
+                    }
                 }
                 lstSR.Close();
                 lstDoesNotExist = false;
@@ -182,8 +179,8 @@ namespace Calnoren51
                 someFileNotFound = true;
             }
 
-            // Running stays enabled only when the listing exists, has no errors and is in sync.
-            if (badLst) disableRun = true;
+            // Running stays enabled only when every listing exists, has no errors and is in sync.
+            disableRun = Form1.micro.Take(numberOfMicros).Any(m => m.badLst);
 
 
             // Paint the button red it something went wrong
@@ -298,11 +295,10 @@ namespace Calnoren51
 
                 if (fileType.StartsWith("U") || fileType.StartsWith("V"))
                 {
-                    // A name without a backslash is taken as relative to the folder of the cnx
-                    // file.
-                    if (!sa[0].Contains(@"\"))
+                    // A relative name is taken as relative to the folder of the cnx file.
+                    if (!Path.IsPathRooted(sa[0]))
                     {
-                        sa[0] = userPath + @"\" + sa[0];
+                        sa[0] = Path.Combine(userPath, sa[0]);
                     }
                     // Only four slots exist for programs and buttons, so any further U or V lines
                     // are reported and dropped.
@@ -321,9 +317,9 @@ namespace Calnoren51
                 else if (fileType.StartsWith("A"))
                 {
                     hayAnalizador = true;
-                    if (!sa[0].Contains(@"\"))
+                    if (!Path.IsPathRooted(sa[0]))
                     {
-                        sa[0] = userPath + @"\" + sa[0];
+                        sa[0] = Path.Combine(userPath, sa[0]);
                     }
                     logFileName = Path.ChangeExtension(sa[0], "log");
                     nodFileName = Path.ChangeExtension(sa[0], "nod");

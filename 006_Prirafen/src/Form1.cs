@@ -197,6 +197,40 @@ namespace Prirafen
 
         }
         /// <summary>
+        /// Fonts scaled by the screen's DPI, the mode controls, the sample arrays, the serial port,
+        /// and the 100 ms timer that the bytes/sec figure assumes; the window starts in text mode.
+        /// </summary>
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            gc = this.CreateGraphics();
+            float q = (float)(120.0 / gc.DpiY);
+            fontSansSerif = new System.Drawing.Font("Microsoft Sans Serif", q * 7.8f, FontStyle.Regular);
+            fontCourier = new System.Drawing.Font("Courier New", q * 10.2f, FontStyle.Regular);
+            DefineElements();
+            value = new sbyte[256];
+            oldvalue = new sbyte[256];
+            Ic = new int[8, 100];
+            Vce = new int[8, 100];
+            oldxi = new int[8, 100];
+            oldyi = new int[8, 100];
+            oldxf = new int[8, 100];
+            oldyf = new int[8, 100];
+            try
+            {
+                this.serialPort1.PortName = serialPortStr;
+                this.serialPort1.BaudRate = Convert.ToInt32(serialBaudStr);
+                this.serialPort1.Open();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Cannot open serial port " + serialPortStr + " at " + serialBaudStr + ": " + ex.Message);
+            }
+            this.timer1.Interval = 100;
+            this.timer1.Enabled = this.serialPort1.IsOpen;
+            mode = 1;
+            SelectElements(1);
+        }
+        /// <summary>
         /// Builds the mode-specific controls, pens and panel graphics. The labels take whatever
         /// fontCourier holds at the time of the call.
         /// </summary>
