@@ -93,7 +93,7 @@ namespace Dravetec {
     /// <summary>
 		/// System time [us]
 		/// </summary>
-		private double systemTime;
+		public double systemTime;
     
 		/// <summary>
 		/// Step by step execution variables
@@ -387,7 +387,7 @@ namespace Dravetec {
 
 			// Load cnx file
 			cnxFileName = @"C:\calnoren51\test\test.cnx";
-			lcdPath = @"C:\calnoren51";
+			lcdPath = Path.GetDirectoryName(typeof(Form1).Assembly.Location);
 			s = @"C:\CalnorenCfg\Calnoren51Cfg.txt";
 			if (File.Exists(s)) {
 				file=File.OpenText(s);
@@ -403,7 +403,7 @@ namespace Dravetec {
 			
 			// Load standard lcd file
 			s = lcdFileName = "";
-      lcdFileName = lcdPath + @"\standard.lcs";
+      lcdFileName = Path.Combine(lcdPath, "standard.lcs");
 			this.Text="Calnoren51 System: "+cnxFileName;
 
 			thereIsAnalyzer=false;
@@ -479,7 +479,9 @@ namespace Dravetec {
 				// single-byte characters.
 				for(j=0;j<s.Length;j++) bb[j]=(byte)ss[j];
 				logW.Seek(0, SeekOrigin.Begin);
-				logW.Write(bb);
+				// Only the first 38 bytes of the text are written, so the node count lands at
+				// byte 41 and the first mark at byte 42, where the viewer reads them.
+				logW.Write(bb, 0, 38);
 				// The header text is followed by CR, LF and 0x1A, then a single node-count byte.
 				logW.Write((byte)0xD);
 				logW.Write((byte)0xA);
@@ -492,6 +494,7 @@ namespace Dravetec {
 				lastSample=1;
 				nodeChange=true;
 				marksCount=0;
+				FormClosed+=(o,ev) => logW.Close();
 			};
 		
 			// Show controls
@@ -1311,6 +1314,8 @@ namespace Dravetec {
 				if (n>=speed) break;
 			}
 			
+			// Past the analyzer window its closing mark is written even without a node change.
+			Analyze();
 			// Show peripherals
 			ShowAllPeripherals();
 			for(i=0;i<microsCount;i++) micros[i].ShowData();
@@ -1351,6 +1356,7 @@ namespace Dravetec {
 
 				// wx follows the position: n1 when on, n0 when off.
 				if (sw.position==true) sw.wx=sw.n1; else sw.wx=sw.n0;
+				ActAllPorts();
         ShowAll();
       }
     }
@@ -1369,6 +1375,7 @@ namespace Dravetec {
 				Switch sw=switches[n];
 				sw.wx=sw.n1;
 
+				ActAllPorts();
 				ShowAll();
       }
     }
@@ -1387,6 +1394,7 @@ namespace Dravetec {
 				Switch sw=switches[n];
 				sw.wx=sw.n0;
 				
+				ActAllPorts();
 				ShowAll();
       }
     }
