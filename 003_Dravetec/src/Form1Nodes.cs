@@ -135,10 +135,10 @@ namespace Dravetec
 					Place(h.labNcomun, x + 42, y + 23);
 					break;
 				case 'D':
-					int[] d = new int[16];
-					for (i = 0; i < 16; i++) d[i] = Node(f[i]);
+					int[] d = new int[15];
+					for (i = 0; i < 15; i++) d[i] = Node(f[i]);
 					StdLcd lcd = new StdLcd(this, d[0], d[1], d[2], d[3], d[4], d[5], d[6], d[7], d[8], d[9], d[10],
-						d[11], d[12], d[13], d[14], Convert.ToInt32(f[16]));
+						d[11], d[12], d[13], d[14], Convert.ToInt32(f[15]));
 					for (i = 0; i < 8; i++) Tie(d[3 + i], 3, stdlcdsCount, i);
 					stdlcds[stdlcdsCount++] = lcd;
 					x = (lcd.nc % 8) * 124 + 1;
