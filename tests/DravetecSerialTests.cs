@@ -42,10 +42,10 @@ namespace Tests
 						var changes = new List<double>();
 						double ti = -1;
 						bool level = true;
-						while (changes.Count < 10 && m.microTime < 2000)
+						while ((changes.Count < 10 || ti < 0) && m.microTime < 2000)
 						{
 							f.Step(m);
-							if (m.PinOut(25) != level) { level = !level; changes.Add(m.microTime); }
+							if (m.PinOut(25) != level && changes.Count < 10) { level = !level; changes.Add(m.microTime); }
 							if (ti < 0 && (m.ram[0x98] & 2) != 0) ti = m.microTime;
 						}
 						double bit = smod ? 16 : 32;
