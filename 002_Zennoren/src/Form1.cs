@@ -1936,7 +1936,7 @@ namespace Zennoren
 									this.cb[num4].CheckState = CheckState.Unchecked;
 								}
 								this.formAux1.Controls.Add(this.cb[num4]);
-								this.cb[num4].CheckedChanged += this.pat_Changed;
+								this.cb[num4].CheckStateChanged += this.pat_Changed;
 								this.nb[num4] = new Label();
 								this.nb[num4].Location = new Point(10, (this.busBitCount[this.nodpat - 200] - num4) * 20 + 11);
 								this.nb[num4].Size = new Size(16, 16);
