@@ -136,7 +136,8 @@ N7 LAST");
 			using (var f = Open(log))
 			{
 				// 100 us a division: the window is 0..1000
-				f.zoom = 6;
+				for (int i = 0; i < 3; i++) f.ServeKey(Keys.Add);
+				Assert.Equal(6, f.zoom);
 				f.pattern[0] = 1;
 				f.pattern[1] = 1;
 				Assert.Equal(0, f.FindPattern(false));
