@@ -9,8 +9,9 @@ here="$(cd "$(dirname "$0")" && pwd)"
 case "$1" in
 start)
     [ -f "$here/modemshim.so" ] || gcc -shared -fPIC -o "$here/modemshim.so" "$here/modemshim.c" -ldl || exit 1
-    [ -e /tmp/calnoren-term ] && exit 0
-    socat pty,raw,echo=0,link=/tmp/calnoren-term pty,raw,echo=0,link=/tmp/calnoren-board &
+    [ -f /tmp/calnoren-board.pid ] && kill -0 "$(cat /tmp/calnoren-board.pid)" 2>/dev/null && exit 0
+    rm -f /tmp/calnoren-term /tmp/calnoren-board
+    socat pty,raw,echo=0,link=/tmp/calnoren-term pty,raw,echo=0,link=/tmp/calnoren-board </dev/null >/dev/null 2>&1 &
     echo $! > /tmp/calnoren-board.pid
     i=0; while [ ! -e /tmp/calnoren-board ] && [ $i -lt 50 ]; do sleep 0.1; i=$((i+1)); done ;;
 stop)
