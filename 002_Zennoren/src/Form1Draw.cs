@@ -20,7 +20,18 @@ namespace Zennoren
 		/// Draws the 16 shown rows across the plot (x 230 to 950, 10 divisions of zoo[zoom] us
 		/// from the window start), walking the marks of the log, and sets the time labels.
 		/// </summary>
+		bool drawingGraph;
+
 		public void DrawGraph()
+		{
+			// A repaint let in by DoEvents while the marks are walked waits for this walk.
+			if (this.drawingGraph) return;
+			this.drawingGraph = true;
+			try { this.WalkMarks(); }
+			finally { this.drawingGraph = false; }
+		}
+
+		void WalkMarks()
 		{
 			int z = this.zoo[this.zoom];
 			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
