@@ -91,35 +91,33 @@ namespace Calnoren51
                 string s = lstSR.ReadLine();
                 // The first line is read before the loop and each later line at the bottom, so
                 // every line is checked, the last one (a C listing's summary) included.
+                while (s != null)
                 {
-                    while (s != null)
+                    if (isC == false)
                     {
-                        if (isC == false)
+                        // alreadyFound is always true here, so this tests whether the line
+                        // starts with "*", which the assembler listing uses to flag an error
+                        // line.
+                        if (s.StartsWith("*") == alreadyFound)
                         {
-                            // alreadyFound is always true here, so this tests whether the line
-                            // starts with "*", which the assembler listing uses to flag an error
-                            // line.
-                            if (s.StartsWith("*") == alreadyFound)
-                            {
-                                badLst = true;
-                                lstHasErrors = true;
-                                break;
-                            }
+                            badLst = true;
+                            lstHasErrors = true;
+                            break;
                         }
-                        else
-                        {
-                            // For C listings, a summary line such as "Errors: 3" marks the listing
-                            // bad; "Errors: none" leaves it good.
-                            if (s.StartsWith("Errors: ")
-                                && !s.StartsWith("Errors: none"))
-                            {
-                                badLst = true;
-                                lstHasErrors = true;
-                                break;
-                            }
-                        }
-                        s = lstSR.ReadLine();
                     }
+                    else
+                    {
+                        // For C listings, a summary line such as "Errors: 3" marks the listing
+                        // bad; "Errors: none" leaves it good.
+                        if (s.StartsWith("Errors: ")
+                            && !s.StartsWith("Errors: none"))
+                        {
+                            badLst = true;
+                            lstHasErrors = true;
+                            break;
+                        }
+                    }
+                    s = lstSR.ReadLine();
                 }
                 lstSR.Close();
                 lstDoesNotExist = false;
