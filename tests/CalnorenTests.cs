@@ -62,13 +62,12 @@ namespace Tests
 			}
 		}
 
-		static Micro Listing(string dir, string name, string lst, int srcAge = 0)
+		static void Listing(string dir, string name, string lst, int srcAge = 0)
 		{
 			string src = Ui.Write(dir, name, "x");
 			File.WriteAllText(Path.ChangeExtension(src, "hex"), ":00000001FF\n");
 			if (lst != null) File.WriteAllText(Path.ChangeExtension(src, "lst"), lst);
 			File.SetLastWriteTime(src, DateTime.Now.AddSeconds(srcAge - 60));
-			return null;
 		}
 
 		[Fact]

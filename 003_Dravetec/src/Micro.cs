@@ -228,7 +228,7 @@ namespace Dravetec
 		/// </summary>
 		int Rd(int d, bool latch = false)
 		{
-			if (d >= 128 && IsPort(d) && !latch)
+			if (IsPort(d) && !latch)
 			{
 				int v = 0, p = (d - P0) >> 4;
 				for (int i = 0; i < 8; i++) if (pinIn[p * 8 + i]) v |= 1 << i;
