@@ -89,6 +89,40 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BytesSentBackToBackBetweenTwoMicrosArriveInModes1To3()
+		{
+			foreach (int scon in new[] { 0x50, 0x90, 0xD0 })
+				foreach (bool smod in new[] { false, true })
+				{
+					string dir = Ui.Folder();
+					// a sends 31h-38h to b and then waits for a byte; b keeps them at 30h-37h, sends
+					// 56h and reads SBUF back into 40h.
+					Sim.Assemble(dir, "a", Setup(scon, smod) + "\tmov r7,#7\n\tmov a,#0x31\n\tmov sbuf,a\n" +
+						"n:\tjnb ti,n\n\tclr ti\n\tinc a\n\tmov sbuf,a\n\tdjnz r7,n\nw:\tjnb ri,w\n\tmov 0x30,sbuf\ndone:\tsjmp done");
+					Sim.Assemble(dir, "b", Setup(scon, smod) + "\tmov r0,#0x30\nw:\tjnb ri,w\n\tclr ri\n\tmov @r0,sbuf\n" +
+						"\tinc r0\n\tcjne r0,#0x38,w\n\tmov sbuf,#0x56\n\tmov 0x40,sbuf\ndone:\tsjmp done");
+					using (var f = Sim.OpenCnx(dir, "Ua.asm " + Ones + " 20 21\nUb.asm " + Ones + " 21 20\n"))
+					{
+						Micro a = Sim.Micro(f), b = Sim.Micro(f, 1);
+						double bit = scon == 0x90 ? (smod ? 16.0 / 6 : 16.0 / 3) : smod ? 16 : 32, rise = 0;
+						bool level = true;
+						while (a.microTime < 12 * 9 * bit + 100)
+						{
+							f.Step(a);
+							if (a.PinOut(25) == level) continue;
+							level = !level;
+							// 31h-38h end in a 0 bit, so each high before a start bit is a stop bit.
+							if (level) rise = a.microTime;
+							else if (rise > 0) Assert.True(a.microTime - rise >= bit - 2, scon + " stop bit of " + (a.microTime - rise) + " us");
+						}
+						for (int i = 0; i < 8; i++) Assert.Equal(0x31 + i, b.ram[0x30 + i]);
+						Assert.Equal(0x38, b.ram[0x40]);
+						Assert.Equal(0x56, a.ram[0x30]);
+					}
+				}
+		}
+
+		[Fact]
 		public void NinthBitRulesWithSm2()
 		{
 			// Mode 3 with SM2: a 0 ninth bit is not taken, a 1 is, into RB8.

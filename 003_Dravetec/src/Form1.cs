@@ -582,12 +582,13 @@ namespace Dravetec {
 		/// Step by step execution of one microcontroller
 		/// </summary>
 		public void Step(Micro mic) {
-			// Micros are executed in order of their local time until the one passed in has run. If
-			// execution stops first (execStatus not 0), step is forced on, which ends a run.
+			// Micros are executed machine cycle by machine cycle in order of their local time until
+			// the one passed in has ended an instruction. If execution stops first (execStatus not
+			// 0), step is forced on, which ends a run.
 			bool reached=false;
 			// Who is the next ???
       Micro next=WhoIsNext();
-			// The first instruction always runs, even when the chosen micro is not mic.
+			// The first cycle always runs, even when the chosen micro is not mic.
 			next.Execute();
 			// execStatus=1 cause current instruction has to be repeated
 			if (next.execStatus==0) {
@@ -595,7 +596,7 @@ namespace Dravetec {
           // System time follows the micro that just executed. Because the earliest micro always
           // runs first, system time does not go backwards.
           systemTime=next.microTime;
-					if (next==mic) {
+					if (next==mic && mic.InstructionDone) {
 						reached=true;
 						break;
 					}

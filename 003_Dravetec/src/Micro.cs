@@ -48,6 +48,8 @@ namespace Dravetec
 			"2211111111111111" + "2211121122222222" + "2222111111111111" + "2222111111111111";
 
 		bool portWritten;
+		// Machine cycles still to run of the instruction in progress.
+		int cyclesLeft;
 		// Interrupts: levels in progress, and the one instruction that must follow RETI or a write
 		// to IE or IP.
 		bool inHigh, inLow, holdInterrupt;
@@ -176,7 +178,7 @@ namespace Dravetec
 			ram[SP] = 7;
 			ram[P0] = ram[P1] = ram[P2] = ram[P3] = 0xFF;
 			pc = 0;
-			execStatus = 0;
+			execStatus = cyclesLeft = 0;
 			inHigh = inLow = holdInterrupt = false;
 			txBusy = false;
 			txLine = true;
@@ -239,11 +241,12 @@ namespace Dravetec
 
 		void Wr(int d, int v)
 		{
+			// SBUF is two registers: a write goes to the transmitter, a read gives the receiver's.
+			if (d == SBUF) { StartTransmit(v); return; }
 			ram[d] = (byte)v;
 			if (d < 128) return;
 			if (IsPort(d)) portWritten = true;
 			else if (d == IE || d == IP) holdInterrupt = true;
-			else if (d == SBUF) StartTransmit(v);
 		}
 
 		int RdI(int a) { return ram[Gram(a)]; }
@@ -302,43 +305,48 @@ namespace Dravetec
 		}
 
 		/// <summary>
-		/// Runs one instruction (or the call of a pending interrupt), its machine cycles and the
-		/// timers and serial port through them, and hands port changes on to the nodes.
+		/// Runs one machine cycle, with the timers and serial port through it; the first cycle of an
+		/// instruction (or of the call of a pending interrupt) carries it out, and its port changes
+		/// are handed on to the nodes as its last cycle ends.
 		/// </summary>
 		public void Execute()
 		{
 			execStatus = 0;
-			int cycles;
-			if (!holdInterrupt && Interrupt())
+			if (cyclesLeft == 0)
 			{
-				cycles = 2;
-			}
-			else
-			{
-				holdInterrupt = false;
-				int op = code[pc];
-				cycles = cyclesTable[op] - '0';
-				if (cycles == 0)
+				if (!holdInterrupt && Interrupt())
 				{
-					execStatus = 1;
-					system.StopExecution(this, pc);
-					return;
+					cyclesLeft = 2;
 				}
-				pc = (pc + 1) & 0xFFFF;
-				Run(op);
+				else
+				{
+					holdInterrupt = false;
+					int op = code[pc];
+					cyclesLeft = cyclesTable[op] - '0';
+					if (cyclesLeft == 0)
+					{
+						execStatus = 1;
+						system.StopExecution(this, pc);
+						return;
+					}
+					pc = (pc + 1) & 0xFFFF;
+					Run(op);
+				}
+				ram[PSW] = (byte)((ram[PSW] & 0xFE) | Parity(A));
 			}
-			ram[PSW] = (byte)((ram[PSW] & 0xFE) | Parity(A));
-			for (int i = 0; i < cycles; i++)
-			{
-				microTime += 1;
-				Cycle();
-			}
-			if (portWritten)
+			microTime += 1;
+			Cycle();
+			if (--cyclesLeft == 0 && portWritten)
 			{
 				portWritten = false;
 				HandOn();
 			}
 		}
+
+		/// <summary>
+		/// True when the last machine cycle run ended an instruction.
+		/// </summary>
+		public bool InstructionDone { get { return cyclesLeft == 0; } }
 
 		static int Parity(int v)
 		{
@@ -625,7 +633,8 @@ namespace Dravetec
 			bits |= 1 << (n - 1);
 			txShift = bits;
 			txBitsLeft = n;
-			txSub = 0;
+			// A stop bit in progress runs its full time before the new start bit.
+			if (!txBusy) txSub = 0;
 			txBusy = true;
 		}
 
