@@ -175,12 +175,21 @@ done:	sjmp done", Pins, "C14 15 16 4"))
 	mov dptr,#msg
 nxt:	clr a
 	movc a,@a+dptr
-	jz rdlcd
+	jz shift
 	mov p1,a
 	setb p2.2
 	clr p2.2
 	inc dptr
 	sjmp nxt
+shift:	clr p2.0
+	mov p1,#0x18
+	setb p2.2
+	clr p2.2
+	setb p2.2
+	clr p2.2
+	mov p1,#0x1C
+	setb p2.2
+	clr p2.2
 rdlcd:	mov p1,#0xFF
 	clr p2.0
 	setb p2.1
@@ -194,6 +203,8 @@ done:	sjmp done", Pins, "D20 21 22 10 11 12 13 14 15 16 17 1 1 1 1 4"))
 				var m = Sim.Run(f);
 				var lcd = Ui.Get<StdLcd[]>(f, "stdlcds")[0];
 				Assert.Equal("HELLO", System.Text.Encoding.ASCII.GetString(lcd.ddram, 0, 5));
+				// Two display shifts left (18h) and one right (1Ch): the text starts one place left.
+				Assert.Equal(1, lcd.desp);
 				Assert.Equal(5, m.ram[0x30]);
 			}
 		}

@@ -93,8 +93,9 @@ namespace Dravetec
 					Tie(sw.n1, 4, sn, 0);
 					x = (slot % 8) * 124 + 49;
 					y = (slot / 8) * 39 + 43;
-					Place(sw.labN0, x - 46, y - 2);
-					Place(sw.labN1, x - 46, y + 16);
+					// A switch's lever touches n1 at the upper contact and n0 at the lower one.
+					Place(sw.labN0, x - 46, isKey ? y - 2 : y + 16);
+					Place(sw.labN1, x - 46, isKey ? y + 16 : y - 2);
 					if (isKey)
 					{
 						sw.but.TabIndex = 1000 + sn;

@@ -401,6 +401,7 @@ namespace Dravetec
             // 
             // prhInt0
             // 
+            this.prhInt0.AutoSize = true;
             this.prhInt0.Location = new System.Drawing.Point(626, 34);
             this.prhInt0.Name = "prhInt0";
             this.prhInt0.Size = new System.Drawing.Size(23, 15);
@@ -409,6 +410,7 @@ namespace Dravetec
             // 
             // prhT0
             // 
+            this.prhT0.AutoSize = true;
             this.prhT0.Location = new System.Drawing.Point(626, 81);
             this.prhT0.Name = "prhT0";
             this.prhT0.Size = new System.Drawing.Size(23, 15);
@@ -417,6 +419,7 @@ namespace Dravetec
             // 
             // prlInt0
             // 
+            this.prlInt0.AutoSize = true;
             this.prlInt0.Location = new System.Drawing.Point(646, 57);
             this.prlInt0.Name = "prlInt0";
             this.prlInt0.Size = new System.Drawing.Size(23, 15);
@@ -425,6 +428,7 @@ namespace Dravetec
             // 
             // prlT0
             // 
+            this.prlT0.AutoSize = true;
             this.prlT0.Location = new System.Drawing.Point(646, 104);
             this.prlT0.Name = "prlT0";
             this.prlT0.Size = new System.Drawing.Size(23, 15);
@@ -433,6 +437,7 @@ namespace Dravetec
             // 
             // prhInt1
             // 
+            this.prhInt1.AutoSize = true;
             this.prhInt1.Location = new System.Drawing.Point(626, 128);
             this.prhInt1.Name = "prhInt1";
             this.prhInt1.Size = new System.Drawing.Size(23, 15);
@@ -450,6 +455,7 @@ namespace Dravetec
             // 
             // prhT1
             // 
+            this.prhT1.AutoSize = true;
             this.prhT1.Location = new System.Drawing.Point(626, 175);
             this.prhT1.Name = "prhT1";
             this.prhT1.Size = new System.Drawing.Size(23, 15);
@@ -458,6 +464,7 @@ namespace Dravetec
             // 
             // prlT1
             // 
+            this.prlT1.AutoSize = true;
             this.prlT1.Location = new System.Drawing.Point(646, 198);
             this.prlT1.Name = "prlT1";
             this.prlT1.Size = new System.Drawing.Size(23, 15);
@@ -466,6 +473,7 @@ namespace Dravetec
             // 
             // prhS
             // 
+            this.prhS.AutoSize = true;
             this.prhS.Location = new System.Drawing.Point(626, 222);
             this.prhS.Name = "prhS";
             this.prhS.Size = new System.Drawing.Size(23, 15);
@@ -474,6 +482,7 @@ namespace Dravetec
             // 
             // prlS
             // 
+            this.prlS.AutoSize = true;
             this.prlS.Location = new System.Drawing.Point(646, 245);
             this.prlS.Name = "prlS";
             this.prlS.Size = new System.Drawing.Size(23, 15);

@@ -376,19 +376,19 @@ namespace Dravetec
 										}
 									} else if(this.estdb[2] == false)
 									{
-										sbyte vd = (sbyte)(this.desp - 1);
-										this.desp = vd;
-										if(vd < 0)
-										{
-											this.desp = 39;
-										}
-									} else
-									{
 										sbyte vd = (sbyte)(this.desp + 1);
 										this.desp = vd;
 										if(vd > 39)
 										{
 											this.desp = 0;
+										}
+									} else
+									{
+										sbyte vd = (sbyte)(this.desp - 1);
+										this.desp = vd;
+										if(vd < 0)
+										{
+											this.desp = 39;
 										}
 									}
 									this.pac = false;
