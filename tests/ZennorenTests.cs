@@ -129,6 +129,46 @@ N7 LAST");
 		}
 
 		[Fact]
+		public void ScrolledWindowsDecodeEachByteFromItsStartBitToItsEnd()
+		{
+			string dir = Ui.Folder();
+			var marks = new List<Tuple<double, int>> { M(0, 1) };
+			int[] bytes = { 0x55, 0xA3, 0x4B, 0x3C, 0x7E };
+			for (int i = 0; i < bytes.Length; i++) marks.AddRange(Serial(1000 + 11000 * i, bytes[i], i == 3 ? 0 : 1));
+			using (var f = Open(Log(dir, 2, marks, "FRX 2 1000\n")))
+			{
+				// 1000 us a division; each window ends inside a byte that starts in it.
+				f.zoom = 9;
+				foreach (var w in new[] { Tuple.Create(14, 0x4B), Tuple.Create(25, 0x13C), Tuple.Create(36, 0x7E) })
+				{
+					f.cursor = w.Item1;
+					f.DrawGraph();
+					Assert.Equal(w.Item2, f.frameValCopy[0]);
+				}
+			}
+		}
+
+		[Fact]
+		public void NoEdgeAtTheBorderAndTheCursorLeavesTheWaveformWhole()
+		{
+			string dir = Ui.Folder();
+			using (var f = Open(Log(dir, 2, new[] { M(0, 0), M(500, 1), M(1040, 0) }, "N2 A\n")))
+			using (var bmp = new System.Drawing.Bitmap(1000, 650))
+			{
+				f.gc = System.Drawing.Graphics.FromImage(bmp);
+				f.zoom = 6;
+				f.DrawGraph();
+				Func<int, int, bool> blue = (x, y) => bmp.GetPixel(x, y).ToArgb() == System.Drawing.Color.Blue.ToArgb();
+				// node A is high from 500 us (x 590) on; its fall at 1040 us lies past the window.
+				Assert.True(blue(700, 115));
+				Assert.False(blue(950, 122));
+				f.MoveCursor(662, 200);
+				f.MoveCursor(806, 200);
+				Assert.True(blue(662, 115));
+			}
+		}
+
+		[Fact]
 		public void FindPatternStopsAtTheFirstMatchAndMissesPastTheWindow()
 		{
 			string dir = Ui.Folder();

@@ -1665,6 +1665,7 @@ namespace Zennoren
 				{
 					this.refTime = 0.0;
 				}
+				this.ShowTimeLabels();
 				this.MoveCursor(x, num);
 			}
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 namespace Zennoren
@@ -37,26 +38,22 @@ namespace Zennoren
 			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
 			double we = ws + 10.0 * z;
 			double scale = 720.0 / (10.0 * z);
-			for (int i = 0; i < 6; i++)
-			{
-				double t = ws + i * 2 * z;
-				this.labTAbs[i].Text = string.Format("{0:0.###}", t);
-				this.labTRel[i].Text = string.Format("{0:0.###}", t - this.refTime);
-			}
+			this.ShowTimeLabels();
 			int[] id = new int[16];
 			int[] val = new int[16];
 			float[] lastX = new float[16];
 			int rows = 0;
 			for (int k = 0; k < 16 && this.cy + k < 256; k++, rows++) id[k] = this.orden[this.cy + k];
-			// Frames are decoded from far enough back to catch one that started before the window.
-			double back = 0;
+			// Frames are decoded from a mark where every frame's line is idle, so that one that
+			// started before the window is caught from its own start bit.
+			int start = this.FindMark(ws, 0);
 			for (int f = 0; f < this.frameCount; f++)
 			{
-				back = Math.Max(back, this.frameBitTime[f] * 11);
+				start = Math.Min(start, this.IdleMark(f, ws));
 				this.frameRxBit[f] = 0;
 				this.frameAvailable[f] = false;
 			}
-			this.FindMark(ws - back, 0);
+			this.indice = start;
 			if (this.MarkLoad() == -1) return;
 			Array.Copy(this.nodeCurrentStatus, this.nodeLatestStatus, this.nodeCurrentStatus.Length);
 			for (int k = 0; k < rows; k++)
@@ -83,14 +80,16 @@ namespace Zennoren
 						}
 						continue;
 					}
-					if (sid >= 250) continue;
+					// Past the window a level runs on to the border, without an edge there.
+					if (sid >= 250 || t1 > we) continue;
 					int v = this.RowValue(sid);
 					if (v == val[k] || t1 < ws) { val[k] = v; continue; }
 					this.DrawSegment(sid, val[k], lastX[k], x, y, true);
 					val[k] = v;
 					lastX[k] = x;
 				}
-				if (t1 > we) break;
+				// A byte that starts inside the window is walked to its end.
+				if (t1 > we && this.FramesDone(we)) break;
 				if (this.stopDrawing)
 				{
 					this.stopDrawing = false;
@@ -103,6 +102,50 @@ namespace Zennoren
 			float xEnd = (float)(230 + (Math.Min(Math.Max(this.lastTime, ws), we) - ws) * scale);
 			for (int k = 0; k < rows; k++)
 				if (id[k] < 240) this.DrawSegment(id[k], val[k], lastX[k], xEnd, 131 + 30 * k, false);
+		}
+
+		/// <summary>
+		/// The absolute and relative (to refTime) times of the window's divisions.
+		/// </summary>
+		public void ShowTimeLabels()
+		{
+			int z = this.zoo[this.zoom];
+			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
+			for (int i = 0; i < 6; i++)
+			{
+				double t = ws + i * 2 * z;
+				this.labTAbs[i].Text = string.Format("{0:0.###}", t);
+				this.labTRel[i].Text = string.Format("{0:0.###}", t - this.refTime);
+			}
+		}
+
+		/// <summary>
+		/// The last mark at or before ws where frame f's line is high and stays high, up to its
+		/// next fall, for 9 bit times or more: that fall starts a frame. Mark 0 when there is none.
+		/// </summary>
+		int IdleMark(int f, double ws)
+		{
+			int j = this.FindMark(ws, 0), n = this.frameNode[f];
+			double end = this.time;
+			for (; j > 0; j--)
+			{
+				this.fs.Seek((long)this.markSize * j + 42, SeekOrigin.Begin);
+				double t = this.br.ReadDouble();
+				this.fs.Seek(n / 8, SeekOrigin.Current);
+				if ((this.fs.ReadByte() & (128 >> (n & 7))) == 0) end = t;
+				else if (end - t >= 9 * this.frameBitTime[f]) break;
+			}
+			return j;
+		}
+
+		/// <summary>
+		/// True when no frame decoder is inside a byte that started at or before we.
+		/// </summary>
+		bool FramesDone(double we)
+		{
+			for (int f = 0; f < this.frameCount; f++)
+				if (this.frameRxBit[f] != 0 && this.frameStartTime[f] <= we) return false;
+			return true;
 		}
 
 		/// <summary>
@@ -149,6 +192,11 @@ namespace Zennoren
 		}
 
 		/// <summary>
+		/// Window, zoom and first row of the view the cursor line was last drawn in.
+		/// </summary>
+		string cursorView;
+
+		/// <summary>
 		/// Erases the previous cursor line, draws the cursor at cursorTime, and shows its time and
 		/// its distance from refTime.
 		/// </summary>
@@ -156,8 +204,19 @@ namespace Zennoren
 		{
 			int z = this.zoo[this.zoom];
 			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
-			if (this.oldcur >= 230) this.gc.DrawLine(this.penBackColor, this.oldcur, 104, this.oldcur, 590);
+			string view = ws + " " + z + " " + this.cy;
 			int x = (int)Math.Round(230 + (this.cursorTime - ws) * 720.0 / (10.0 * z));
+			if (this.oldcur >= 230 && this.oldcur != x && view == this.cursorView)
+			{
+				// Erased by drawing the old line's column again, clipped to it.
+				this.gc.SetClip(new Rectangle(this.oldcur - 2, 104, 4, 487));
+				this.gc.Clear(this.BackColor);
+				this.DrawGrid();
+				this.DrawGraph();
+				this.gc.ResetClip();
+				x = (int)Math.Round(230 + (this.cursorTime - ws) * 720.0 / (10.0 * z));
+			}
+			this.cursorView = view;
 			this.gc.DrawLine(this.penRed, x, 104, x, 590);
 			this.oldcur = x;
 			this.oldtimecur = this.cursorTime;
