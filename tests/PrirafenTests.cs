@@ -76,17 +76,49 @@ namespace Tests
 			Assert.Equal(4, Ui.Get<int>(f, "currentsample"));
 		}
 
+		/// <summary>
+		/// The panel's drawing goes to a bitmap that the test reads.
+		/// </summary>
+		System.Drawing.Bitmap Panel(string gc)
+		{
+			var bmp = new System.Drawing.Bitmap(520, 260);
+			Ui.Set(f, gc, System.Drawing.Graphics.FromImage(bmp));
+			return bmp;
+		}
+
+		static bool Green(System.Drawing.Bitmap b, int x, int y) { return b.GetPixel(x, y).ToArgb() == System.Drawing.Color.Green.ToArgb(); }
+
+		[Fact]
+		public void OscilloscopeScreenOfSeveralFramesIsOneTraceThatReplacesTheLast()
+		{
+			Ui.Call(f, "oscilloscopeToolStripMenuItem_Click", null, EventArgs.Empty);
+			var bmp = Panel("gcPanelOscil");
+			// 8 samples a screen (73 px apart) in frames of 4: the second half at 100 (y 28), then
+			// a screen at 50 (y 78).
+			Board(Frame("SCP", 8, 4, 0, 0, 0, 0).Concat(Frame("SCP", 8, 4, 100, 100, 100, 100)).ToArray());
+			Assert.True(Green(bmp, 400, 28));
+			Board(Frame("SCP", 8, 4, 50, 50, 50, 50).Concat(Frame("SCP", 8, 4, 50, 50, 50, 50)).ToArray());
+			Assert.False(Green(bmp, 400, 28));
+			Assert.True(Green(bmp, 400, 78));
+		}
+
 		[Fact]
 		public void CurveTracerTakesTraFrames()
 		{
 			Ui.Call(f, "curveTracerToolStripMenuItem_Click", null, EventArgs.Empty);
+			var bmp = Panel("gcPanelTracer");
 			Board(Frame("TRA", 10, 2, 2, 0, 0, 100, 50, 0, 0, 100, 90));
+			// the second curve runs from (0, 256) to (200, 166)
+			Assert.True(Green(bmp, 100, 211));
 			Assert.Equal("Mode: Curve Tracer  (delta Ib= 10 uA)", Text("labelReceived"));
 			var ic = Ui.Get<int[,]>(f, "Ic");
 			var vce = Ui.Get<int[,]>(f, "Vce");
 			Assert.Equal(new[] { 50, 90 }, new[] { ic[0, 1], ic[1, 1] });
 			Assert.Equal(100, vce[1, 1]);
 			Assert.Equal(200, Ui.Get<int[,]>(f, "oldxf")[1, 1]);
+			// A frame of one curve replaces both.
+			Board(Frame("TRA", 10, 1, 2, 0, 0, 100, 50));
+			Assert.False(Green(bmp, 100, 211));
 		}
 
 		[Fact]

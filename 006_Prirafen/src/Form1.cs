@@ -52,6 +52,8 @@ namespace Prirafen
         System.Drawing.Graphics gcPanelTracer;
         int ncurvas;
         int npuntos;
+        int oldncurvas;
+        int oldnpuntos;
         int icurvas;
         int ipuntos;
         int Ib;
@@ -436,9 +438,9 @@ namespace Prirafen
                 x = (float)(j + oldxsync - 2);
                 xsample = ((double)(float)currentsample + (double)x);
                 x1 = (int)(xstep * xsample + 0.5);
-                y1 = (int)(128 - oldvalue[i] * 1.0 + 0.5);
+                y1 = (int)(128 - oldvalue[currentsample + i] * 1.0 + 0.5);
                 x2 = (int)((xsample + 1) * xstep + 0.5);
-                y2 = (int)(128 - oldvalue[j] * 1.0 + 0.5);
+                y2 = (int)(128 - oldvalue[currentsample + j] * 1.0 + 0.5);
                 this.gcPanelOscil.DrawLine(this.penWhite3, x1, y1, x2, y2);
             }
             // The grid is redrawn between the erase and the draw, because the white erase strokes
@@ -450,9 +452,9 @@ namespace Prirafen
                 x = (float)(j + xsync - 2);
                 xsample = ((double)(float)currentsample + (double)x);
                 x1 = (int)(xstep * xsample + 0.5);
-                y1 = (int)(128 - value[i] * 1.0 + 0.5);
+                y1 = (int)(128 - value[currentsample + i] * 1.0 + 0.5);
                 x2 = (int)((xsample + 1) * xstep + 0.5);
-                y2 = (int)(128 - value[j] * 1.0 + 0.5);
+                y2 = (int)(128 - value[currentsample + j] * 1.0 + 0.5);
                 this.gcPanelOscil.DrawLine(this.penGreen3, x1, y1, x2, y2);
             }
             oldxsync = xsync;
@@ -476,13 +478,15 @@ namespace Prirafen
         private void ShowTracer()
         {
             int i, j, x1, y1, x2, y2;
-            if (ncurvas > 0)
+            // The erase uses the counts of the curves drawn last; ncurvas and npuntos are already
+            // the new frame's.
+            if (oldncurvas > 0)
             {
-                for (i = 0; i < ncurvas; i++)
+                for (i = 0; i < oldncurvas; i++)
                 {
-                    if (npuntos > 1)
+                    if (oldnpuntos > 1)
                     {
-                        for (j = 1; j < npuntos; j++)
+                        for (j = 1; j < oldnpuntos; j++)
                         {
                             this.gcPanelTracer.DrawLine(this.penWhite3, oldxi[i, j], oldyi[i, j], oldxf[i, j], oldyf[i, j]);
                         }
@@ -513,6 +517,8 @@ namespace Prirafen
                     }
                 }
             }
+            oldncurvas = ncurvas;
+            oldnpuntos = npuntos;
             this.labelReceived.Text = String.Format("Mode: Curve Tracer  (delta Ib= {0:d} uA)", Ib);
         }
         private void timer1_Tick(object sender, System.EventArgs e)
