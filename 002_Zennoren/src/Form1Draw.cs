@@ -46,10 +46,11 @@ namespace Zennoren
 			for (int k = 0; k < 16 && this.cy + k < 256; k++, rows++) id[k] = this.orden[this.cy + k];
 			// Frames are decoded from a mark where every frame's line is idle, so that one that
 			// started before the window is caught from its own start bit.
-			int start = this.FindMark(ws, 0);
+			int start = this.FindMark(ws, 0), before = start;
+			double tBefore = this.time;
 			for (int f = 0; f < this.frameCount; f++)
 			{
-				start = Math.Min(start, this.IdleMark(f, ws));
+				start = Math.Min(start, this.IdleMark(f, before, tBefore));
 				this.frameRxBit[f] = 0;
 				this.frameAvailable[f] = false;
 			}
@@ -120,13 +121,13 @@ namespace Zennoren
 		}
 
 		/// <summary>
-		/// The last mark at or before ws where frame f's line is high and stays high, up to its
-		/// next fall, for 9 bit times or more: that fall starts a frame. Mark 0 when there is none.
+		/// The last mark at or before mark j (at time end) where frame f's line is high and stays
+		/// high, up to its next fall, for 9 bit times or more: that fall starts a frame. Mark 0
+		/// when there is none.
 		/// </summary>
-		int IdleMark(int f, double ws)
+		int IdleMark(int f, int j, double end)
 		{
-			int j = this.FindMark(ws, 0), n = this.frameNode[f];
-			double end = this.time;
+			int n = this.frameNode[f];
 			for (; j > 0; j--)
 			{
 				this.fs.Seek((long)this.markSize * j + 42, SeekOrigin.Begin);
@@ -205,8 +206,7 @@ namespace Zennoren
 			int z = this.zoo[this.zoom];
 			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
 			string view = ws + " " + z + " " + this.cy;
-			int x = (int)Math.Round(230 + (this.cursorTime - ws) * 720.0 / (10.0 * z));
-			if (this.oldcur >= 230 && this.oldcur != x && view == this.cursorView)
+			if (this.oldcur >= 230 && this.oldtimecur != this.cursorTime && view == this.cursorView)
 			{
 				// Erased by drawing the old line's column again, clipped to it.
 				this.gc.SetClip(new Rectangle(this.oldcur - 2, 104, 4, 487));
@@ -214,9 +214,9 @@ namespace Zennoren
 				this.DrawGrid();
 				this.DrawGraph();
 				this.gc.ResetClip();
-				x = (int)Math.Round(230 + (this.cursorTime - ws) * 720.0 / (10.0 * z));
 			}
 			this.cursorView = view;
+			int x = (int)Math.Round(230 + (this.cursorTime - ws) * 720.0 / (10.0 * z));
 			this.gc.DrawLine(this.penRed, x, 104, x, 590);
 			this.oldcur = x;
 			this.oldtimecur = this.cursorTime;
