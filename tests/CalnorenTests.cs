@@ -57,6 +57,9 @@ namespace Tests
 				Assert.Equal(4, Micro.numberOfMicros);
 				Assert.True(Form1.srcButton[3].Visible);
 				Assert.Contains("Error in CNX file: Too many micros, extra ignored", Ui.Messages);
+				f.OpenProject(Ui.Write(dir, "empty.cnx", ""));
+				Assert.Equal(0, Micro.numberOfMicros);
+				Assert.False(Form1.srcButton[0].Visible);
 				f.OpenProject(Path.Combine(dir, "none.cnx"));
 				Assert.Contains("CNX file not found", Ui.Messages);
 			}

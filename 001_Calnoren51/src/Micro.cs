@@ -225,12 +225,11 @@ namespace Calnoren51
             {
                 Micro.cnxSR = File.OpenText(Micro.cnxFileName);
                 Micro.hayCnx = true;
-                // The do-while reads one line before testing EndOfStream, so an empty cnx file
-                // passes null to ParseCnxLine.
-                do
+                // EndOfStream is tested before each read, so an empty cnx file passes no line.
+                while (!Micro.cnxSR.EndOfStream)
                 {
                     Micro.ParseCnxLine(Micro.cnxSR.ReadLine());
-                } while (!Micro.cnxSR.EndOfStream);
+                }
                 Micro.cnxSR.Close();
                 // The nod writer opened by an "A" line is closed once the whole cnx has been read,
                 // so the N, B and F lines it received are flushed.
