@@ -86,6 +86,11 @@ N7 LAST");
 			string shortLog = Path.Combine(dir, "short.log");
 			File.WriteAllBytes(shortLog, new byte[47]);
 			using (var f = Open(shortLog)) Assert.Equal(new[] { "Log file does not exist or is empty" }, Ui.Messages);
+			// an empty .nod is taken as missing; frames past the tenth are left out
+			File.WriteAllText(Path.ChangeExtension(log, "nod"), "");
+			using (var f = Open(log)) Assert.Equal(new[] { "Node file does not exist or is empty" }, Ui.Messages);
+			File.WriteAllText(Path.ChangeExtension(log, "nod"), string.Concat(Enumerable.Range(0, 11).Select(i => "FR" + i + " 2 9600\n")));
+			using (var f = Open(log)) Assert.Equal(10, f.frameCount);
 		}
 
 		/// <summary>
@@ -256,6 +261,14 @@ N7 LAST");
 				Assert.Equal(4, f.cy);
 				f.ServeKey(Keys.Prior);
 				Assert.Equal(0, f.cy);
+			}
+			// logs of 3e9 and 2e10 us open at the widest levels, 500 s and 1000 s a division
+			using (var f = Open(Log(dir, 2, new[] { M(0, 1), M(3e9, 0) })))
+				Assert.Equal(26, f.zoom);
+			using (var f = Open(Log(dir, 2, new[] { M(0, 1), M(2e10, 0) })))
+			{
+				Assert.Equal(27, f.zoom);
+				Assert.Equal(10, f.detcurmax(f.first, f.last));
 			}
 		}
 

@@ -267,6 +267,10 @@ namespace Zennoren
 			{
 				components.Dispose();
 			}
+			if (this.fs != null)
+			{
+				this.fs.Close();
+			}
 		}
 
 		public void InitializeComponent()
@@ -396,7 +400,7 @@ namespace Zennoren
 				// are rejected before any seek.
 				int num = (int)this.fs.Length;
 				this.logFileLength = num;
-				if (num < 48)
+				if (num < 50)
 				{
 					this.badLogFile = true;
 				}
@@ -500,7 +504,8 @@ namespace Zennoren
 					1000000000
 				};
 				// Each entry becomes ten times the one three places before it, which leaves the
-				// 1-2-5 sequence unchanged; all zoom steps stay within int range.
+				// 1-2-5 sequence unchanged; all zoom steps stay within int range, but ten divisions
+				// of the widest do not, so window widths are computed in double.
 				int[] array = this.zoo;
 				for (int i = 3; i <= checked(array.Length - 1); i = checked(i + 1))
 				{
@@ -625,7 +630,7 @@ namespace Zennoren
 				return;
 			}
 			this.badNodFile = false;
-			if (File.Exists(this.nodFileName))
+			if (File.Exists(this.nodFileName) && new FileInfo(this.nodFileName).Length > 0)
 			{
 				StreamReader srnodes = File.OpenText(this.nodFileName);
 				this.srnodes = srnodes;
@@ -682,9 +687,8 @@ namespace Zennoren
 					// later name, but only the first row position is overwritten with a new row.
 					if (array3[0].StartsWith("N"))
 					{
-						if (num21 == 2 && array3[0].Length >= 2)
+						if (num21 == 2 && array3[0].Length >= 2 && int.TryParse(array3[0].Substring(1), out int num22))
 						{
-							int num22 = Convert.ToInt32(array3[0].Substring(1));
 							if (num22 >= 2 && num22 <= 199)
 							{
 								this.nodeNames[checked(num22 - 2)] = array3[1];
@@ -708,8 +712,7 @@ namespace Zennoren
 						// bitcount + 2.
 						if (num21 >= 3 && num21 <= 18 && array3[0].Length >= 2)
 						{
-							int num23 = Convert.ToInt32(array3[1]);
-							if (num21 == num23 + 2)
+							if (int.TryParse(array3[1], out int num23) && num21 == num23 + 2)
 							{
 								this.nodeNames[num18 + 200] = array3[0].Substring(1);
 								int num24 = 0;
@@ -718,7 +721,8 @@ namespace Zennoren
 								{
 									do
 									{
-										int num25 = Convert.ToInt32(array3[num24 + 2]) - 2;
+										int.TryParse(array3[num24 + 2], out int num25);
+										num25 -= 2;
 										if (num25 < 0 || num25 > 199)
 										{
 											badNode = true;
@@ -752,14 +756,12 @@ namespace Zennoren
 							MessageBox.Show("Bad format in Node file: Bus: Invalid param count (1)");
 						}
 					}
-					else if (array3[0].StartsWith("F"))
+					else if (array3[0].StartsWith("F") && num19 < 10)
 					{
 						// Frame line: "F<name> <node> <baud>"; the bit time is in microseconds,
 						// e.g. 9600 baud gives about 104.17 us per bit.
-						if (num21 == 3 && array3[0].Length >= 2)
+						if (num21 == 3 && array3[0].Length >= 2 && int.TryParse(array3[1], out int num26) && int.TryParse(array3[2], out int num27))
 						{
-							int num26 = Convert.ToInt32(array3[1]);
-							int num27 = Convert.ToInt32(array3[2]);
 							if (num27 > 0 && num26 >= 2 && num26 <= 201)
 							{
 								this.nodeNames[num20] = array3[0].Substring(1);
@@ -844,7 +846,7 @@ namespace Zennoren
 			this.zoolimit = num33;
 			int num34 = 0;
 			int[] array4 = this.zoo;
-			while (num34 <= 27 && array4[num34] < num33)
+			while (num34 < 27 && array4[num34] < num33)
 			{
 				num34 = checked(num34 + 1);
 			}
@@ -1266,7 +1268,7 @@ namespace Zennoren
 					{
 						// Places the hit about one division from the window's left edge, clamped
 						// to the valid scroll range.
-						int num10 = (int)((num3 - this.firstTime) * 10.0 / (double)checked(this.zoo[this.zoom] * 10) - 1.0);
+						int num10 = (int)((num3 - this.firstTime) * 10.0 / (this.zoo[this.zoom] * 10.0) - 1.0);
 						this.cursor = num10;
 						if (num10 < 0)
 						{
@@ -1310,7 +1312,7 @@ namespace Zennoren
 		{
 			int num = this.zoo[this.zoom];
 			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
-			double num3 = (double)checked(num * 10) + num2;
+			double num3 = (num * 10.0) + num2;
 			if (this.cursorTime < num2)
 			{
 				this.cursorTime = num2;
@@ -1334,7 +1336,7 @@ namespace Zennoren
 		{
 			int num = this.zoo[this.zoom];
 			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
-			double num3 = (double)checked(num * 10) + num2;
+			double num3 = (num * 10.0) + num2;
 			if (this.cursorTime < num2)
 			{
 				this.cursorTime = num2;
@@ -1389,7 +1391,7 @@ namespace Zennoren
 		/// </summary>
 		public int detcurmax(double first, double last)
 		{
-			double num = (last - first) / (double)checked(this.zoo[this.zoom] * 10) - 1.0;
+			double num = (last - first) / (this.zoo[this.zoom] * 10.0) - 1.0;
 			double num2 = num * 10.0;
 			int num3 = checked((int)Math.Floor(num2));
 			checked
@@ -1629,7 +1631,7 @@ namespace Zennoren
 		{
 			int num = this.zoo[this.zoom];
 			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.first;
-			double num3 = (double)checked(num * 10) + num2;
+			double num3 = (num * 10.0) + num2;
 			this.lasttimecur = this.cursorTime;
 			double num4 = num3 - num2;
 			// Converts the click's x offset from the plot's left edge into time and snaps it to
@@ -1716,7 +1718,7 @@ namespace Zennoren
 				// Window start and end before the key is applied, in microseconds.
 				double num = (double)zoomLevels[lastZoom] * (double)currentCursor * 10.0 / 10.0 + this.first;
 				this.ti = num;
-				this.tf = (double)(zoomLevels[lastZoom] * 10) + num;
+				this.tf = zoomLevels[lastZoom] * 10.0 + num;
 				bool zoomKey = false;
 				if (key == Keys.Add)
 				{
@@ -1819,7 +1821,7 @@ namespace Zennoren
 				{
 					// After a zoom the window is rescrolled so the cursor time sits about 4
 					// divisions from the left edge, then clamped to the valid range.
-					this.cursor = unchecked((int)((this.cursorTime - this.first) * 10.0 / (double)checked(zoomLevels[this.zoom] * 10) - 4.0));
+					this.cursor = unchecked((int)((this.cursorTime - this.first) * 10.0 / (zoomLevels[this.zoom] * 10.0) - 4.0));
 					int num12 = this.detcurmax(this.first, this.last);
 					this.cursormax = num12;
 					if (this.cursor < 0)

@@ -114,7 +114,7 @@ namespace Zennoren
 			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
 			for (int i = 0; i < 6; i++)
 			{
-				double t = ws + i * 2 * z;
+				double t = ws + i * 2.0 * z;
 				this.labTAbs[i].Text = string.Format("{0:0.###}", t);
 				this.labTRel[i].Text = string.Format("{0:0.###}", t - this.refTime);
 			}
