@@ -196,16 +196,37 @@ rdlcd:	mov p1,#0xFF
 	setb p2.2
 	mov 0x30,p1
 	clr p2.2
+	clr p2.1
+	mov p1,#0x07
+	setb p2.2
+	clr p2.2
+	mov 0x31,#1
+	mov p1,#0x02
+	setb p2.2
+	clr p2.2
+	mov 0x31,#2
+	mov p1,#0x18
+	setb p2.2
+	clr p2.2
+	mov p1,#0x01
+	setb p2.2
+	clr p2.2
 	sjmp done
 msg:	.db ""HELLO"", 0
 done:	sjmp done", Pins, "D20 21 22 10 11 12 13 14 15 16 17 1 1 1 1 4"))
 			{
-				var m = Sim.Run(f);
+				Sim.Until(f, m => m.ram[0x31] == 1);
 				var lcd = Ui.Get<StdLcd[]>(f, "stdlcds")[0];
 				Assert.Equal("HELLO", System.Text.Encoding.ASCII.GetString(lcd.ddram, 0, 5));
 				// Two display shifts left (18h) and one right (1Ch): the text starts one place left.
 				Assert.Equal(1, lcd.desp);
-				Assert.Equal(5, m.ram[0x30]);
+				Assert.Equal(5, Sim.Micro(f).ram[0x30]);
+				// Home (02h) and, after another shift, Clear (01h) undo the shift and keep the
+				// entry mode's shift on write (07h).
+				Sim.Until(f, m => m.ram[0x31] == 2);
+				Assert.Equal(new[] { 0, 1, 0 }, new int[] { lcd.desp, lcd.s, lcd.ac });
+				Sim.Run(f);
+				Assert.Equal(new[] { 0, 1, 32 }, new int[] { lcd.desp, lcd.s, lcd.ddram[0] });
 			}
 		}
 

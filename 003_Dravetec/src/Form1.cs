@@ -457,12 +457,12 @@ namespace Dravetec {
 			}
 			// Load standard lcd file
 			if (File.Exists(lcdFileName)) {
-				file=File.OpenText(lcdFileName);
-				do {
-					s=file.ReadLine();
-					ParseLcdLine(s);
-				} while(!file.EndOfStream);
-				file.Close();
+				using(file=File.OpenText(lcdFileName)) {
+					while(!file.EndOfStream) {
+						s=file.ReadLine();
+						ParseLcdLine(s);
+					}
+				}
 			} else {
 				MessageBox.Show(lcdFileName+" file not found");
 			}
@@ -765,6 +765,7 @@ namespace Dravetec {
 				sw.labNx.Text=GetNodeId(sw.nx);
 				sw.labN0.Text=GetNodeId(sw.n0);
 				sw.labN1.Text=GetNodeId(sw.n1);
+				p.Dispose();q.Dispose();
 			}
     }
     public void ShowAllSwitches() {
@@ -814,6 +815,7 @@ namespace Dravetec {
 			if (nodeStatus[led.nCathode]==true) led.labNCathode.ForeColor=Color.Black; else led.labNCathode.ForeColor=Color.Red;
 			led.labNAnode.Text=GetNodeId(led.nAnode);
       led.labNCathode.Text=GetNodeId(led.nCathode);
+			p.Dispose();q.Dispose();b.Dispose();c.Dispose();
 		}
     public void ShowAllLeds() {
       int i;
@@ -844,6 +846,7 @@ namespace Dravetec {
 			// LCD
       gc.DrawRectangle(p,j+43,k+1,200,40);
       gc.FillRectangle(f,j+44,k+2,199,39);
+			p.Dispose();q.Dispose();b.Dispose();w.Dispose();f.Dispose();
 
 			// Nodes
 			nodes=nodeStatus;
@@ -887,6 +890,7 @@ namespace Dravetec {
 					b>>=1;
 				}
 			}
+			pen.Dispose();
 		}
 		public void ShowTextStdLcd(StdLcd lcd) {
 			int x,y,y1,i,j,n;
@@ -1012,6 +1016,7 @@ namespace Dravetec {
 				lcd.oldcur=(byte)c;
 			}
 			lcd.oldest=false;
+			pencur.Dispose();penblk.Dispose();
 		}
     public void ShowLcd(Lcd lcd) {
       int i,j,k;
@@ -1034,6 +1039,7 @@ namespace Dravetec {
 			// LCD
       gc.DrawRectangle(p,j+43,k+1,200,40);
       gc.FillRectangle(f,j+44,k+2,199,39);
+			p.Dispose();q.Dispose();b.Dispose();w.Dispose();f.Dispose();
 
 			// Nodes
 			if (nodeStatus[lcd.nodclk]==true) lcd.labNCLK.ForeColor=Color.Black; else lcd.labNCLK.ForeColor=Color.Red;
@@ -1092,6 +1098,7 @@ namespace Dravetec {
 			}
 
 			lcd.oldest=false;
+			pencur.Dispose();penblk.Dispose();
 		}
 
 		public void SerialLcsPutChXY(Lcd lcd, byte c, int x, int y) {
@@ -1116,6 +1123,7 @@ namespace Dravetec {
 					j++;
 				}
 			}
+			pen.Dispose();
 		}
 
 		/// <summary>
@@ -1410,6 +1418,7 @@ namespace Dravetec {
 
       for(i=35;i<230;i+=39) gc.DrawLine(p,0,i,999,i);
       for(j=0;j<1116;j+=124) gc.DrawLine(p,j,35,j,190);
+			p.Dispose();
 			// The peripherals are not drawn until Load has finished building them.
 			if (updateF1==true) ShowAllPeripherals();
     }

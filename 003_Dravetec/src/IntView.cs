@@ -82,8 +82,13 @@ namespace Dravetec
 				{
 					components.Dispose();
 				}
+				if (gc != null)
+				{
+					gc.Dispose();
+					mic.gcIntView = null;
+				}
 			}
-			// The base class is disposed last, after the owned components.
+			// The base class is disposed last, after the owned components and the drawing context.
 			base.Dispose( disposing );
 		}
 
@@ -547,7 +552,8 @@ namespace Dravetec
             // The Closing handler clears mic.intViewIsOpen so the owner knows the window is gone.
             Closing += new CancelEventHandler(IntView_Closing);
             // The Graphics is created once here and handed to mic as well, so mic can draw into
-            // this window outside Paint. It stays tied to this window's handle.
+            // this window outside Paint. It stays tied to this window's handle and is disposed
+            // with the window.
             Graphics g=CreateGraphics();
             gc=g;
             mic.gcIntView = g;

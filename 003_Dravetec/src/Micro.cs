@@ -809,6 +809,7 @@ namespace Dravetec
 				g.DrawLine(q, en[s].Right, ye, pr[s].Left, ye);
 				g.DrawLine(pr[s].Checked ? w : Pens.Black, pr[s].Right, ye, high[s].Left, yh);
 				g.DrawLine(pr[s].Checked ? Pens.Black : w, pr[s].Right, ye, low[s].Left, yl);
+				p.Dispose(); q.Dispose(); w.Dispose();
 			}
 			if (g != null)
 			{
@@ -818,6 +819,7 @@ namespace Dravetec
 				g.DrawLine(pin1, v.INT1.Right, v.INT1.Top + 10, v.IE1.Left, v.IE1.Top + 10);
 				g.DrawLine(Pens.Black, v.RI.Right, v.RI.Top + 10, v.RITI.Left, v.RITI.Top + 10);
 				g.DrawLine(Pens.Black, v.TI.Right, v.TI.Top + 10, v.RITI.Left, v.RITI.Top + 10);
+				pin0.Dispose(); pin1.Dispose();
 			}
 			showingView = false;
 		}

@@ -59,6 +59,7 @@ public class SerView : System.Windows.Forms.Form
    void dispose_components()
    {
       if(components != null) components.Dispose();
+      if(gc != null) gc.Dispose();
    }
 
    protected override void Dispose(bool disposing)

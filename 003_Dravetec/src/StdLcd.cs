@@ -407,11 +407,11 @@ namespace Dravetec
 								}
 								else if(this.estdb[1])
 								{
-									// Home keeps the DDRAM contents but resets the address and the
-									// shift flag s.
+									// Home keeps the DDRAM contents and the entry mode but resets
+									// the address and the display shift.
 									this.ac = 0;
 									this.pac = false;
-									this.s = 0;
+									this.desp = 0;
 									this.cursor = 0;
 								}
 								else if(this.estdb[0])
@@ -425,7 +425,7 @@ namespace Dravetec
 									while(i < 128);
 									this.ac = 0;
 									this.pac = false;
-									this.s = 0;
+									this.desp = 0;
 									this.id = 1;
 									this.cursor = 0;
 								}
