@@ -97,6 +97,12 @@ namespace Tests
 			m.ram[128] = 0x99;
 			var s = new Symbol("e", 5, 127, 0) { tipoCe = 5 };
 			Assert.Equal(0x1122, s.UpdateValueCe(m));
+			// GuardarCe stores such a value where UpdateValueCe reads it, up to the last address
+			m.GuardarCe(5, 7, 126, 0x0A0B0C0D);
+			Assert.Equal(new byte[] { 0x0A, 0x0B, 0x0C, 0x0D }, new[] { m.ram[126], m.ram[127], m.ram[256], m.ram[257] });
+			m.GuardarCe(5, 1, 255, 0x33);
+			s = new Symbol("f", 5, 255, 0) { tipoCe = 1 };
+			Assert.Equal(0x33, s.UpdateValueCe(m));
 		}
 
 		[Fact]
@@ -142,6 +148,7 @@ namespace Tests
 			m.codeInfo[0x20].SourceLine = 8;
 			Assert.Equal(0x10, m.BuscarPC(5));
 			Assert.Equal(0x20, m.BuscarPC(6));
+			Assert.Equal(0, m.BuscarPC(9));
 			Assert.Equal(0, m.BuscarPC(25));
 			Assert.Equal(0x80, m.Gram(0x80) - 128);
 			Assert.Equal(0x7F, m.Gram(0x7F));

@@ -71,7 +71,7 @@ namespace Prirelia
 				}
 				while (num < num2);
 			}
-			return result;
+			return 0;
 		}
 
 		public int Gram(int dir)
@@ -289,8 +289,8 @@ namespace Prirelia
 							return;
 						}
 						// Same split as Gram: d of 128 or more is stored 128 bytes higher, and the
-						// following bytes of a wide value follow on from that shifted index
-						// without being remapped again.
+						// following bytes of a wide value follow on from that shifted index; below
+						// 128 each following byte is remapped, so one that passes 127 lands at 256.
 						this.ram[d + 128] = (byte)v;
 						break;
 					case 5:
@@ -298,7 +298,7 @@ namespace Prirelia
 						if (d < 128)
 						{
 							this.ram[d] = (byte)(v >> 8);
-							this.ram[d + 1] = (byte)v;
+							this.ram[this.Gram(d + 1)] = (byte)v;
 							return;
 						}
 						this.ram[d + 128] = (byte)(v >> 8);
@@ -309,9 +309,9 @@ namespace Prirelia
 						if (d < 128)
 						{
 							this.ram[d] = (byte)(v >> 24);
-							this.ram[d + 1] = (byte)(v >> 16);
-							this.ram[d + 2] = (byte)(v >> 8);
-							this.ram[d + 3] = (byte)v;
+							this.ram[this.Gram(d + 1)] = (byte)(v >> 16);
+							this.ram[this.Gram(d + 2)] = (byte)(v >> 8);
+							this.ram[this.Gram(d + 3)] = (byte)v;
 							return;
 						}
 						this.ram[d + 128] = (byte)(v >> 24);
@@ -728,7 +728,7 @@ namespace Prirelia
 					{
 						int num7;
 						// Each byte is remapped on its own, so a value that starts at 127 takes
-						// its next byte from index 256, not 128.
+						// its next byte from index 256, not 128; the read stops after address 255.
 						if (num6 < 128)
 						{
 							num7 = num6;
@@ -741,7 +741,7 @@ namespace Prirelia
 						num5++;
 						num6++;
 					}
-					while (num5 < 4);
+					while (num5 < 4 && num6 < 256);
 				}
 			}
 
