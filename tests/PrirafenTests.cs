@@ -105,6 +105,9 @@ namespace Tests
 		[Fact]
 		public void CurveTracerTakesTraFrames()
 		{
+			// a half-received oscilloscope frame is dropped with its mode
+			Ui.Call(f, "oscilloscopeToolStripMenuItem_Click", null, EventArgs.Empty);
+			Board(Frame("SCP", 128, 100, 1, 2, 3).Take(8).ToArray());
 			Ui.Call(f, "curveTracerToolStripMenuItem_Click", null, EventArgs.Empty);
 			var bmp = Panel("gcPanelTracer");
 			Board(Frame("TRA", 10, 2, 2, 0, 0, 100, 50, 0, 0, 100, 90));

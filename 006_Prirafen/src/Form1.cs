@@ -319,10 +319,12 @@ namespace Prirafen
         }
         /// <summary>
         /// Shows the controls of mode 1 (text/hex), 2 (oscilloscope) or 3 (curve tracer) and hides
-        /// the rest. Any other value changes nothing.
+        /// the rest. Any other value changes no control.
         /// </summary>
         private void SelectElements(int m)
         {
+            // A frame of the mode left behind is dropped, so the new mode starts at a header.
+            nbyte = 0;
 
             if (m == 1)
             {
