@@ -92,6 +92,7 @@ namespace Dotsize
 			Graphics gr = this.CreateGraphics();
 			float dpix = gr.DpiX;
 			float dpiy = gr.DpiY;
+			gr.Dispose();
 			// The n format shows two decimals, so 96 appears as 96.00.
 			MessageBox.Show(String.Format("dpix={0:n} dpiy={1:n}", dpix, dpiy));
 		}
