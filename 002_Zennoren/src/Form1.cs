@@ -383,24 +383,21 @@ namespace Zennoren
 
 		private void Form1_Load(object sender, EventArgs e)
 		{
-			int num18 = 0;
-			int num19 = 0;
+			int buses = 0;
+			int frames = 0;
 			base.Size = new Size(1035, 680);
-			string str = this.param;
-			this.logFileName = str;
-			this.nodFileName = Path.ChangeExtension(str, "nod");
+			this.logFileName = this.param;
+			this.nodFileName = Path.ChangeExtension(this.logFileName, "nod");
 			this.Text = "Logic Analyzer:  " + this.logFileName;
 			this.badLogFile = false;
 			if (File.Exists(this.logFileName))
 			{
-				FileStream fs = File.OpenRead(this.logFileName);
-				this.fs = fs;
-				this.br = new BinaryReader(fs);
+				this.fs = File.OpenRead(this.logFileName);
+				this.br = new BinaryReader(this.fs);
 				// The log must hold at least the 42-byte header and one mark's time; shorter files
 				// are rejected before any seek.
-				int num = (int)this.fs.Length;
-				this.logFileLength = num;
-				if (num < 50)
+				this.logFileLength = (int)this.fs.Length;
+				if (this.logFileLength < 50)
 				{
 					this.badLogFile = true;
 				}
@@ -409,45 +406,35 @@ namespace Zennoren
 					// Byte 41 holds the node count; the first mark starts right after it at offset
 					// 42, so the following ReadDouble yields the first mark's time.
 					this.fs.Seek(41L, SeekOrigin.Begin);
-					int num2 = this.fs.ReadByte();
-					this.nodeCount = num2;
+					this.nodeCount = this.fs.ReadByte();
 					// Node states are packed one bit per node, rounded up to whole bytes, e.g. 13
 					// nodes give 2 bytes and a mark size of 10 (8-byte time plus 2 bytes).
-					int num3 = (num2 + 7) / 8;
-					this.nodeBlockSize = num3;
-					this.markSize = num3 + 8;
+					this.nodeBlockSize = (this.nodeCount + 7) / 8;
+					this.markSize = this.nodeBlockSize + 8;
 					this.firstTime = this.br.ReadDouble();
 					// The last mark sits at the end of the file, so seeking back one mark size
 					// lands on its time.
-					this.fs.Seek((long)(-(long)this.markSize), SeekOrigin.End);
+					this.fs.Seek(-this.markSize, SeekOrigin.End);
 					this.lastTime = this.br.ReadDouble();
 					// Number of marks after the first 50 bytes (header, first time and one status
 					// byte), plus the first one, e.g. 1050 bytes with mark size 10 give 101 marks.
-					int num4 = checked(this.logFileLength - 50) / this.markSize + 1;
-					this.markCount = num4;
+					this.markCount = (this.logFileLength - 50) / this.markSize + 1;
 					// Index table holding the time of every 1000th mark, capped at 1000 entries;
 					// files with fewer than 1000 marks get an empty table and FindMark scans from
 					// mark 0.
-					int num5 = num4 / 1000;
-					this.tabCount = num5;
-					if (num5 > 1000)
+					this.tabCount = this.markCount / 1000;
+					if (this.tabCount > 1000)
 					{
 						this.tabCount = 1000;
 					}
 					this.markTime = new double[this.tabCount];
 					this.fs.Seek(42L, SeekOrigin.Begin);
-					int num6 = 0;
-					if (num6 < this.tabCount)
+					for (int entry = 0; entry < this.tabCount; entry++)
 					{
-						do
-						{
-							this.markTime[num6] = this.br.ReadDouble();
-							// Skips the rest of this mark and the next 999 marks, so entry k holds
-							// the time of mark k*1000.
-							this.fs.Seek((long)(this.markSize * 1000 - 8), SeekOrigin.Current);
-							num6 = checked(num6 + 1);
-						}
-						while (num6 < this.tabCount);
+						this.markTime[entry] = this.br.ReadDouble();
+						// Skips the rest of this mark and the next 999 marks, so entry k holds
+						// the time of mark k*1000.
+						this.fs.Seek(this.markSize * 1000 - 8, SeekOrigin.Current);
 					}
 				}
 				this.nodeCurrentStatus = new bool[256];
@@ -506,10 +493,9 @@ namespace Zennoren
 				// Each entry becomes ten times the one three places before it, which leaves the
 				// 1-2-5 sequence unchanged; all zoom steps stay within int range, but ten divisions
 				// of the widest do not, so window widths are computed in double.
-				int[] array = this.zoo;
-				for (int i = 3; i <= checked(array.Length - 1); i = checked(i + 1))
+				for (int i = 3; i < this.zoo.Length; i++)
 				{
-					array[i] = checked(array[i - 3] * 10);
+					this.zoo[i] = this.zoo[i - 3] * 10;
 				}
 				this.ixfbus = new int[256];
 				this.penBackColor = new Pen(base.BackColor, 2f);
@@ -526,11 +512,10 @@ namespace Zennoren
 				this.gc = this.CreateGraphics();
 				// Scales the font so it keeps the same pixel size at any screen DPI; at 96 DPI it
 				// is 12.75 points.
-				double num7 = 120.0 / (double)this.gc.DpiY;
-				this.fontCourier = new Font("Courier New", (float)(num7 * 10.2));
-				Label label = new Label();
-				this.labCursor = label;
-				base.Controls.Add(label);
+				double fontScale = 120.0 / this.gc.DpiY;
+				this.fontCourier = new Font("Courier New", (float)(fontScale * 10.2));
+				this.labCursor = new Label();
+				base.Controls.Add(this.labCursor);
 				this.labCursor.AutoSize = true;
 				this.labCursor.BackColor = Color.White;
 				this.labCursor.Font = this.fontCourier;
@@ -543,67 +528,65 @@ namespace Zennoren
 				this.panPatterns.Location = new Point(152, 113);
 				this.labTRel = new Label[6];
 				this.labTAbs = new Label[6];
-				int num8 = 0;
-				int num9 = 0;
-				int num10;
+				int k = 0;
+				int x = 230;
 				do
 				{
-					this.labTRel[num8] = new Label();
-					this.labTRel[num8].AutoSize = true;
+					this.labTRel[k] = new Label();
+					this.labTRel[k].AutoSize = true;
 					// Six time labels spaced 144 pixels apart (every second 72-pixel grid
 					// division) starting at the plot's left edge at x = 230.
-					num10 = num9 / 5 + 230;
-					this.labTRel[num8].Location = new Point(num10, 617);
-					this.labTRel[num8].Font = this.fontCourier;
-					this.labTRel[num8].BackColor = Color.White;
-					this.labTRel[num8].Text = "*****";
-					base.Controls.Add(this.labTRel[num8]);
-					this.labTAbs[num8] = new Label();
-					this.labTAbs[num8].AutoSize = true;
-					this.labTAbs[num8].Location = new Point(num10, 597);
-					this.labTAbs[num8].Font = this.fontCourier;
-					this.labTAbs[num8].BackColor = Color.White;
-					this.labTAbs[num8].Text = "*****";
-					base.Controls.Add(this.labTAbs[num8]);
-					num8 = checked(num8 + 1);
-					num9 = checked(num9 + 720);
+					this.labTRel[k].Location = new Point(x, 617);
+					this.labTRel[k].Font = this.fontCourier;
+					this.labTRel[k].BackColor = Color.White;
+					this.labTRel[k].Text = "*****";
+					base.Controls.Add(this.labTRel[k]);
+					this.labTAbs[k] = new Label();
+					this.labTAbs[k].AutoSize = true;
+					this.labTAbs[k].Location = new Point(x, 597);
+					this.labTAbs[k].Font = this.fontCourier;
+					this.labTAbs[k].BackColor = Color.White;
+					this.labTAbs[k].Text = "*****";
+					base.Controls.Add(this.labTAbs[k]);
+					k++;
+					x += 144;
 				}
-				while (num9 <= 4319);
+				while (k < 6);
 				this.labNodeNames = new Label[16];
 				this.labNodeNumbers = new Label[16];
 				this.labNodePatterns = new Label[16];
-				int num11 = 0;
-				int num12 = 0;
+				int row = 0;
+				int y = 0;
 				// Sixteen visible rows, 30 pixels apart, shared by the names, numbers and pattern
 				// panels; row k shows signal orden[cy + k].
 				do
 				{
-					this.labNodeNames[num11] = new Label();
-					this.labNodeNames[num11].Size = new Size(90, 18);
-					this.labNodeNames[num11].Location = new Point(0, num12);
-					this.labNodeNames[num11].Font = this.fontCourier;
-					this.labNodeNames[num11].BackColor = Color.White;
-					this.labNodeNames[num11].Text = "Nombre";
-					this.panNames.Controls.Add(this.labNodeNames[num11]);
-					this.labNodeNumbers[num11] = new Label();
-					this.labNodeNumbers[num11].Size = new Size(40, 18);
-					this.labNodeNumbers[num11].Location = new Point(0, num12);
-					this.labNodeNumbers[num11].Font = this.fontCourier;
-					this.labNodeNumbers[num11].BackColor = Color.White;
-					this.labNodeNumbers[num11].Text = "002";
-					this.panNumbers.Controls.Add(this.labNodeNumbers[num11]);
-					this.labNodePatterns[num11] = new Label();
-					this.labNodePatterns[num11].Size = new Size(50, 18);
-					this.labNodePatterns[num11].Location = new Point(0, num12);
-					this.labNodePatterns[num11].Font = this.fontCourier;
-					this.labNodePatterns[num11].BackColor = Color.White;
-					this.labNodePatterns[num11].Text = "XXXX";
-					this.panPatterns.Controls.Add(this.labNodePatterns[num11]);
-					this.labNodePatterns[num11].Click += this.labNodePat_Click;
-					num11 = checked(num11 + 1);
-					num12 += 30;
+					this.labNodeNames[row] = new Label();
+					this.labNodeNames[row].Size = new Size(90, 18);
+					this.labNodeNames[row].Location = new Point(0, y);
+					this.labNodeNames[row].Font = this.fontCourier;
+					this.labNodeNames[row].BackColor = Color.White;
+					this.labNodeNames[row].Text = "Nombre";
+					this.panNames.Controls.Add(this.labNodeNames[row]);
+					this.labNodeNumbers[row] = new Label();
+					this.labNodeNumbers[row].Size = new Size(40, 18);
+					this.labNodeNumbers[row].Location = new Point(0, y);
+					this.labNodeNumbers[row].Font = this.fontCourier;
+					this.labNodeNumbers[row].BackColor = Color.White;
+					this.labNodeNumbers[row].Text = "002";
+					this.panNumbers.Controls.Add(this.labNodeNumbers[row]);
+					this.labNodePatterns[row] = new Label();
+					this.labNodePatterns[row].Size = new Size(50, 18);
+					this.labNodePatterns[row].Location = new Point(0, y);
+					this.labNodePatterns[row].Font = this.fontCourier;
+					this.labNodePatterns[row].BackColor = Color.White;
+					this.labNodePatterns[row].Text = "XXXX";
+					this.panPatterns.Controls.Add(this.labNodePatterns[row]);
+					this.labNodePatterns[row].Click += this.labNodePat_Click;
+					row++;
+					y += 30;
 				}
-				while (num12 <= 479);
+				while (y <= 479);
 				this.hScrollBar1.Location = new Point(230, 50);
 				this.hScrollBar1.Size = new Size(720, 24);
 				this.vScrollBar1.Location = new Point(966, 110);
@@ -632,71 +615,67 @@ namespace Zennoren
 			this.badNodFile = false;
 			if (File.Exists(this.nodFileName) && new FileInfo(this.nodFileName).Length > 0)
 			{
-				StreamReader srnodes = File.OpenText(this.nodFileName);
-				this.srnodes = srnodes;
-				int num13 = 0;
+				this.srnodes = File.OpenText(this.nodFileName);
+				int id = 0;
 				// Signal ids: 0..199 are nodes (file node number minus 2), 200..239 are buses,
 				// 240..249 are serial frames; 255 in posic or orden marks an unused slot. orden
 				// maps display row to signal id and posic maps id back to row.
 				do
 				{
-					this.nodeNames[num13] = "";
-					this.posic[num13] = 255;
-					this.orden[num13] = 255;
-					num13 = checked(num13 + 1);
+					this.nodeNames[id] = "";
+					this.posic[id] = 255;
+					this.orden[id] = 255;
+					id++;
 				}
-				while (num13 <= 255);
-				int num14 = 0;
+				while (id <= 255);
+				int bus = 0;
 				do
 				{
-					this.busBitCount[num14] = 0;
-					int num15 = 0;
+					this.busBitCount[bus] = 0;
+					int bit = 0;
 					do
 					{
-						this.busNodeNumber[num14, num15] = 0;
-						num15 = checked(num15 + 1);
+						this.busNodeNumber[bus, bit] = 0;
+						bit++;
 					}
-					while (num15 <= 15);
-					num14 = checked(num14 + 1);
+					while (bit <= 15);
+					bus++;
 				}
-				while (num14 <= 39);
-				int num16 = 0;
+				while (bus <= 39);
+				int frame = 0;
 				do
 				{
-					this.frameNode[num16] = 0;
-					this.frameBitTime[num16] = 0.0;
-					this.frameAvailable[num16] = false;
-					this.frameRxBit[num16] = 0;
-					num16 = checked(num16 + 1);
+					this.frameNode[frame] = 0;
+					this.frameBitTime[frame] = 0.0;
+					this.frameAvailable[frame] = false;
+					this.frameRxBit[frame] = 0;
+					frame++;
 				}
-				while (num16 <= 9);
-				int num17 = 0;
-				num18 = 0;
-				num19 = 0;
-				// Frame ids start at 240; num17 counts display rows, num18 buses and num19 frames,
-				// in file order.
-				int num20 = 240;
+				while (frame <= 9);
+				int row = 0;
+				// Frame ids start at 240; row counts display rows, buses the buses and frames the
+				// frames, in file order.
+				int frameId = 240;
 				do
 				{
-					string text = srnodes.ReadLine();
+					string line = this.srnodes.ReadLine();
 					// An empty separator array makes Split break on any whitespace.
-					char[] separator = new char[0];
-					string[] array3 = text.Split(separator);
-					int num21 = array3.Length;
+					string[] fields = line.Split(new char[0]);
+					int fieldCount = fields.Length;
 					// Node line: "N<number> <name>", number 2..199. A node listed twice keeps the
 					// later name, but only the first row position is overwritten with a new row.
-					if (array3[0].StartsWith("N"))
+					if (fields[0].StartsWith("N"))
 					{
-						if (num21 == 2 && array3[0].Length >= 2 && int.TryParse(array3[0].Substring(1), out int num22))
+						if (fieldCount == 2 && fields[0].Length >= 2 && int.TryParse(fields[0].Substring(1), out int node))
 						{
-							if (num22 >= 2 && num22 <= 199)
+							if (node >= 2 && node <= 199)
 							{
-								this.nodeNames[checked(num22 - 2)] = array3[1];
-								if (num17 < 256)
+								this.nodeNames[node - 2] = fields[1];
+								if (row < 256)
 								{
-									this.posic[checked(num22 - 2)] = num17;
-									this.orden[num17] = checked(num22 - 2);
-									num17++;
+									this.posic[node - 2] = row;
+									this.orden[row] = node - 2;
+									row++;
 								}
 							}
 						}
@@ -705,46 +684,42 @@ namespace Zennoren
 							MessageBox.Show("Bad format in Node file: Node");
 						}
 					}
-					else if (array3[0].StartsWith("B") && num18 < 40)
+					else if (fields[0].StartsWith("B") && buses < 40)
 					{
 						// Bus line: "B<name> <bitcount> <node> ...", one node per bit starting at
 						// bit 0; at most 16 bits, so the line has 3 to 18 tokens and exactly
 						// bitcount + 2.
-						if (num21 >= 3 && num21 <= 18 && array3[0].Length >= 2)
+						if (fieldCount >= 3 && fieldCount <= 18 && fields[0].Length >= 2)
 						{
-							if (int.TryParse(array3[1], out int num23) && num21 == num23 + 2)
+							if (int.TryParse(fields[1], out int bitCount) && fieldCount == bitCount + 2)
 							{
-								this.nodeNames[num18 + 200] = array3[0].Substring(1);
-								int num24 = 0;
+								this.nodeNames[buses + 200] = fields[0].Substring(1);
+								int bit = 0;
 								bool badNode = false;
-								if (num24 < num23)
+								while (bit < bitCount)
 								{
-									do
+									int.TryParse(fields[bit + 2], out int node);
+									node -= 2;
+									if (node < 0 || node > 199)
 									{
-										int.TryParse(array3[num24 + 2], out int num25);
-										num25 -= 2;
-										if (num25 < 0 || num25 > 199)
-										{
-											badNode = true;
-											break;
-										}
-										this.busNodeNumber[num18, num24] = num25;
-										num24 = checked(num24 + 1);
+										badNode = true;
+										break;
 									}
-									while (num24 < num23);
+									this.busNodeNumber[buses, bit] = node;
+									bit++;
 								}
 								if (badNode)
 								{
 									MessageBox.Show("Bad format in Node file: Bus: Node number out of range");
 									// A bus with any node outside 2..201 is dropped entirely;
-									// num18 is not advanced, so the next bus reuses its slot.
+									// buses is not advanced, so the next bus reuses its slot.
 									continue;
 								}
-								this.busBitCount[num18] = num23;
-								this.posic[num18 + 200] = num17;
-								this.orden[num17] = num18 + 200;
-								num17++;
-								num18++;
+								this.busBitCount[buses] = bitCount;
+								this.posic[buses + 200] = row;
+								this.orden[row] = buses + 200;
+								row++;
+								buses++;
 							}
 							else
 							{
@@ -756,22 +731,22 @@ namespace Zennoren
 							MessageBox.Show("Bad format in Node file: Bus: Invalid param count (1)");
 						}
 					}
-					else if (array3[0].StartsWith("F") && num19 < 10)
+					else if (fields[0].StartsWith("F") && frames < 10)
 					{
 						// Frame line: "F<name> <node> <baud>"; the bit time is in microseconds,
 						// e.g. 9600 baud gives about 104.17 us per bit.
-						if (num21 == 3 && array3[0].Length >= 2 && int.TryParse(array3[1], out int num26) && int.TryParse(array3[2], out int num27))
+						if (fieldCount == 3 && fields[0].Length >= 2 && int.TryParse(fields[1], out int node) && int.TryParse(fields[2], out int baud))
 						{
-							if (num27 > 0 && num26 >= 2 && num26 <= 201)
+							if (baud > 0 && node >= 2 && node <= 201)
 							{
-								this.nodeNames[num20] = array3[0].Substring(1);
-								this.frameBitTime[num19] = 1000000.0 / (double)num27;
-								this.frameNode[num19] = checked(num26 - 2);
-								this.orden[num17] = num20;
-								this.posic[num20] = num17;
-								num17++;
-								num19++;
-								num20++;
+								this.nodeNames[frameId] = fields[0].Substring(1);
+								this.frameBitTime[frames] = 1000000.0 / baud;
+								this.frameNode[frames] = node - 2;
+								this.orden[row] = frameId;
+								this.posic[frameId] = row;
+								row++;
+								frames++;
+								frameId++;
 							}
 						}
 						else
@@ -780,24 +755,24 @@ namespace Zennoren
 						}
 					}
 				}
-				while (!srnodes.EndOfStream);
-				srnodes.Close();
+				while (!this.srnodes.EndOfStream);
+				this.srnodes.Close();
 				// Total rows: every node plus the buses and frames read from the file.
-				this.shownSignalCount = checked(checked(checked(this.shownSignalCount + num19) + num18));
-				this.signalCount = num17;
+				this.shownSignalCount = this.shownSignalCount + frames + buses;
+				this.signalCount = row;
 				// Nodes not named in the file are appended after the listed signals, in id order,
 				// so every node still has a row.
-				int num28 = 0;
-				while (num17 != 256)
+				id = 0;
+				while (row != 256)
 				{
-					if (this.posic[num28] == 255)
+					if (this.posic[id] == 255)
 					{
-						this.posic[num28] = num17;
-						this.orden[num17] = num28;
-						num17 += 1;
+						this.posic[id] = row;
+						this.orden[row] = id;
+						row++;
 					}
-					num28 = checked(num28 + 1);
-					if (num28 > 199)
+					id++;
+					if (id > 199)
 					{
 						break;
 					}
@@ -811,56 +786,47 @@ namespace Zennoren
 			{
 				MessageBox.Show("Node file does not exist or is empty");
 				// Without a node file every id is shown in its own order with no names.
-				int num29 = 0;
+				int id = 0;
 				do
 				{
-					this.nodeNames[num29] = "";
-					this.orden[num29] = num29;
-					this.posic[num29] = num29;
-					num29 = checked(num29 + 1);
+					this.nodeNames[id] = "";
+					this.orden[id] = id;
+					this.posic[id] = id;
+					id++;
 				}
-				while (num29 <= 255);
+				while (id <= 255);
 			}
-			this.busCount = num18;
-			this.frameCount = num19;
+			this.busCount = buses;
+			this.frameCount = frames;
 			// Pattern value per node: 0 and 1 must match that level, 2 means don't care; all start
 			// as don't care.
-			int num30 = 0;
-			do
+			for (int node = 0; node <= 255; node++)
 			{
-				this.pattern[num30] = 2;
-				num30 = checked(num30 + 1);
+				this.pattern[node] = 2;
 			}
-			while (num30 <= 255);
 			this.cursorTime = this.firstTime;
 			this.refTime = 0.0;
 			this.cursor = 0;
-			double num31 = this.firstTime;
-			this.first = num31;
-			double num32 = this.lastTime;
-			this.last = num32;
+			this.first = this.firstTime;
+			this.last = this.lastTime;
 			this.numnod = this.nodeCount;
 			// The coarsest usable zoom is the first level whose 10-division window covers the
 			// whole log, e.g. a 3000 us log needs 300 us per division, so level 500.
-			double num33 = (num32 - num31) / 10.0;
-			this.zoolimit = num33;
-			int num34 = 0;
-			int[] array4 = this.zoo;
-			while (num34 < 27 && array4[num34] < num33)
+			this.zoolimit = (this.last - this.first) / 10.0;
+			int level = 0;
+			while (level < 27 && this.zoo[level] < this.zoolimit)
 			{
-				num34 = checked(num34 + 1);
+				level++;
 			}
-			this.zoomlimit = num34;
-			this.zoom = num34;
+			this.zoomlimit = level;
+			this.zoom = level;
 			this.firstdrag = 1;
-			int num35 = this.detcurmax(num31, num32);
-			this.cursormax = num35;
-			this.hScrollBar1.Maximum = num35;
+			this.cursormax = this.detcurmax(this.first, this.last);
+			this.hScrollBar1.Maximum = this.cursormax;
 			this.hScrollBar1.SmallChange = 1;
-			int num36 = this.shownSignalCount;
-			if (num36 > 16)
+			if (this.shownSignalCount > 16)
 			{
-				this.vScrollBar1.Maximum = num36 - 16;
+				this.vScrollBar1.Maximum = this.shownSignalCount - 16;
 			}
 			else
 			{
