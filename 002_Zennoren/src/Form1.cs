@@ -846,17 +846,11 @@ namespace Zennoren
 		/// </summary>
 		public double MarkGoAhead()
 		{
-			int num;
-			if ((num = 0) < this.nodeCount)
+			for (int node = 0; node < this.nodeCount; node++)
 			{
-				do
-				{
-					this.nodeLatestStatus[num] = this.nodeCurrentStatus[num];
-					num = checked(num + 1);
-				}
-				while (num < this.nodeCount);
+				this.nodeLatestStatus[node] = this.nodeCurrentStatus[node];
 			}
-			this.indice = checked(this.indice + 1);
+			this.indice++;
 			if (this.MarkLoad() == -1)
 			{
 				return -1.0;
@@ -875,35 +869,29 @@ namespace Zennoren
 				return -1;
 			}
 			// Offset 50 is the first mark's status bytes: 42 for its start plus 8 for its time.
-			this.fs.Seek((long)checked(this.markSize * this.indice + 50), SeekOrigin.Begin);
-			byte b = 0;
-			byte b2 = 0;
-			int num = 0;
-			byte b3 = 0;
-			if (0 < this.nodeCount)
+			this.fs.Seek(checked(this.markSize * this.indice + 50), SeekOrigin.Begin);
+			int mask = 0;
+			int bitIndex = 0;
+			int statusByte = 0;
+			for (int node = 0; node < this.nodeCount; node++)
 			{
-				do
+				// Bits are read most significant first: node 0 is bit 7 of the first status
+				// byte.
+				if (bitIndex == 0)
 				{
-					// Bits are read most significant first: node 0 is bit 7 of the first status
-					// byte.
-					if (b2 == 0)
-					{
-						b3 = (byte)this.fs.ReadByte();
-						b = 128;
-					}
-					if ((int)((byte)((int)b & (int)b3)) != 0)
-					{
-						this.nodeCurrentStatus[num] = true;
-					}
-					else
-					{
-						this.nodeCurrentStatus[num] = false;
-					}
-					b = (byte)((int)b >> 1);
-					b2 = (byte)unchecked((int)(b2 + 1 & 7));
-					num = checked(num + 1);
+					statusByte = this.fs.ReadByte();
+					mask = 128;
 				}
-				while (num < this.nodeCount);
+				if ((mask & statusByte) != 0)
+				{
+					this.nodeCurrentStatus[node] = true;
+				}
+				else
+				{
+					this.nodeCurrentStatus[node] = false;
+				}
+				mask >>= 1;
+				bitIndex = bitIndex + 1 & 7;
 			}
 			return 0;
 		}
@@ -919,183 +907,141 @@ namespace Zennoren
 				this.fs.Seek(0L, SeekOrigin.Begin);
 				return -1;
 			}
-			unchecked
+			this.fs.Seek(checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+			this.time = this.br.ReadDouble();
+			int statusByte = 0;
+			int mask = 0;
+			int bitIndex = 0;
+			for (int node = 0; node < this.nodeCount; node++)
 			{
-				this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
-				this.time = this.br.ReadDouble();
-				int num = 0;
-				int num2 = 0;
-				int bitIndex = 0;
-				int num3 = 0;
-				if (0 < this.nodeCount)
+				if (bitIndex == 0)
 				{
-					do
-					{
-						if (bitIndex == 0)
-						{
-							num = this.br.ReadByte();
-							num2 = 128;
-						}
-						if ((num2 & num) != 0)
-						{
-							this.nodeCurrentStatus[num3] = true;
-						}
-						else
-						{
-							this.nodeCurrentStatus[num3] = false;
-						}
-						num2 >>= 1;
-						bitIndex = (bitIndex + 1 & 7);
-						num3 = checked(num3 + 1);
-					}
-					while (num3 < this.nodeCount);
+					statusByte = this.br.ReadByte();
+					mask = 128;
 				}
-				// Bus bit k is the state of busNodeNumber[bus, k]; both current and previous
-				// values are rebuilt from the node states on every mark.
-				num3 = 0;
-				if (0 < this.busCount)
+				if ((mask & statusByte) != 0)
 				{
-					do
-					{
-						this.currentBusVal[num3] = 0;
-						this.latestBusVal[num3] = 0;
-						int num4 = 0;
-						if (0 < this.busBitCount[num3])
-						{
-							do
-							{
-								int[] array = this.currentBusVal;
-								int num5 = num3;
-								array[num5] |= (this.nodeCurrentStatus[this.busNodeNumber[num3, num4]] ? 1 : 0) << num4;
-								array = this.latestBusVal;
-								num5 = num3;
-								array[num5] |= (this.nodeLatestStatus[this.busNodeNumber[num3, num4]] ? 1 : 0) << num4;
-								num4 = checked(num4 + 1);
-							}
-							while (num4 < this.busBitCount[num3]);
-						}
-						num3 = checked(num3 + 1);
-					}
-					while (num3 < this.busCount);
+					this.nodeCurrentStatus[node] = true;
 				}
-				// Each frame is decoded as an asynchronous serial line: idle high, falling start
-				// bit, 8 data bits least significant first, one stop bit. frameRxBit is 0 when
-				// idle, 1 while waiting to check the start bit, 2..9 while collecting data and 10
-				// when the stop bit is due.
-				num3 = 0;
-				if (0 < this.frameCount)
+				else
 				{
-					do
-					{
-						int[] array2 = this.frameRxBit;
-						int num6;
-						switch (num6 = array2[num3])
-						{
-						case 0:
-						{
-							int num7 = this.frameNode[num3];
-							// A falling edge at this mark starts a frame; sampling is placed half
-							// a bit later, in the middle of the start bit.
-							if (this.nodeLatestStatus[num7] && !this.nodeCurrentStatus[num7])
-							{
-								this.frameStartTime[num3] = this.time;
-								this.frameNextSampleTime[num3] = this.frameBitTime[num3] * 0.5 + this.time;
-								this.frameVal[num3] = 0;
-								this.frameRxBit[num3]++;
-							}
-							break;
-						}
-						default:
-						{
-							// Number of sample points passed since the last one, counting one that
-							// falls exactly on this mark, e.g. with 100 us bits, next sample at
-							// 150 and a mark at 420 gives floor(270/100 + 1) = 3.
-							int num7 = (int)Math.Floor((this.time - this.frameNextSampleTime[num3]) / this.frameBitTime[num3] + 1.0);
-							if (num7 > 0)
-							{
-								if (num6 == 1)
-								{
-									// Samples use the previous state because a node holds its
-									// level until the mark that changes it, so the level before
-									// this mark is what the line had at any sample time in
-									// between.
-									if (this.nodeLatestStatus[this.frameNode[num3]])
-									{
-										// The line is high again at mid start bit, so the edge is
-										// treated as a glitch and the decoder returns to idle.
-										this.frameRxBit[num3] = 0;
-										break;
-									}
-									this.frameRxBit[num3] = 2;
-									this.frameNextSampleTime[num3] += this.frameBitTime[num3];
-									num7--;
-								}
-								int num5;
-								if ((num5 = 0) < num7)
-								{
-									do
-									{
-										if (this.frameRxBit[num3] < 10)
-										{
-											int[] array = this.frameVal;
-											int num8 = num3;
-											// Shifting right and setting bit 7 puts the first
-											// received bit in bit 0 once all 8 are in.
-											array[num8] >>= 1;
-											if (this.nodeLatestStatus[this.frameNode[num3]])
-											{
-												array = this.frameVal;
-												num8 = num3;
-												array[num8] |= 128;
-											}
-											this.frameRxBit[num3]++;
-											this.frameNextSampleTime[num3] += this.frameBitTime[num3];
-											num5 = checked(num5 + 1);
-											continue;
-										}
-										// The frame ends half a bit after the stop bit's sample
-										// point.
-										this.frameStopTime[num3] = this.frameBitTime[num3] * 0.5 + this.frameNextSampleTime[num3];
-										if (this.nodeLatestStatus[this.frameNode[num3]])
-										{
-											this.frameAvailable[num3] = true;
-											this.frameValCopy[num3] = this.frameVal[num3];
-											this.frameStartTimeCopy[num3] = this.frameStartTime[num3];
-										}
-										else
-										{
-											this.frameAvailable[num3] = true;
-											// Adding 256 flags a low stop bit (framing error)
-											// while keeping the received byte in the low 8 bits.
-											this.frameValCopy[num3] = this.frameVal[num3] + 256;
-											this.frameStartTimeCopy[num3] = this.frameStartTime[num3];
-										}
-										this.frameRxBit[num3] = 0;
-										// A new start bit may begin on the same mark that
-										// completes the stop bit, so the edge is checked again
-										// here instead of waiting for the next mark.
-										int num9 = this.frameNode[num3];
-										if (this.nodeLatestStatus[num9] && !this.nodeCurrentStatus[num9])
-										{
-											this.frameStartTime[num3] = this.time;
-											this.frameNextSampleTime[num3] = this.frameBitTime[num3] * 0.5 + this.time;
-											this.frameVal[num3] = 0;
-											this.frameRxBit[num3]++;
-										}
-										break;
-									}
-									while (num5 < num7);
-								}
-							}
-							break;
-						}
-						}
-						num3 = checked(num3 + 1);
-					}
-					while (num3 < this.frameCount);
+					this.nodeCurrentStatus[node] = false;
 				}
-				return 0;
+				mask >>= 1;
+				bitIndex = (bitIndex + 1 & 7);
 			}
+			// Bus bit k is the state of busNodeNumber[bus, k]; both current and previous
+			// values are rebuilt from the node states on every mark.
+			for (int bus = 0; bus < this.busCount; bus++)
+			{
+				this.currentBusVal[bus] = 0;
+				this.latestBusVal[bus] = 0;
+				for (int bit = 0; bit < this.busBitCount[bus]; bit++)
+				{
+					this.currentBusVal[bus] |= (this.nodeCurrentStatus[this.busNodeNumber[bus, bit]] ? 1 : 0) << bit;
+					this.latestBusVal[bus] |= (this.nodeLatestStatus[this.busNodeNumber[bus, bit]] ? 1 : 0) << bit;
+				}
+			}
+			// Each frame is decoded as an asynchronous serial line: idle high, falling start
+			// bit, 8 data bits least significant first, one stop bit. frameRxBit is 0 when
+			// idle, 1 while waiting to check the start bit, 2..9 while collecting data and 10
+			// when the stop bit is due.
+			for (int frame = 0; frame < this.frameCount; frame++)
+			{
+				int state = this.frameRxBit[frame];
+				switch (state)
+				{
+				case 0:
+				{
+					int node = this.frameNode[frame];
+					// A falling edge at this mark starts a frame; sampling is placed half
+					// a bit later, in the middle of the start bit.
+					if (this.nodeLatestStatus[node] && !this.nodeCurrentStatus[node])
+					{
+						this.frameStartTime[frame] = this.time;
+						this.frameNextSampleTime[frame] = this.frameBitTime[frame] * 0.5 + this.time;
+						this.frameVal[frame] = 0;
+						this.frameRxBit[frame]++;
+					}
+					break;
+				}
+				default:
+				{
+					// Number of sample points passed since the last one, counting one that
+					// falls exactly on this mark, e.g. with 100 us bits, next sample at
+					// 150 and a mark at 420 gives floor(270/100 + 1) = 3.
+					int samples = (int)Math.Floor((this.time - this.frameNextSampleTime[frame]) / this.frameBitTime[frame] + 1.0);
+					if (samples > 0)
+					{
+						if (state == 1)
+						{
+							// Samples use the previous state because a node holds its
+							// level until the mark that changes it, so the level before
+							// this mark is what the line had at any sample time in
+							// between.
+							if (this.nodeLatestStatus[this.frameNode[frame]])
+							{
+								// The line is high again at mid start bit, so the edge is
+								// treated as a glitch and the decoder returns to idle.
+								this.frameRxBit[frame] = 0;
+								break;
+							}
+							this.frameRxBit[frame] = 2;
+							this.frameNextSampleTime[frame] += this.frameBitTime[frame];
+							samples--;
+						}
+						for (int sample = 0; sample < samples; sample++)
+						{
+							if (this.frameRxBit[frame] < 10)
+							{
+								// Shifting right and setting bit 7 puts the first
+								// received bit in bit 0 once all 8 are in.
+								this.frameVal[frame] >>= 1;
+								if (this.nodeLatestStatus[this.frameNode[frame]])
+								{
+									this.frameVal[frame] |= 128;
+								}
+								this.frameRxBit[frame]++;
+								this.frameNextSampleTime[frame] += this.frameBitTime[frame];
+								continue;
+							}
+							// The frame ends half a bit after the stop bit's sample
+							// point.
+							this.frameStopTime[frame] = this.frameBitTime[frame] * 0.5 + this.frameNextSampleTime[frame];
+							if (this.nodeLatestStatus[this.frameNode[frame]])
+							{
+								this.frameAvailable[frame] = true;
+								this.frameValCopy[frame] = this.frameVal[frame];
+								this.frameStartTimeCopy[frame] = this.frameStartTime[frame];
+							}
+							else
+							{
+								this.frameAvailable[frame] = true;
+								// Adding 256 flags a low stop bit (framing error)
+								// while keeping the received byte in the low 8 bits.
+								this.frameValCopy[frame] = this.frameVal[frame] + 256;
+								this.frameStartTimeCopy[frame] = this.frameStartTime[frame];
+							}
+							this.frameRxBit[frame] = 0;
+							// A new start bit may begin on the same mark that
+							// completes the stop bit, so the edge is checked again
+							// here instead of waiting for the next mark.
+							int node = this.frameNode[frame];
+							if (this.nodeLatestStatus[node] && !this.nodeCurrentStatus[node])
+							{
+								this.frameStartTime[frame] = this.time;
+								this.frameNextSampleTime[frame] = this.frameBitTime[frame] * 0.5 + this.time;
+								this.frameVal[frame] = 0;
+								this.frameRxBit[frame]++;
+							}
+							break;
+						}
+					}
+					break;
+				}
+				}
+			}
+			return 0;
 		}
 
 		/// <summary>
@@ -1104,51 +1050,49 @@ namespace Zennoren
 		/// </summary>
 		public int FindMark(double t, int begin)
 		{
-			int num = 0;
+			int entry = 0;
 			if (0 < this.tabCount)
 			{
 				// Coarse step through the 1000-mark table; if t is at or past every entry the scan
 				// starts at the last entry's block.
-				while (this.markTime[num] <= t)
+				while (this.markTime[entry] <= t)
 				{
-					num = checked(num + 1);
-					if (num >= this.tabCount)
+					entry++;
+					if (entry >= this.tabCount)
 					{
 						break;
 					}
 				}
-				if (num == 0)
+				if (entry == 0)
 				{
 					this.indice = 0;
 				}
 				else
 				{
-					this.indice = checked(num * 1000 - 1000);
+					this.indice = entry * 1000 - 1000;
 				}
 			}
 			else
 			{
 				this.indice = 0;
 			}
-			this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
-			double num2 = this.br.ReadDouble();
-			this.time = num2;
+			this.fs.Seek(checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+			this.time = this.br.ReadDouble();
 			// Linear scan forward until a mark at or after t, then one step back below.
-			if (num2 < t)
+			if (this.time < t)
 			{
 				do
 				{
-					this.indice = checked(this.indice + 1);
-					this.fs.Seek((long)(this.markSize - 8), SeekOrigin.Current);
+					this.indice++;
+					this.fs.Seek(this.markSize - 8, SeekOrigin.Current);
 					this.time = this.br.ReadDouble();
 				}
 				while (this.time < t);
 			}
-			int num3 = this.indice;
-			if (num3 > 0)
+			if (this.indice > 0)
 			{
-				this.indice = checked(num3 - 1);
-				this.fs.Seek((long)checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
+				this.indice--;
+				this.fs.Seek(checked(this.markSize * this.indice + 42), SeekOrigin.Begin);
 				this.time = this.br.ReadDouble();
 			}
 			return this.indice;
