@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.IO;
 
@@ -260,12 +259,11 @@ namespace Zennoren
 			}
 		}
 
-		private new void Dispose()
+		private void DisposeComponents()
 		{
-			Container components = this.components;
-			if (components != null)
+			if (this.components != null)
 			{
-				components.Dispose();
+				this.components.Dispose();
 			}
 			if (this.fs != null)
 			{
@@ -1100,98 +1098,95 @@ namespace Zennoren
 
 		/// <summary>
 		/// Searches forward from just after the cursor for the next mark where the node states
-		/// start to match the pattern (they match now and did not on the previous mark). With flag
-		/// set the search may run past the shown window and scrolls to the hit; without it the
-		/// search stops at the window's right edge. Returns 0 when found, 1 otherwise.
+		/// start to match the pattern (they match now and did not on the previous mark). With
+		/// pastWindow set the search may run past the shown window and scrolls to the hit; without
+		/// it the search stops at the window's right edge. Returns 0 when found, 1 otherwise.
 		/// </summary>
-		public int FindPattern([MarshalAs(UnmanagedType.U1)] bool flag)
+		public int FindPattern(bool pastWindow)
 		{
-			int num = this.zoo[this.zoom];
+			int division = this.zoo[this.zoom];
 			// Right edge of the shown window: its start plus 10 divisions of zoo[zoom]
 			// microseconds.
-			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime + (double)num * 10.0;
+			double windowEnd = this.cursor * (double)division + this.firstTime + division * 10.0;
 			// Starting 0.01 us after the cursor keeps a repeated search from finding the same edge
 			// again.
-			double num3 = this.cursorTime + 0.01;
-			if (num3 > this.lastTime)
+			double t = this.cursorTime + 0.01;
+			if (t > this.lastTime)
 			{
 				return 1;
 			}
-			if (this.MarkLoad(num3) == -1)
+			if (this.MarkLoad(t) == -1)
 			{
 				return 1;
 			}
-			bool flag2;
+			bool matches;
 			while (true)
 			{
-				flag2 = false;
-				num3 = this.MarkGoAhead();
-				if (num3 > this.lastTime || num3 == -1.0)
+				matches = false;
+				t = this.MarkGoAhead();
+				if (t > this.lastTime || t == -1.0)
 				{
 					break;
 				}
-				flag2 = true;
-				int[] array = this.pattern;
-				int num6 = 0;
-				while (num6 < this.nodeCount)
+				matches = true;
+				int node = 0;
+				while (node < this.nodeCount)
 				{
-					int num8 = array[num6];
+					int level = this.pattern[node];
 					// Only nodes set to 0 or 1 take part; a 1 must see true and a 0 must see
 					// false.
-					if (num8 != 2 && num8 == 1 != this.nodeCurrentStatus[num6])
+					if (level != 2 && level == 1 != this.nodeCurrentStatus[node])
 					{
-						flag2 = false;
+						matches = false;
 						break;
 					}
-					num6 = checked(num6 + 1);
+					node++;
 				}
-				if (flag2)
+				if (matches)
 				{
-					bool flag3 = false;
-					num6 = 0;
-					while (num6 < this.nodeCount)
+					bool matchedBefore = true;
+					node = 0;
+					while (node < this.nodeCount)
 					{
-						int num9 = array[num6];
-						if (num9 != 2 && num9 == 1 != this.nodeLatestStatus[num6])
+						int level = this.pattern[node];
+						if (level != 2 && level == 1 != this.nodeLatestStatus[node])
 						{
-							flag3 = true;
+							matchedBefore = false;
 							break;
 						}
-						num6 = checked(num6 + 1);
+						node++;
 					}
-					if (flag3)
+					if (!matchedBefore)
 					{
 						break;
 					}
 				}
-				if (num3 >= num2 && !flag)
+				if (t >= windowEnd && !pastWindow)
 				{
 					break;
 				}
 			}
-			if (flag)
+			if (pastWindow)
 			{
-				if (flag2)
+				if (matches)
 				{
-					this.cursorTime = num3;
-					if (num3 > num2)
+					this.cursorTime = t;
+					if (t > windowEnd)
 					{
 						// Places the hit about one division from the window's left edge, clamped
 						// to the valid scroll range.
-						int num10 = (int)((num3 - this.firstTime) * 10.0 / (this.zoo[this.zoom] * 10.0) - 1.0);
-						this.cursor = num10;
-						if (num10 < 0)
+						this.cursor = (int)((t - this.firstTime) * 10.0 / (this.zoo[this.zoom] * 10.0) - 1.0);
+						if (this.cursor < 0)
 						{
 							this.cursor = 0;
 						}
-						int num11 = this.detcurmax(this.firstTime, this.lastTime);
-						if (this.cursor > num11)
+						int cursorMax = this.detcurmax(this.firstTime, this.lastTime);
+						if (this.cursor > cursorMax)
 						{
-							this.cursor = num11;
+							this.cursor = cursorMax;
 						}
 						this.hScrollBar1.Value = this.cursor;
-						Color backColor = base.BackColor;
-						this.gc.Clear(backColor);
+						this.gc.Clear(base.BackColor);
 						this.UpdateViewer();
 					}
 					else
@@ -1202,11 +1197,11 @@ namespace Zennoren
 				}
 				return 1;
 			}
-			if (flag2)
+			if (matches)
 			{
-				if (num3 < num2)
+				if (t < windowEnd)
 				{
-					this.cursorTime = num3;
+					this.cursorTime = t;
 				}
 				this.DrawCursor();
 				return 0;
@@ -1220,16 +1215,16 @@ namespace Zennoren
 		/// </summary>
 		public void UpdateViewer()
 		{
-			int num = this.zoo[this.zoom];
-			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
-			double num3 = (num * 10.0) + num2;
-			if (this.cursorTime < num2)
+			int division = this.zoo[this.zoom];
+			double windowStart = this.cursor * (double)division + this.firstTime;
+			double windowEnd = (division * 10.0) + windowStart;
+			if (this.cursorTime < windowStart)
 			{
-				this.cursorTime = num2;
+				this.cursorTime = windowStart;
 			}
-			else if (this.cursorTime > num3)
+			else if (this.cursorTime > windowEnd)
 			{
-				this.cursorTime = num3;
+				this.cursorTime = windowEnd;
 			}
 			this.DrawGraph();
 			this.DrawGrid();
@@ -1244,17 +1239,17 @@ namespace Zennoren
 
 		public void UpdateAll()
 		{
-			int num = this.zoo[this.zoom];
-			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.firstTime;
-			double num3 = (num * 10.0) + num2;
-			if (this.cursorTime < num2)
+			int division = this.zoo[this.zoom];
+			double windowStart = this.cursor * (double)division + this.firstTime;
+			double windowEnd = (division * 10.0) + windowStart;
+			if (this.cursorTime < windowStart)
 			{
-				this.cursorTime = num2;
+				this.cursorTime = windowStart;
 				this.DrawCursor();
 			}
-			else if (this.cursorTime > num3)
+			else if (this.cursorTime > windowEnd)
 			{
-				this.cursorTime = num3;
+				this.cursorTime = windowEnd;
 				this.DrawCursor();
 			}
 			else
@@ -1272,26 +1267,20 @@ namespace Zennoren
 		/// </summary>
 		public int GetBusPattern(int nb)
 		{
-			int num = 0;
-			int num2;
-			if ((num2 = 0) < this.busBitCount[nb])
+			int packed = 0;
+			for (int bit = 0; bit < this.busBitCount[nb]; bit++)
 			{
-				do
+				int level = this.pattern[this.busNodeNumber[nb, bit]];
+				if (level == 2)
 				{
-					int num3 = this.pattern[this.busNodeNumber[nb, num2]];
-					if (num3 == 2)
-					{
-						num |= 65536 << num2;
-					}
-					else
-					{
-						num |= num3 << num2;
-					}
-					num2 = checked(num2 + 1);
+					packed |= 65536 << bit;
 				}
-				while (num2 < this.busBitCount[nb]);
+				else
+				{
+					packed |= level << bit;
+				}
 			}
-			return num;
+			return packed;
 		}
 
 		/// <summary>
@@ -1301,43 +1290,37 @@ namespace Zennoren
 		/// </summary>
 		public int detcurmax(double first, double last)
 		{
-			double num = (last - first) / (this.zoo[this.zoom] * 10.0) - 1.0;
-			double num2 = num * 10.0;
-			int num3 = checked((int)Math.Floor(num2));
-			checked
+			double windows = (last - first) / (this.zoo[this.zoom] * 10.0) - 1.0;
+			double divisions = windows * 10.0;
+			int result = checked((int)Math.Floor(divisions));
+			if (divisions > result)
 			{
-				if (num2 > (double)num3)
-				{
-					num3++;
-				}
-				if (num3 < 0)
-				{
-					num3 = 0;
-				}
-				return num3;
+				result++;
 			}
+			if (result < 0)
+			{
+				result = 0;
+			}
+			return result;
 		}
 
 		public void DrawVerticalGrid()
 		{
 			// Ten vertical divisions 72 pixels apart across the 720-pixel plot, drawn as short
 			// ticks on every row line.
-			int num = 302;
+			int x = 302;
 			do
 			{
-				int num2 = 131;
-				checked
+				int y = 131;
+				do
 				{
-					do
-					{
-						this.gc.DrawLine(this.penGray, num, num2, num, num2 + 2);
-						num2 += 30;
-					}
-					while (num2 <= 581);
-					num += 72;
+					this.gc.DrawLine(this.penGray, x, y, x, y + 2);
+					y += 30;
 				}
+				while (y <= 581);
+				x += 72;
 			}
-			while (num < 950);
+			while (x < 950);
 		}
 
 		public void DrawGrid()
@@ -1345,229 +1328,222 @@ namespace Zennoren
 			this.gc.DrawString("tcur(us)->", this.fontCourier, this.brushBlack, 30f, 82f);
 			this.gc.DrawString("tabs(us)->", this.fontCourier, this.brushBlack, 30f, 590f);
 			this.gc.DrawString("trel(us)->", this.fontCourier, this.brushBlack, 30f, 612f);
-			int num = 131;
-			checked
+			int y = 131;
+			do
 			{
-				do
-				{
-					this.gc.DrawLine(this.penGray, 230, num, 950, num);
-					num += 30;
-				}
-				while (num < 611);
-				this.DrawVerticalGrid();
+				this.gc.DrawLine(this.penGray, 230, y, 950, y);
+				y += 30;
 			}
+			while (y < 611);
+			this.DrawVerticalGrid();
 		}
 
 		public void DrawPattern()
 		{
-			int num = 0;
-			int num2 = 0;
-			checked
+			int row = 0;
+			int y = 0;
+			do
 			{
-				do
+				int id = this.orden[this.cy + row];
+				if (id >= 200)
 				{
-					int num3 = this.orden[this.cy + num];
-					if (num3 >= 200)
+					if (id >= 240)
 					{
-						if (num3 >= 240)
-						{
-							this.labNodePatterns[num].Size = new Size(30, 18);
-							this.labNodePatterns[num].Location = new Point(20, num2);
-							this.labNodePatterns[num].Text = "NA";
-						}
-						else
-						{
-							int busPattern = this.GetBusPattern(num3 - 200);
-							// num4..num7 are the value nibbles and num8..num11 the don't-care
-							// nibbles, least significant first.
-							int num4 = busPattern & 15;
-							busPattern >>= 4;
-							int num5 = busPattern & 15;
-							busPattern >>= 4;
-							int num6 = busPattern & 15;
-							busPattern >>= 4;
-							int num7 = busPattern & 15;
-							busPattern >>= 4;
-							int num8 = busPattern & 15;
-							busPattern >>= 4;
-							int num9 = busPattern & 15;
-							busPattern >>= 4;
-							int num10 = busPattern & 15;
-							int num11 = busPattern >> 4 & 15;
-							int num14 = this.busBitCount[num3 - 200];
-							string text;
-							// Shows as many hex digits as the bus width needs, right aligned in
-							// four characters.
-							if (num14 > 12)
-							{
-								text = string.Format("{0:X1}{1:X1}{2:X1}{3:X1}", num7, num6, num5, num4);
-							}
-							else if (num14 > 8)
-							{
-								text = string.Format(" {0:X1}{1:X1}{2:X1}", num6, num5, num4);
-							}
-							else if (num14 > 4)
-							{
-								text = string.Format("  {0:X1}{1:X1}", num5, num4);
-							}
-							else
-							{
-								text = string.Format("   {0:X1}", num4);
-							}
-							// num15 becomes a mask of busBitCount ones, e.g. 10 bits give 0x3FF,
-							// split into per-digit nibbles below.
-							uint num15 = 1u;
-							int num16 = this.busBitCount[num3 - 200] - 1;
-							if (0 < num16)
-							{
-								int num17 = num16;
-								do
-								{
-									num15 |= num15 << 1;
-									num17--;
-								}
-								while (num17 != 0);
-							}
-							uint num18 = num15 >> 12;
-							int num19 = (int)(num15 >> 8) & 15;
-							int num20 = (int)(num15 >> 4) & 15;
-							int num21 = (int)num15 & 15;
-							// A digit whose bits are all don't care shows X; one with only some
-							// don't-care bits shows ?. Digit positions here are fixed, assuming
-							// the four-character text.
-							if (num11 != 0)
-							{
-								if (num11 == (int)num18)
-								{
-									text = "X" + text.Substring(1);
-								}
-								else
-								{
-									text = "?" + text.Substring(1);
-								}
-							}
-							if (num10 != 0)
-							{
-								if (num10 == num19)
-								{
-									text = text.Substring(0, 1) + "X" + text.Substring(2);
-								}
-								else
-								{
-									text = text.Substring(0, 1) + "?" + text.Substring(2);
-								}
-							}
-							if (num9 != 0)
-							{
-								if (num9 == num20)
-								{
-									text = text.Substring(0, 2) + "X" + text.Substring(3);
-								}
-								else
-								{
-									text = text.Substring(0, 2) + "?" + text.Substring(3);
-								}
-							}
-							if (num8 != 0)
-							{
-								if (num8 == num21)
-								{
-									text = text.Substring(0, 3) + "X";
-								}
-								else
-								{
-									text = text.Substring(0, 3) + "?";
-								}
-							}
-							this.labNodePatterns[num].Size = new Size(50, 18);
-							this.labNodePatterns[num].Location = new Point(0, num2);
-							this.labNodePatterns[num].Text = text;
-						}
+						this.labNodePatterns[row].Size = new Size(30, 18);
+						this.labNodePatterns[row].Location = new Point(20, y);
+						this.labNodePatterns[row].Text = "NA";
 					}
 					else
 					{
-						int num22 = this.pattern[num3];
-						if (num22 == 0)
+						int busPattern = this.GetBusPattern(id - 200);
+						// digit0..digit3 are the value nibbles and dontCare0..dontCare3 the
+						// don't-care nibbles, least significant first.
+						int digit0 = busPattern & 15;
+						busPattern >>= 4;
+						int digit1 = busPattern & 15;
+						busPattern >>= 4;
+						int digit2 = busPattern & 15;
+						busPattern >>= 4;
+						int digit3 = busPattern & 15;
+						busPattern >>= 4;
+						int dontCare0 = busPattern & 15;
+						busPattern >>= 4;
+						int dontCare1 = busPattern & 15;
+						busPattern >>= 4;
+						int dontCare2 = busPattern & 15;
+						int dontCare3 = busPattern >> 4 & 15;
+						int bits = this.busBitCount[id - 200];
+						string text;
+						// Shows as many hex digits as the bus width needs, right aligned in
+						// four characters.
+						if (bits > 12)
 						{
-							this.labNodePatterns[num].Text = "0";
+							text = string.Format("{0:X1}{1:X1}{2:X1}{3:X1}", digit3, digit2, digit1, digit0);
 						}
-						else if (num22 == 1)
+						else if (bits > 8)
 						{
-							this.labNodePatterns[num].Text = "1";
+							text = string.Format(" {0:X1}{1:X1}{2:X1}", digit2, digit1, digit0);
+						}
+						else if (bits > 4)
+						{
+							text = string.Format("  {0:X1}{1:X1}", digit1, digit0);
 						}
 						else
 						{
-							this.labNodePatterns[num].Text = "X";
+							text = string.Format("   {0:X1}", digit0);
 						}
-						this.labNodePatterns[num].Size = new Size(18, 18);
-						this.labNodePatterns[num].Location = new Point(32, num2);
+						// mask becomes busBitCount ones, e.g. 10 bits give 0x3FF, split into
+						// per-digit nibbles below.
+						uint mask = 1u;
+						int shifts = this.busBitCount[id - 200] - 1;
+						if (0 < shifts)
+						{
+							int left = shifts;
+							do
+							{
+								mask |= mask << 1;
+								left--;
+							}
+							while (left != 0);
+						}
+						uint mask3 = mask >> 12;
+						int mask2 = (int)(mask >> 8) & 15;
+						int mask1 = (int)(mask >> 4) & 15;
+						int mask0 = (int)mask & 15;
+						// A digit whose bits are all don't care shows X; one with only some
+						// don't-care bits shows ?. Digit positions here are fixed, assuming
+						// the four-character text.
+						if (dontCare3 != 0)
+						{
+							if (dontCare3 == mask3)
+							{
+								text = "X" + text.Substring(1);
+							}
+							else
+							{
+								text = "?" + text.Substring(1);
+							}
+						}
+						if (dontCare2 != 0)
+						{
+							if (dontCare2 == mask2)
+							{
+								text = text.Substring(0, 1) + "X" + text.Substring(2);
+							}
+							else
+							{
+								text = text.Substring(0, 1) + "?" + text.Substring(2);
+							}
+						}
+						if (dontCare1 != 0)
+						{
+							if (dontCare1 == mask1)
+							{
+								text = text.Substring(0, 2) + "X" + text.Substring(3);
+							}
+							else
+							{
+								text = text.Substring(0, 2) + "?" + text.Substring(3);
+							}
+						}
+						if (dontCare0 != 0)
+						{
+							if (dontCare0 == mask0)
+							{
+								text = text.Substring(0, 3) + "X";
+							}
+							else
+							{
+								text = text.Substring(0, 3) + "?";
+							}
+						}
+						this.labNodePatterns[row].Size = new Size(50, 18);
+						this.labNodePatterns[row].Location = new Point(0, y);
+						this.labNodePatterns[row].Text = text;
 					}
-					num++;
-					num2 += 30;
 				}
-				while (num2 <= 479);
+				else
+				{
+					int level = this.pattern[id];
+					if (level == 0)
+					{
+						this.labNodePatterns[row].Text = "0";
+					}
+					else if (level == 1)
+					{
+						this.labNodePatterns[row].Text = "1";
+					}
+					else
+					{
+						this.labNodePatterns[row].Text = "X";
+					}
+					this.labNodePatterns[row].Size = new Size(18, 18);
+					this.labNodePatterns[row].Location = new Point(32, y);
+				}
+				row++;
+				y += 30;
 			}
+			while (y <= 479);
 		}
 
 		public void ShowNodeNames()
 		{
-			int num = 0;
+			int row = 0;
 			do
 			{
-				int num2 = this.orden[checked(this.cy + num)];
-				if (num2 < 200)
+				int id = this.orden[this.cy + row];
+				if (id < 200)
 				{
-					this.labNodeNames[num].Text = this.nodeNames[num2];
+					this.labNodeNames[row].Text = this.nodeNames[id];
 					// Shown node numbers are the ids plus 2, the same numbering as in the node
 					// file.
-					this.labNodeNumbers[num].Text = checked(checked((uint)num2) + 2u).ToString("d3");
+					this.labNodeNumbers[row].Text = (id + 2).ToString("d3");
 				}
 				else
 				{
-					this.labNodeNames[num].Text = this.nodeNames[num2];
-					this.labNodeNumbers[num].Text = "";
+					this.labNodeNames[row].Text = this.nodeNames[id];
+					this.labNodeNumbers[row].Text = "";
 				}
 				// Frames show the number of the node they decode.
-				if (num2 >= 240)
+				if (id >= 240)
 				{
-					this.labNodeNumbers[num].Text = checked(checked((uint)this.frameNode[checked(num2 - 240)]) + 2u).ToString("d3");
+					this.labNodeNumbers[row].Text = (this.frameNode[id - 240] + 2).ToString("d3");
 				}
-				num = checked(num + 1);
+				row++;
 			}
-			while (num <= 15);
+			while (row <= 15);
 		}
 
 		public void MoveCursor(int x, int y)
 		{
-			int num = this.zoo[this.zoom];
-			double num2 = (double)this.cursor * (double)num * 10.0 / 10.0 + this.first;
-			double num3 = (num * 10.0) + num2;
+			int division = this.zoo[this.zoom];
+			double windowStart = this.cursor * (double)division + this.first;
+			double windowEnd = (division * 10.0) + windowStart;
 			this.lasttimecur = this.cursorTime;
-			double num4 = num3 - num2;
+			double width = windowEnd - windowStart;
 			// Converts the click's x offset from the plot's left edge into time and snaps it to
 			// 1/200 of the window width, e.g. 36 pixels into a 1000 us window gives 50 us past the
 			// window start.
-			double num5 = checked((int)Math.Floor(((double)(x - 230) * num4) / 720.0 / (num4 / 200.0) + 0.5)) * num4 / 200.0 + num2;
-			this.cursorTime = num5;
-			if (num5 < num2)
+			double t = checked((int)Math.Floor(((double)(x - 230) * width) / 720.0 / (width / 200.0) + 0.5)) * width / 200.0 + windowStart;
+			this.cursorTime = t;
+			if (t < windowStart)
 			{
-				this.cursorTime = num2;
+				this.cursorTime = windowStart;
 			}
-			else if (num5 > num3)
+			else if (t > windowEnd)
 			{
-				this.cursorTime = num3;
+				this.cursorTime = windowEnd;
 			}
 			this.lasttimecur = this.cursorTime;
 			this.DrawCursor();
 		}
 
-		public void MyMouseDown(object __unnamed000, MouseEventArgs e)
+		public void MyMouseDown(object sender, MouseEventArgs e)
 		{
 			int x = e.X;
-			int num = e.Y;
-			// Unsigned compare tests both ranges at once: x within 226..954 and y within 81..606.
+			int y = e.Y;
 			// Shift makes the current cursor the reference time, Control clears it.
-			if (unchecked((uint)(x - 226) <= 728u && (uint)(num - 81) <= 525u))
+			if (x >= 226 && x <= 954 && y >= 81 && y <= 606)
 			{
 				if (Control.ModifierKeys == Keys.Shift)
 				{
@@ -1578,21 +1554,21 @@ namespace Zennoren
 					this.refTime = 0.0;
 				}
 				this.ShowTimeLabels();
-				this.MoveCursor(x, num);
+				this.MoveCursor(x, y);
 			}
 		}
 
-		public void MyMouseMove(object __unnamed000, MouseEventArgs e)
+		public void MyMouseMove(object sender, MouseEventArgs e)
 		{
 			int x = e.X;
-			int num = e.Y;
-			if (unchecked((uint)(x - 225) <= 730u && (uint)(num - 80) <= 527u) && e.Button == MouseButtons.Left)
+			int y = e.Y;
+			if (x >= 225 && x <= 955 && y >= 80 && y <= 607 && e.Button == MouseButtons.Left)
 			{
-				this.MoveCursor(x, num);
+				this.MoveCursor(x, y);
 			}
 		}
 
-		public void MyPaint(object __unnamed000, PaintEventArgs e)
+		public void MyPaint(object sender, PaintEventArgs e)
 		{
 			if (this.initialDrawing)
 			{
@@ -1605,7 +1581,7 @@ namespace Zennoren
 			}
 		}
 
-		public void MyKey(object __unnamed000, KeyEventArgs e)
+		public void MyKey(object sender, KeyEventArgs e)
 		{
 			this.ServeKey(e.KeyCode);
 		}
@@ -1623,12 +1599,10 @@ namespace Zennoren
 				{
 					this.cursor = cursorMax;
 				}
-				int[] zoomLevels = this.zoo;
 				int currentCursor = this.cursor;
 				// Window start and end before the key is applied, in microseconds.
-				double num = (double)zoomLevels[lastZoom] * (double)currentCursor * 10.0 / 10.0 + this.first;
-				this.ti = num;
-				this.tf = zoomLevels[lastZoom] * 10.0 + num;
+				this.ti = this.zoo[lastZoom] * (double)currentCursor + this.first;
+				this.tf = this.zoo[lastZoom] * 10.0 + this.ti;
 				bool zoomKey = false;
 				if (key == Keys.Add)
 				{
@@ -1684,46 +1658,38 @@ namespace Zennoren
 				}
 				else if (key == Keys.Prior)
 				{
-					int num2 = this.cy;
-					int num3 = num2;
+					int oldCy = this.cy;
 					// Page Up and Page Down move the shown rows by one page of 16, clamped to
 					// 0..shownSignalCount - 16.
-					int num4 = num3 - 16;
-					this.cy = num4;
-					if (num4 < 0)
+					this.cy = oldCy - 16;
+					if (this.cy < 0)
 					{
 						this.cy = 0;
 					}
-					int num5 = this.cy;
-					if (num5 != num3)
+					if (this.cy != oldCy)
 					{
-						this.vScrollBar1.Value = num5;
-						Color backColor = base.BackColor;
-						this.gc.Clear(backColor);
+						this.vScrollBar1.Value = this.cy;
+						this.gc.Clear(base.BackColor);
 						this.UpdateAll();
 					}
 				}
 				else if (key == Keys.Next)
 				{
-					int num6 = this.cy;
-					int num7 = num6;
-					int num8 = num6 + 16;
-					this.cy = num8;
-					int num10 = this.shownSignalCount - 16;
-					if (num8 > num10)
+					int oldCy = this.cy;
+					this.cy = oldCy + 16;
+					int maxCy = this.shownSignalCount - 16;
+					if (this.cy > maxCy)
 					{
-						this.cy = num10;
+						this.cy = maxCy;
 					}
 					if (this.cy < 0)
 					{
 						this.cy = 0;
 					}
-					int num11 = this.cy;
-					if (num11 != num7)
+					if (this.cy != oldCy)
 					{
-						this.vScrollBar1.Value = num11;
-						Color backColor = base.BackColor;
-						this.gc.Clear(backColor);
+						this.vScrollBar1.Value = this.cy;
+						this.gc.Clear(base.BackColor);
 						this.UpdateAll();
 					}
 				}
@@ -1731,39 +1697,34 @@ namespace Zennoren
 				{
 					// After a zoom the window is rescrolled so the cursor time sits about 4
 					// divisions from the left edge, then clamped to the valid range.
-					this.cursor = unchecked((int)((this.cursorTime - this.first) * 10.0 / (zoomLevels[this.zoom] * 10.0) - 4.0));
-					int num12 = this.detcurmax(this.first, this.last);
-					this.cursormax = num12;
+					this.cursor = unchecked((int)((this.cursorTime - this.first) * 10.0 / (this.zoo[this.zoom] * 10.0) - 4.0));
+					this.cursormax = this.detcurmax(this.first, this.last);
 					if (this.cursor < 0)
 					{
 						this.cursor = 0;
 					}
-					if (this.cursor > num12)
+					if (this.cursor > this.cursormax)
 					{
-						this.cursor = num12;
+						this.cursor = this.cursormax;
 					}
 				}
 				if (this.zoom != lastZoom)
 				{
-					Color backColor = base.BackColor;
-					this.gc.Clear(backColor);
-					int num13 = this.detcurmax(this.first, this.last);
-					this.cursormax = num13;
+					this.gc.Clear(base.BackColor);
+					this.cursormax = this.detcurmax(this.first, this.last);
 					// The extra 9 offsets the scroll bar's LargeChange, which defaults to 10, so
 					// its value can still reach cursormax.
-					this.hScrollBar1.Maximum = num13 + 9;
-					int num14 = this.cursormax;
-					if (this.cursor > num14)
+					this.hScrollBar1.Maximum = this.cursormax + 9;
+					if (this.cursor > this.cursormax)
 					{
-						this.cursor = num14;
+						this.cursor = this.cursormax;
 					}
 					this.hScrollBar1.Value = this.cursor;
 					this.UpdateViewer();
 				}
 				else if (this.cursor != this.lastcur)
 				{
-					Color backColor = base.BackColor;
-					this.gc.Clear(backColor);
+					this.gc.Clear(base.BackColor);
 					this.hScrollBar1.Value = this.cursor;
 					this.UpdateViewer();
 				}
@@ -1772,110 +1733,96 @@ namespace Zennoren
 
 		public void ModifyPattern(object sender)
 		{
-			int num = 0;
-			Label[] array;
+			int row = 0;
 			do
 			{
-				array = this.labNodePatterns;
-				if ((object)array[num] == sender)
+				if (this.labNodePatterns[row] == sender)
 				{
 					break;
 				}
-				num = checked(num + 1);
+				row++;
 			}
-			while (num <= 15);
-			if (num < 16)
+			while (row <= 15);
+			if (row < 16)
 			{
-				this.pospat = num;
-				int num2 = this.orden[checked(this.cy + num)];
-				this.nodpat = num2;
-				if (num2 < 200)
+				this.pospat = row;
+				int id = this.orden[this.cy + row];
+				this.nodpat = id;
+				if (id < 200)
 				{
-					int[] array2 = this.pattern;
 					// Clicking a node's pattern cycles 0, 1, don't care and back to 0.
-					array2[num2] = array2[num2] + 1;
-					int num3 = this.nodpat;
-					int[] array3 = this.pattern;
-					if (array3[num3] > 2)
+					this.pattern[id]++;
+					if (this.pattern[this.nodpat] > 2)
 					{
-						array3[num3] = 0;
+						this.pattern[this.nodpat] = 0;
 					}
 					this.DrawPattern();
 					return;
 				}
 				// A bus opens a separate editor, one at a time; busBeingEdited stays set until it
 				// is cleared elsewhere, and frames have no pattern.
-				if (num2 < 240 && this.busBeingEdited == -1)
+				if (id < 240 && this.busBeingEdited == -1)
 				{
-					this.busBeingEdited = checked(num2 - 200);
+					this.busBeingEdited = id - 200;
 					this.formAux1 = new FormAux(this);
-					this.formAux1.Size = new Size(300, checked((this.busBitCount[checked(this.nodpat - 200)] + 5) * 20));
+					this.formAux1.Size = new Size(300, (this.busBitCount[this.nodpat - 200] + 5) * 20);
 					this.formAux1.Visible = true;
 					this.formAux1.Text = "Edit Bus: " + this.nodeNames[this.nodpat];
 					this.formAux1.Visible = true;
 					this.formAux1.Closing += this.formAux1.FormAux_Closing;
 					this.cb = new CheckBox[16];
 					this.nb = new Label[16];
-					int num4 = 0;
-					checked
+					for (int bit = 0; bit < this.busBitCount[this.nodpat - 200]; bit++)
 					{
-						if (0 < this.busBitCount[this.nodpat - 200])
+						int node = this.busNodeNumber[this.nodpat - 200, bit];
+						this.cb[bit] = new CheckBox();
+						// Bit 0 is placed lowest so the most significant bit appears at
+						// the top, matching the MSB and LSB labels.
+						this.cb[bit].Location = new Point(70, (this.busBitCount[this.nodpat - 200] - bit) * 20 + 11);
+						this.cb[bit].Size = new Size(16, 16);
+						this.cb[bit].Visible = true;
+						this.cb[bit].Font = new Font("Courier New", 10f);
+						this.cb[bit].Text = string.Format("{0:d}  ", node + 2) + this.nodeNames[node];
+						this.cb[bit].TextAlign = ContentAlignment.MiddleLeft;
+						this.cb[bit].AutoSize = true;
+						this.cb[bit].ThreeState = true;
+						int level = this.pattern[node];
+						if (level == 2)
 						{
-							do
-							{
-								int num5 = this.busNodeNumber[this.nodpat - 200, num4];
-								this.cb[num4] = new CheckBox();
-								// Bit 0 is placed lowest so the most significant bit appears at
-								// the top, matching the MSB and LSB labels.
-								this.cb[num4].Location = new Point(70, (this.busBitCount[this.nodpat - 200] - num4) * 20 + 11);
-								this.cb[num4].Size = new Size(16, 16);
-								this.cb[num4].Visible = true;
-								this.cb[num4].Font = new Font("Courier New", 10f);
-								this.cb[num4].Text = string.Format("{0:d}  ", num5 + 2) + this.nodeNames[num5];
-								this.cb[num4].TextAlign = ContentAlignment.MiddleLeft;
-								this.cb[num4].AutoSize = true;
-								this.cb[num4].ThreeState = true;
-								int num6 = this.pattern[num5];
-								if (num6 == 2)
-								{
-									this.cb[num4].CheckState = CheckState.Indeterminate;
-								}
-								else if (num6 == 1)
-								{
-									this.cb[num4].CheckState = CheckState.Checked;
-								}
-								else
-								{
-									this.cb[num4].CheckState = CheckState.Unchecked;
-								}
-								this.formAux1.Controls.Add(this.cb[num4]);
-								this.cb[num4].CheckStateChanged += this.pat_Changed;
-								this.nb[num4] = new Label();
-								this.nb[num4].Location = new Point(10, (this.busBitCount[this.nodpat - 200] - num4) * 20 + 11);
-								this.nb[num4].Size = new Size(16, 16);
-								this.nb[num4].Visible = true;
-								this.nb[num4].Font = new Font("Courier New", 10f);
-								this.nb[num4].Text = string.Format("{0:d}", num4);
-								this.nb[num4].TextAlign = ContentAlignment.MiddleRight;
-								this.nb[num4].AutoSize = true;
-								this.formAux1.Controls.Add(this.nb[num4]);
-								num4++;
-							}
-							while (num4 < this.busBitCount[this.nodpat - 200]);
+							this.cb[bit].CheckState = CheckState.Indeterminate;
 						}
-						Label label = new Label();
-						label.Location = new Point(59, 8);
-						label.Font = new Font("Courier New", 10f);
-						label.Text = "MSB";
-						label.AutoSize = true;
-						this.formAux1.Controls.Add(label);
-						Label label2 = new Label();
-						label2.Location = new Point(59, this.busBitCount[this.nodpat - 200] * 20 + 35);
-						label2.Font = new Font("Courier New", 10f);
-						label2.Text = "LSB";
-						label2.AutoSize = true;
-						this.formAux1.Controls.Add(label2);
+						else if (level == 1)
+						{
+							this.cb[bit].CheckState = CheckState.Checked;
+						}
+						else
+						{
+							this.cb[bit].CheckState = CheckState.Unchecked;
+						}
+						this.formAux1.Controls.Add(this.cb[bit]);
+						this.cb[bit].CheckStateChanged += this.pat_Changed;
+						this.nb[bit] = new Label();
+						this.nb[bit].Location = new Point(10, (this.busBitCount[this.nodpat - 200] - bit) * 20 + 11);
+						this.nb[bit].Size = new Size(16, 16);
+						this.nb[bit].Visible = true;
+						this.nb[bit].Font = new Font("Courier New", 10f);
+						this.nb[bit].Text = string.Format("{0:d}", bit);
+						this.nb[bit].TextAlign = ContentAlignment.MiddleRight;
+						this.nb[bit].AutoSize = true;
+						this.formAux1.Controls.Add(this.nb[bit]);
 					}
+					Label msbLabel = new Label();
+					msbLabel.Location = new Point(59, 8);
+					msbLabel.Font = new Font("Courier New", 10f);
+					msbLabel.Text = "MSB";
+					msbLabel.AutoSize = true;
+					this.formAux1.Controls.Add(msbLabel);
+					Label lsbLabel = new Label();
+					lsbLabel.Location = new Point(59, this.busBitCount[this.nodpat - 200] * 20 + 35);
+					lsbLabel.Font = new Font("Courier New", 10f);
+					lsbLabel.Text = "LSB";
+					lsbLabel.AutoSize = true;
+					this.formAux1.Controls.Add(lsbLabel);
 				}
 			}
 		}
@@ -1893,36 +1840,29 @@ namespace Zennoren
 		private void hScrollBar1_Scroll(object sender, ScrollEventArgs e)
 		{
 			this.lastcur = this.cursor;
-			checked
+			this.cursor = this.hScrollBar1.Value;
+			if (this.cursor < 0)
 			{
-				int value = this.hScrollBar1.Value;
-				this.cursor = value;
-				if (value < 0)
-				{
-					this.cursor = 0;
-				}
-				int num = this.cursormax;
-				if (this.cursor > num)
-				{
-					this.cursor = num;
-				}
-				if (this.cursor != this.lastcur)
-				{
-					Color backColor = base.BackColor;
-					this.gc.Clear(backColor);
-					this.UpdateViewer();
-				}
+				this.cursor = 0;
+			}
+			if (this.cursor > this.cursormax)
+			{
+				this.cursor = this.cursormax;
+			}
+			if (this.cursor != this.lastcur)
+			{
+				this.gc.Clear(base.BackColor);
+				this.UpdateViewer();
 			}
 		}
 
 		private void vScrollBar1_Scroll(object sender, ScrollEventArgs e)
 		{
-			int cy = this.cy;
-			int num = checked(this.cy = this.vScrollBar1.Value);
-			if (num != cy)
+			int oldCy = this.cy;
+			this.cy = this.vScrollBar1.Value;
+			if (this.cy != oldCy)
 			{
-				Color backColor = base.BackColor;
-				this.gc.Clear(backColor);
+				this.gc.Clear(base.BackColor);
 				this.UpdateAll();
 			}
 		}
@@ -1954,43 +1894,37 @@ namespace Zennoren
 
 		private void pat_Changed(object sender, EventArgs e)
 		{
-			checked
+			// Maps the changed check box back to its bus bit; the three states set the node's
+			// pattern to don't care, 1 or 0.
+			int bits = this.busBitCount[this.busBeingEdited];
+			int bit = 0;
+			if (0 < bits)
 			{
-				// Maps the changed check box back to its bus bit; the three states set the node's
-				// pattern to don't care, 1 or 0.
-				int num = this.busBitCount[this.busBeingEdited];
-				int num2 = 0;
-				if (0 < num)
+				do
 				{
-					CheckBox[] array;
-					do
+					if (sender == this.cb[bit])
 					{
-						array = this.cb;
-						if (sender == (object)array[num2])
-						{
-							break;
-						}
-						num2++;
+						break;
 					}
-					while (num2 < num);
-					if (num2 < num)
+					bit++;
+				}
+				while (bit < bits);
+				if (bit < bits)
+				{
+					int node = this.busNodeNumber[this.busBeingEdited, bit];
+					switch (this.cb[bit].CheckState)
 					{
-						CheckState checkState = array[num2].CheckState;
-						int num3 = this.busNodeNumber[this.busBeingEdited, num2];
-						switch (checkState)
-						{
-						case CheckState.Indeterminate:
-							this.pattern[num3] = 2;
-							break;
-						case CheckState.Checked:
-							this.pattern[num3] = 1;
-							break;
-						default:
-							this.pattern[num3] = 0;
-							break;
-						}
-						this.DrawPattern();
+					case CheckState.Indeterminate:
+						this.pattern[node] = 2;
+						break;
+					case CheckState.Checked:
+						this.pattern[node] = 1;
+						break;
+					default:
+						this.pattern[node] = 0;
+						break;
 					}
+					this.DrawPattern();
 				}
 			}
 		}
@@ -1999,26 +1933,26 @@ namespace Zennoren
 		{
 			if (Control.ModifierKeys == Keys.Shift)
 			{
-				this.FindPattern(flag: true);
+				this.FindPattern(pastWindow: true);
 			}
 			else
 			{
-				this.FindPattern(flag: false);
+				this.FindPattern(pastWindow: false);
 			}
 		}
 
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool Disposing)
+		protected override void Dispose(bool disposing)
 		{
 			try
 			{
-				if (Disposing)
+				if (disposing)
 				{
-					this.Dispose();
+					this.DisposeComponents();
 				}
 			}
 			finally
 			{
-				base.Dispose(Disposing);
+				base.Dispose(disposing);
 			}
 		}
 	}
