@@ -17,12 +17,12 @@ namespace Zennoren
 			return -1;
 		}
 
+		bool drawingGraph;
+
 		/// <summary>
 		/// Draws the 16 shown rows across the plot (x 230 to 950, 10 divisions of zoo[zoom] us
 		/// from the window start), walking the marks of the log, and sets the time labels.
 		/// </summary>
-		bool drawingGraph;
-
 		public void DrawGraph()
 		{
 			// A repaint let in by DoEvents while the marks are walked waits for this walk.
@@ -35,7 +35,7 @@ namespace Zennoren
 		void WalkMarks()
 		{
 			int z = this.zoo[this.zoom];
-			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
+			double ws = this.cursor * (double)z + this.firstTime;
 			double we = ws + 10.0 * z;
 			double scale = 720.0 / (10.0 * z);
 			this.ShowTimeLabels();
@@ -111,7 +111,7 @@ namespace Zennoren
 		public void ShowTimeLabels()
 		{
 			int z = this.zoo[this.zoom];
-			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
+			double ws = this.cursor * (double)z + this.firstTime;
 			for (int i = 0; i < 6; i++)
 			{
 				double t = ws + i * 2.0 * z;
@@ -204,7 +204,7 @@ namespace Zennoren
 		public void DrawCursor()
 		{
 			int z = this.zoo[this.zoom];
-			double ws = (double)this.cursor * (double)z * 10.0 / 10.0 + this.firstTime;
+			double ws = this.cursor * (double)z + this.firstTime;
 			string view = ws + " " + z + " " + this.cy;
 			if (this.oldcur >= 230 && this.oldtimecur != this.cursorTime && view == this.cursorView)
 			{
