@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Runtime.Versioning;
 using System.Windows.Forms;
 
 namespace Prirelia
@@ -27,13 +24,13 @@ namespace Prirelia
 			this.ram = new byte[384];
 			// One entry per ROM address, created up front so lookups never meet a null slot.
 			this.codeInfo = new CodeInfo[this.RomSize];
-			int num = 0;
+			int address = 0;
 			do
 			{
-				this.codeInfo[num] = new CodeInfo();
-				num++;
+				this.codeInfo[address] = new CodeInfo();
+				address++;
 			}
-			while (num < this.RomSize);
+			while (address < this.RomSize);
 		}
 
 		/// <summary>
@@ -43,33 +40,30 @@ namespace Prirelia
 		/// </summary>
 		public int BuscarPC(int numlin)
 		{
-			int result = 0;
-			int num = numlin;
-			int num2 = this.linSrc;
-			if (numlin < num2)
+			int address = 0;
+			int line = numlin;
+			if (numlin < this.linSrc)
 			{
-				int num3 = this.RomSize;
 				do
 				{
-					result = 0;
-					if (0 < num3)
+					address = 0;
+					if (0 < this.RomSize)
 					{
-						CodeInfo[] array = this.codeInfo;
 						do
 						{
 							// Scans every ROM entry for each candidate line, so a miss costs
 							// RomSize comparisons per line tried.
-							if (array[result].SourceLine == num)
+							if (this.codeInfo[address].SourceLine == line)
 							{
-								return result;
+								return address;
 							}
-							result++;
+							address++;
 						}
-						while (result < num3);
+						while (address < this.RomSize);
 					}
-					num++;
+					line++;
 				}
-				while (num < num2);
+				while (line < this.linSrc);
 			}
 			return 0;
 		}
@@ -94,9 +88,9 @@ namespace Prirelia
 		public void Guardar(int t, int addr, int v)
 		{
 			// Bit mask within a byte from the low three bits of the address; e.g. addr 0x25 gives
-			// 1 << 5 = 0x20, and num2 is its complement 0xDF.
-			int num = 1 << (addr & 7);
-			int num2 = ~num & 255;
+			// 1 << 5 = 0x20, and clearMask is its complement 0xDF.
+			int mask = 1 << (addr & 7);
+			int clearMask = ~mask & 255;
 			if (t == 1)
 			{
 				// RAM
@@ -115,13 +109,11 @@ namespace Prirelia
 					{
 						// Bit addresses below 128 live in the bit-addressable bytes starting at
 						// 32; bit 0x25 is byte 0x25 / 8 + 32 = 36, bit 5.
-						int num3 = addr / 8 + 32;
-						this.ram[num3] = (byte)((int)(this.ram[num3]) & num2);
+						this.ram[addr / 8 + 32] = (byte)(this.ram[addr / 8 + 32] & clearMask);
 					}
 					else
 					{
-						int num4 = addr / 8 + 32;
-						this.ram[num4] = (byte)((int)(this.ram[num4]) | num);
+						this.ram[addr / 8 + 32] = (byte)(this.ram[addr / 8 + 32] | mask);
 					}
 					return;
 				}
@@ -132,13 +124,11 @@ namespace Prirelia
 					addr &= 248;
 					if (v == 0)
 					{
-						int num3 = addr;
-						this.ram[num3] = (byte)((int)(this.ram[num3]) & num2);
+						this.ram[addr] = (byte)(this.ram[addr] & clearMask);
 					}
 					else
 					{
-						int num4 = addr;
-						this.ram[num4] = (byte)((int)(this.ram[num4]) | num);
+						this.ram[addr] = (byte)(this.ram[addr] | mask);
 					}
 					return;
 				}
@@ -146,13 +136,12 @@ namespace Prirelia
 			else if (t == 4)
 			{
 				// XRAM
-				int puntxram = this.puntxram;
-				if (addr >= puntxram)
+				if (addr >= this.puntxram)
 				{
 					// A write only lands when the address is in the eight bytes from puntxram and
 					// also within 40960 to 57343; any other XRAM address is ignored without
 					// notice.
-					if (addr < puntxram + 8 && addr >= 40960 && addr <= 57343)
+					if (addr < this.puntxram + 8 && addr >= 40960 && addr <= 57343)
 					{
 						this.xram[addr] = (byte)v;
 						return;
@@ -161,16 +150,7 @@ namespace Prirelia
 			}
 			else if (t == 5)
 			{
-				int num3;
-				if (addr < 128)
-				{
-					num3 = addr;
-				}
-				else
-				{
-					num3 = addr + 128;
-				}
-				this.ram[num3] = (byte)v;
+				this.ram[this.Gram(addr)] = (byte)v;
 			}
 		}
 
@@ -180,8 +160,8 @@ namespace Prirelia
 		/// </summary>
 		public void GuardarCe(int t, int tCe, int d, int v)
 		{
-			int num = 1 << (d & 7);
-			int num2 = ~num & 255;
+			int mask = 1 << (d & 7);
+			int clearMask = ~mask & 255;
 			if (t == 1)
 			{
 				// RAM
@@ -219,13 +199,11 @@ namespace Prirelia
 				{
 					if (v == 0)
 					{
-						int num3 = d / 8 + 32;
-						this.ram[num3] = (byte)((int)(this.ram[num3]) & num2);
+						this.ram[d / 8 + 32] = (byte)(this.ram[d / 8 + 32] & clearMask);
 					}
 					else
 					{
-						int num4 = d / 8 + 32;
-						this.ram[num4] = (byte)((int)(this.ram[num4]) | num);
+						this.ram[d / 8 + 32] = (byte)(this.ram[d / 8 + 32] | mask);
 					}
 					return;
 				}
@@ -234,23 +212,20 @@ namespace Prirelia
 					d &= 248;
 					if (v == 0)
 					{
-						int num3 = d;
-						this.ram[num3] = (byte)((int)(this.ram[num3]) & num2);
+						this.ram[d] = (byte)(this.ram[d] & clearMask);
 					}
 					else
 					{
-						int num4 = d;
-						this.ram[num4] = (byte)((int)(this.ram[num4]) | num);
+						this.ram[d] = (byte)(this.ram[d] | mask);
 					}
 					return;
 				}
 			}
 			else if (t == 4)
 			{
-				int puntxram = this.puntxram;
-				if (d >= puntxram)
+				if (d >= this.puntxram)
 				{
-					if (d < puntxram + 8 && d >= 40960 && d <= 57343)
+					if (d < this.puntxram + 8 && d >= 40960 && d <= 57343)
 					{
 						switch (tCe)
 						{
@@ -405,18 +380,17 @@ namespace Prirelia
 		/// Fills all 400 slots in advance; numSymbols, not the array length, marks how many are in
 		/// use.
 		/// </summary>
-		public SymbolBlock([MarshalAs(UnmanagedType.U1)] bool IsThesymbolBlock1)
+		public SymbolBlock(bool IsThesymbolBlock1)
 		{
 			this.IsSymbolBlockOne = IsThesymbolBlock1;
 			this.symb = new Symbol[400];
-			int num = 0;
-			string n = "";
+			int pos = 0;
 			do
 			{
-				this.symb[num] = new Symbol(n, 0, 0, 0);
-				num++;
+				this.symb[pos] = new Symbol("", 0, 0, 0);
+				pos++;
 			}
-			while (num < 400);
+			while (pos < 400);
 		}
 
 		public SymbolBlock()
@@ -427,30 +401,16 @@ namespace Prirelia
 		{
 			if (mic.isC)
 			{
-				int num = 0;
-				int num2 = this.numSymbols;
-				if (0 < num2)
+				for (int pos = 0; pos < this.numSymbols; pos++)
 				{
-					do
-					{
-						this.symb[num].UpdateValueCe(mic);
-						num++;
-					}
-					while (num < num2);
+					this.symb[pos].UpdateValueCe(mic);
 				}
 			}
 			else
 			{
-				int num = 0;
-				int num2 = this.numSymbols;
-				if (0 < num2)
+				for (int pos = 0; pos < this.numSymbols; pos++)
 				{
-					do
-					{
-						this.symb[num].UpdateValue(mic);
-						num++;
-					}
-					while (num < num2);
+					this.symb[pos].UpdateValue(mic);
 				}
 			}
 		}
@@ -461,28 +421,23 @@ namespace Prirelia
 		/// </summary>
 		public int GetSymbolPos(string name)
 		{
-			int num = 0;
+			int pos = 0;
 			if (0 < this.numSymbols)
 			{
-				while (!(this.symb[num].nombre == name))
+				while (this.symb[pos].nombre != name)
 				{
-					num++;
-					if (num >= this.numSymbols)
+					pos++;
+					if (pos >= this.numSymbols)
 					{
 						break;
 					}
 				}
 			}
-			int result;
-			if (num == this.numSymbols)
+			if (pos == this.numSymbols)
 			{
-				result = -1;
+				return -1;
 			}
-			else
-			{
-				result = num;
-			}
-			return result;
+			return pos;
 		}
 
 		public int GetSymbolPos(Symbol s)
@@ -492,56 +447,46 @@ namespace Prirelia
 
 		public int GetSymbolPosWithFunc(string funcname)
 		{
-			int num = 0;
+			int pos = 0;
 			if (0 < this.numSymbols)
 			{
-				while (!(this.symb[num].funcion == funcname))
+				while (this.symb[pos].funcion != funcname)
 				{
-					num++;
-					if (num >= this.numSymbols)
+					pos++;
+					if (pos >= this.numSymbols)
 					{
 						break;
 					}
 				}
 			}
-			int result;
-			if (num == this.numSymbols)
+			if (pos == this.numSymbols)
 			{
-				result = -1;
+				return -1;
 			}
-			else
-			{
-				result = num;
-			}
-			return result;
+			return pos;
 		}
 
 		public int GetSymbolPosWithFuncAndName(string funcname, string symbname)
 		{
-			int num = 0;
+			int pos = 0;
 			if (0 < this.numSymbols)
 			{
 				// Both the function name and the symbol name have to match, so a local symbol is
 				// told apart from one of the same name in another function.
-				while (!(this.symb[num].funcion == funcname) || !(this.symb[num].nombre == symbname))
+				while (this.symb[pos].funcion != funcname || this.symb[pos].nombre != symbname)
 				{
-					num++;
-					if (num >= this.numSymbols)
+					pos++;
+					if (pos >= this.numSymbols)
 					{
 						break;
 					}
 				}
 			}
-			int result;
-			if (num == this.numSymbols)
+			if (pos == this.numSymbols)
 			{
-				result = -1;
+				return -1;
 			}
-			else
-			{
-				result = num;
-			}
-			return result;
+			return pos;
 		}
 
 		public void MoveSymbol(Symbol s, int posic)
@@ -591,18 +536,17 @@ namespace Prirelia
 		public int UpdateValue(Micro mic)
 		{
 			int result = 0;
-			int num2 = this.tipo;
-			int num3 = this.direcc;
-			if (num2 == 1)
+			int address = this.direcc;
+			if (this.tipo == 1)
 			{
-				result = (int)mic.ram[num3];
+				result = mic.ram[address];
 			}
-			else if (num2 == 2)
+			else if (this.tipo == 2)
 			{
-				int bit = 1 << (num3 & 7);
-				if (num3 < 128)
+				int bit = 1 << (address & 7);
+				if (address < 128)
 				{
-					if (((int)mic.ram[num3 / 8 + 32] & bit) == 0)
+					if ((mic.ram[address / 8 + 32] & bit) == 0)
 					{
 						result = 0;
 					}
@@ -613,8 +557,8 @@ namespace Prirelia
 				}
 				else
 				{
-					num3 &= 248;
-					if (((int)mic.ram[num3] & bit) == 0)
+					address &= 248;
+					if ((mic.ram[address] & bit) == 0)
 					{
 						result = 0;
 					}
@@ -624,31 +568,31 @@ namespace Prirelia
 					}
 				}
 			}
-			else if (num2 == 3)
+			else if (this.tipo == 3)
 			{
 				result = 0;
 			}
-			else if (num2 == 4)
+			else if (this.tipo == 4)
 			{
-				result = (int)mic.xram[num3];
+				result = mic.xram[address];
 			}
-			else if (num2 == 5)
+			else if (this.tipo == 5)
 			{
-				if (num3 < 128)
+				if (address < 128)
 				{
-					result = (int)mic.ram[num3];
+					result = mic.ram[address];
 				}
 				else
 				{
-					result = (int)mic.ram[num3 + 128];
+					result = mic.ram[address + 128];
 				}
 			}
 
-			if (num2 == 2)
+			if (this.tipo == 2)
 			{
 				this.strvalor = "   " + string.Format("{0:X1}", result);
 			}
-			else if (num2 == 3)
+			else if (this.tipo == 3)
 			{
 				this.strvalor = "  --";
 			}
@@ -664,117 +608,113 @@ namespace Prirelia
 
 		public int UpdateValueCe(Micro mic)
 		{
-			int[] array = new int[4];
-			int num = 0;
-			int num2 = this.tipo;
-			int num3 = this.direcc;
-			int result;
-			if (num2 == 1)
+			int[] bytes = new int[4];
+			int value = 0;
+			int address = this.direcc;
+			if (this.tipo == 1)
 			{
 				// Reads four bytes from direcc on, whatever the width; with direcc above 252 this
 				// reaches the shifted upper part of ram.
 				for (int i = 0; i < 4; i++)
 				{
-					array[i] = (int)mic.ram[i + num3];
+					bytes[i] = mic.ram[i + address];
 				}
 			}
 			else
 			{
-				if (num2 == 2)
+				if (this.tipo == 2)
 				{
-					int num4;
-					int bit = 1 << (num3 & 7);
-					if (num3 < 128)
+					int bitValue;
+					int bit = 1 << (address & 7);
+					if (address < 128)
 					{
-						if (((int)mic.ram[num3 / 8 + 32] & bit) == 0)
+						if ((mic.ram[address / 8 + 32] & bit) == 0)
 						{
-							num4 = 0;
+							bitValue = 0;
 						}
 						else
 						{
-							num4 = 1;
+							bitValue = 1;
 						}
 					}
 					else
 					{
-						num3 &= 248;
-						if (((int)mic.ram[num3] & bit) == 0)
+						address &= 248;
+						if ((mic.ram[address] & bit) == 0)
 						{
-							num4 = 0;
+							bitValue = 0;
 						}
 						else
 						{
-							num4 = 1;
+							bitValue = 1;
 						}
 					}
-					array[0] = num4;
+					bytes[0] = bitValue;
 				}
-				else if (num2 == 3)
+				else if (this.tipo == 3)
 				{
-					array[0] = 0;
+					bytes[0] = 0;
 				}
-				else if (num2 == 4)
+				else if (this.tipo == 4)
 				{
 					for (int i = 0; i < 4; i++)
 					{
-						array[i] = (int)mic.xram[i + num3];
+						bytes[i] = mic.xram[i + address];
 					}
 				}
-				else if (num2 == 5)
+				else if (this.tipo == 5)
 				{
-					int num5 = 0;
-					int num6 = num3;
+					int i = 0;
+					int byteAddress = address;
 					do
 					{
-						int num7;
+						int index;
 						// Each byte is remapped on its own, so a value that starts at 127 takes
 						// its next byte from index 256, not 128; the read stops after address 255.
-						if (num6 < 128)
+						if (byteAddress < 128)
 						{
-							num7 = num6;
+							index = byteAddress;
 						}
 						else
 						{
-							num7 = num6 + 128;
+							index = byteAddress + 128;
 						}
-						array[num5] = (int)mic.ram[num7];
-						num5++;
-						num6++;
+						bytes[i] = mic.ram[index];
+						i++;
+						byteAddress++;
 					}
-					while (num5 < 4 && num6 < 256);
+					while (i < 4 && byteAddress < 256);
 				}
 			}
 
-			int num8 = this.tipoCe;
-			if (num8 == 2 || num8 == 1)
+			if (this.tipoCe == 2 || this.tipoCe == 1)
 			{
-				num = array[0];
-				this.strvalor = "  " + string.Format("{0:X2}", num);
+				value = bytes[0];
+				this.strvalor = "  " + string.Format("{0:X2}", value);
 			}
-			else if (num8 == 6 || num8 == 5)
+			else if (this.tipoCe == 6 || this.tipoCe == 5)
 			{
-				num = (array[0] << 8 | array[1]);
-				this.strvalor = "" + string.Format("{0:X4}", num);
+				value = (bytes[0] << 8 | bytes[1]);
+				this.strvalor = "" + string.Format("{0:X4}", value);
 			}
-			else if (num8 == 8 || num8 == 7)
+			else if (this.tipoCe == 8 || this.tipoCe == 7)
 			{
 				// Four bytes are packed high byte first, so bytes 12 34 56 78 give 0x12345678. The
 				// "X4" format is a minimum width, so all eight hex digits are still shown.
-				num = ((array[0] << 8 | array[1]) << 8 | array[2]) << 8 | array[3];
-				this.strvalor = "" + string.Format("{0:X4}", num);
+				value = ((bytes[0] << 8 | bytes[1]) << 8 | bytes[2]) << 8 | bytes[3];
+				this.strvalor = "" + string.Format("{0:X4}", value);
 			}
-			else if (num2 == 2 && num8 == 0)
+			else if (this.tipo == 2 && this.tipoCe == 0)
 			{
-				num = array[0];
-				this.strvalor = "   " + string.Format("{0:X1}", num);
+				value = bytes[0];
+				this.strvalor = "   " + string.Format("{0:X1}", value);
 			}
 			else
 			{
-				num = 0;
+				value = 0;
 			}
-			this.valor = num;
-			result = num;
-			return result;
+			this.valor = value;
+			return value;
 		}
 
 		public void Clear()
@@ -814,40 +754,34 @@ namespace Prirelia
 		public FunctionBlock()
 		{
 			this.func = new Function[100];
-			int num = 0;
-			string n = "";
+			int pos = 0;
 			do
 			{
-				this.func[num] = new Function(n);
-				num++;
+				this.func[pos] = new Function("");
+				pos++;
 			}
-			while (num < 100);
+			while (pos < 100);
 		}
 
 		public int GetFunctionPos(string name)
 		{
-			int num = 0;
+			int pos = 0;
 			if (0 < this.numFunctions)
 			{
-				while (!(this.func[num].nombre == name))
+				while (this.func[pos].nombre != name)
 				{
-					num++;
-					if (num >= this.numFunctions)
+					pos++;
+					if (pos >= this.numFunctions)
 					{
 						break;
 					}
 				}
 			}
-			int result;
-			if (num == this.numFunctions)
+			if (pos == this.numFunctions)
 			{
-				result = -1;
+				return -1;
 			}
-			else
-			{
-				result = num;
-			}
-			return result;
+			return pos;
 		}
 
 		public int GetFunctionPos(Function f)
@@ -909,43 +843,35 @@ namespace Prirelia
 			// 156 slots are made in advance; numJtypes counts how many hold real records, and keys
 			// are matched by value with the first match winning.
 			this.type = new Jtype[156];
-			int num = 0;
+			int pos = 0;
 			do
 			{
-				this.type[num] = new Jtype();
-				num++;
+				this.type[pos] = new Jtype();
+				pos++;
 			}
-			while (num < 156);
+			while (pos < 156);
 			
 		}
 
 		public int GetJtypePos(int key)
 		{
-			int num = 0;
-			int num2 = this.numJtypes;
-			int num3 = num2;
-			if (0 < num3)
+			int pos = 0;
+			if (0 < this.numJtypes)
 			{
-				Jtype[] array = this.type;
-				while (array[num].key != key)
+				while (this.type[pos].key != key)
 				{
-					num++;
-					if (num >= num3)
+					pos++;
+					if (pos >= this.numJtypes)
 					{
 						break;
 					}
 				}
 			}
-			int result;
-			if (num == num2)
+			if (pos == this.numJtypes)
 			{
-				result = -1;
+				return -1;
 			}
-			else
-			{
-				result = num;
-			}
-			return result;
+			return pos;
 		}
 
 		public int GetJtypePos(Jtype jt)
