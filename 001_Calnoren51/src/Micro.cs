@@ -76,7 +76,6 @@ namespace Calnoren51
             // We check if the .lst file contains errors, and whether it is in sync
             // with the source and .hex files.
 
-            bool alreadyFound = true;
             // Every flag is reset first so a rerun reflects only the current state of the files.
             badLst = false;
             lstHasErrors = false;
@@ -95,10 +94,8 @@ namespace Calnoren51
                 {
                     if (isC == false)
                     {
-                        // alreadyFound is always true here, so this tests whether the line
-                        // starts with "*", which the assembler listing uses to flag an error
-                        // line.
-                        if (s.StartsWith("*") == alreadyFound)
+                        // The assembler listing flags an error line with a leading "*".
+                        if (s.StartsWith("*"))
                         {
                             badLst = true;
                             lstHasErrors = true;
@@ -134,25 +131,25 @@ namespace Calnoren51
 
             bool allFilesOk = true;
 
-            FileInfo tempInfo2 = new FileInfo(srcFileName);
-            if (!tempInfo2.Exists)
+            FileInfo srcInfo = new FileInfo(srcFileName);
+            if (!srcInfo.Exists)
             {
                 allFilesOk = false; //hay un problema con el srcFileName
             }
-            FileInfo tempInfo3 = new FileInfo(lstFileName);
-            if (!tempInfo3.Exists)
+            FileInfo lstInfo = new FileInfo(lstFileName);
+            if (!lstInfo.Exists)
             {
                 allFilesOk = false; //hay un problema con el lstFileName
             }
-            FileInfo tempInfo1 = new FileInfo(hexFileName);
+            FileInfo hexInfo = new FileInfo(hexFileName);
             // The time checks run only when src, lst and hex all exist; otherwise someFileNotFound
             // is set and badLst keeps whatever the error scan decided.
-            if ((tempInfo1.Exists) && allFilesOk)
+            if ((hexInfo.Exists) && allFilesOk)
             {
                 long tlst, thex, tsrc;
-                tlst = tempInfo3.LastWriteTime.Ticks;
-                thex = tempInfo1.LastWriteTime.Ticks;
-                tsrc = tempInfo2.LastWriteTime.Ticks;
+                tlst = lstInfo.LastWriteTime.Ticks;
+                thex = hexInfo.LastWriteTime.Ticks;
+                tsrc = srcInfo.LastWriteTime.Ticks;
                 // A. The source is more recent than the lst
                 if (tlst < tsrc)
                 {
@@ -184,40 +181,25 @@ namespace Calnoren51
             // Paint the button red it something went wrong
             if (Form1.micro[myNumber].badLst)
             {
-                Color errorColor = Color.Red;
-                Form1.lstButton[myNumber].BackColor = errorColor;
+                Form1.lstButton[myNumber].BackColor = Color.Red;
             }
             else
             {
-                Color goodColor = Color.FromKnownColor(KnownColor.ButtonFace);
-                Form1.lstButton[myNumber].BackColor = goodColor;
+                Form1.lstButton[myNumber].BackColor = Color.FromKnownColor(KnownColor.ButtonFace);
             }
         }
 
         public static void VerificarTodosLst()
         {
             // Verificamos el .lst de cada micro
-            int j = 0;
-            if (j < Micro.numberOfMicros)
+            for (int j = 0; j < Micro.numberOfMicros; j++)
             {
-                do
-                {
-                    Form1.micro[j].VerificarLst();
-                    j++;
-                } while (j < Micro.numberOfMicros);
+                Form1.micro[j].VerificarLst();
             }
         }
 
         public static void LeerCnx()
         {
-            if (Micro.numberOfMicros > 0)
-            {
-                int i = 0;
-                do
-                {
-                    i++;
-                } while (i < Micro.numberOfMicros);
-            }
             // The count is reset before parsing because ParseCnxLine stores each new program at
             // index numberOfMicros.
             Micro.numberOfMicros = 0;
@@ -238,32 +220,27 @@ namespace Calnoren51
                     Micro.nodSW.Close();
                     Micro.hayNodSW = false;
                 }
-                int i = 0;
-                if (i < Micro.numberOfMicros)
+                for (int i = 0; i < Micro.numberOfMicros; i++)
                 {
-                    do
-                    {
-                        string miprog = Form1.micro[i].progFileName;
-                        Form1.micro[i].srcFileName = miprog;
-                        Form1.micro[i].hexFileName = Path.ChangeExtension(miprog, "hex");
-                        Form1.micro[i].lstFileName = Path.ChangeExtension(miprog, "lst");
-                        Form1.micro[i].ceFileName = Path.ChangeExtension(miprog, "c");
-                        Form1.micro[i].cmpFileName = Path.ChangeExtension(miprog, "cmp");
-                        Form1.micro[i].xclFileName = Path.ChangeExtension(miprog, "xcl");
+                    string miprog = Form1.micro[i].progFileName;
+                    Form1.micro[i].srcFileName = miprog;
+                    Form1.micro[i].hexFileName = Path.ChangeExtension(miprog, "hex");
+                    Form1.micro[i].lstFileName = Path.ChangeExtension(miprog, "lst");
+                    Form1.micro[i].ceFileName = Path.ChangeExtension(miprog, "c");
+                    Form1.micro[i].cmpFileName = Path.ChangeExtension(miprog, "cmp");
+                    Form1.micro[i].xclFileName = Path.ChangeExtension(miprog, "xcl");
 
-                        Form1.micro[i].srcFileNameNoPath = Path.GetFileName(Form1.micro[i].srcFileName);
-                        Form1.micro[i].lstFileNameNoPath = Path.GetFileName(Form1.micro[i].lstFileName);
-                        // ChangeExtension with "" leaves a trailing dot, e.g. "prog.asm" becomes
-                        // "prog.", and the Substring drops that dot to give "prog".
-                        Form1.micro[i].srcFileNameNoExt = Path.ChangeExtension(Form1.micro[i].srcFileName, "");
-                        Form1.micro[i].srcFileNameNoExt = Form1.micro[i].srcFileNameNoExt.Substring(0,
-                            Form1.micro[i].srcFileNameNoExt.Length - 1);
+                    Form1.micro[i].srcFileNameNoPath = Path.GetFileName(Form1.micro[i].srcFileName);
+                    Form1.micro[i].lstFileNameNoPath = Path.GetFileName(Form1.micro[i].lstFileName);
+                    // ChangeExtension with "" leaves a trailing dot, e.g. "prog.asm" becomes
+                    // "prog.", and the Substring drops that dot to give "prog".
+                    Form1.micro[i].srcFileNameNoExt = Path.ChangeExtension(Form1.micro[i].srcFileName, "");
+                    Form1.micro[i].srcFileNameNoExt = Form1.micro[i].srcFileNameNoExt.Substring(0,
+                        Form1.micro[i].srcFileNameNoExt.Length - 1);
 
-                        // Listings are marked bad on every load until VerificarLst checks them
-                        // again.
-                        Form1.micro[i].badLst = true; //cada vez que carguemos un cnx, el lst es malo
-                        i++;
-                    } while (i < Micro.numberOfMicros);
+                    // Listings are marked bad on every load until VerificarLst checks them
+                    // again.
+                    Form1.micro[i].badLst = true; //cada vez que carguemos un cnx, el lst es malo
                 }
                 Micro.RenameMicroButtons();
             }
@@ -272,11 +249,10 @@ namespace Calnoren51
 
         public static void ParseCnxLine(string s)
         {
-            string[] sa = new string[10];
             // The first token holds a one-letter type followed directly by the file name, e.g.
             // "Uprog.asm"; the letter is stripped below and only the first token is used as the
             // name.
-            sa = s.Split(new char[] { ' ', '\n' });
+            string[] sa = s.Split(new char[] { ' ', '\n' });
             // Empty lines are ignored; s itself must not be null.
             if (s.Length != 0)
             {
@@ -301,9 +277,7 @@ namespace Calnoren51
                     // are reported and dropped.
                     if (Micro.numberOfMicros < 4)
                     {
-                        Micro[] aux = Form1.micro;
-                        int i = Micro.numberOfMicros;
-                        aux[i] = new Micro(i, sa[0]);
+                        Form1.micro[Micro.numberOfMicros] = new Micro(Micro.numberOfMicros, sa[0]);
                         Micro.numberOfMicros++;
                     }
                     else
@@ -365,11 +339,8 @@ namespace Calnoren51
             {
                 if (i < Micro.numberOfMicros)
                 {
-                    string s = Form1.micro[i].srcFileNameNoPath;
-                    Form1.srcButton[i].Text = s; 
-
-                    string t = Form1.micro[i].lstFileNameNoPath;
-                    Form1.lstButton[i].Text = t;
+                    Form1.srcButton[i].Text = Form1.micro[i].srcFileNameNoPath;
+                    Form1.lstButton[i].Text = Form1.micro[i].lstFileNameNoPath;
 
                     Form1.srcButton[i].Show();
 
