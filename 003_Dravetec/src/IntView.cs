@@ -554,14 +554,12 @@ namespace Dravetec
             // The Graphics is created once here and handed to mic as well, so mic can draw into
             // this window outside Paint. It stays tied to this window's handle and is disposed
             // with the window.
-            Graphics g=CreateGraphics();
-            gc=g;
-            mic.gcIntView = g;
+            gc=CreateGraphics();
+            mic.gcIntView = gc;
             // Paint is hooked only after gc and mic.gcIntView are set, so ShowIntView never runs
             // without a drawing context.
             Paint += new PaintEventHandler(IntView_Paint);
-            Color c=BackColor;
-            backCol=c;
+            backCol=BackColor;
             label1.Font=mic.system.fontSansSerif;
             label2.Font=mic.system.fontSansSerif;
             label3.Font=mic.system.fontSansSerif;
@@ -622,11 +620,11 @@ namespace Dravetec
         {
             if (RI.Checked)
             {
-                mic.ram[0x98] |= 0x01;
+                mic.ram[Micro.SCON] |= 0x01;
             }
             else
             {
-                mic.ram[0x98] &= 0xfe;
+                mic.ram[Micro.SCON] &= 0xfe;
             }
             // The main data view is refreshed after every change so it shows the new register
             // byte.
@@ -634,34 +632,34 @@ namespace Dravetec
         }
 
         /// <summary>
-        /// TI is bit 1 of the same byte at 0x98 as RI, which is bit 0.
+        /// TI is bit 1 of SCON, the same byte as RI, which is bit 0.
         /// </summary>
         private void TI_CheckedChanged(object sender, EventArgs e)
         {
             if (TI.Checked)
             {
-                mic.ram[0x98] |= 0x02;
+                mic.ram[Micro.SCON] |= 0x02;
             }
             else
             {
-                mic.ram[0x98] &= 0xfd;
+                mic.ram[Micro.SCON] &= 0xfd;
             }
             mic.ShowData();
         }
 
         /// <summary>
-        /// The byte at 0x88 interleaves bits: IT0 is bit 0, IE0 bit 1, IT1 bit 2, IE1 bit 3, TF0
+        /// TCON interleaves bits: IT0 is bit 0, IE0 bit 1, IT1 bit 2, IE1 bit 3, TF0
         /// bit 5 and TF1 bit 7. Bits 4 and 6 are never touched here.
         /// </summary>
         private void IT0_CheckedChanged(object sender, EventArgs e)
         {
             if (IT0.Checked)
             {
-                mic.ram[0x88] |= 0x01;
+                mic.ram[Micro.TCON] |= 0x01;
             }
             else
             {
-                mic.ram[0x88] &= 0xfe;
+                mic.ram[Micro.TCON] &= 0xfe;
             }
             mic.ShowData();
         }
@@ -670,11 +668,11 @@ namespace Dravetec
         {
             if (IT1.Checked)
             {
-                mic.ram[0x88] |= 0x04;
+                mic.ram[Micro.TCON] |= 0x04;
             }
             else
             {
-                mic.ram[0x88] &= 0xfb;
+                mic.ram[Micro.TCON] &= 0xfb;
             }
             mic.ShowData();
         }
@@ -683,11 +681,11 @@ namespace Dravetec
         {
             if (IE0.Checked)
             {
-                mic.ram[0x88] |= 0x02;
+                mic.ram[Micro.TCON] |= 0x02;
             }
             else
             {
-                mic.ram[0x88] &= 0xfd;
+                mic.ram[Micro.TCON] &= 0xfd;
             }
             mic.ShowData();
         }
@@ -698,11 +696,11 @@ namespace Dravetec
         {
             if (TF0.Checked)
             {
-                mic.ram[0x88] |= 0x20;
+                mic.ram[Micro.TCON] |= 0x20;
             }
             else
             {
-                mic.ram[0x88] &= 0xdf;
+                mic.ram[Micro.TCON] &= 0xdf;
             }
             mic.ShowData();
         }
@@ -711,11 +709,11 @@ namespace Dravetec
         {
             if (IE1.Checked)
             {
-                mic.ram[0x88] |= 0x08;
+                mic.ram[Micro.TCON] |= 0x08;
             }
             else
             {
-                mic.ram[0x88] &= 0xf7;
+                mic.ram[Micro.TCON] &= 0xf7;
             }
             mic.ShowData();
         }
@@ -727,28 +725,28 @@ namespace Dravetec
         {
             if (TF1.Checked)
             {
-                mic.ram[0x88] |= 0x80;
+                mic.ram[Micro.TCON] |= 0x80;
             }
             else
             {
-                mic.ram[0x88] &= 0x7f;
+                mic.ram[Micro.TCON] &= 0x7f;
             }
             mic.ShowData();
         }
 
         /// <summary>
-        /// The byte at 0xa8 holds the enables: EX0 bit 0, ET0 bit 1, EX1 bit 2, ET1 bit 3, ES bit 4
+        /// IE holds the enables: EX0 bit 0, ET0 bit 1, EX1 bit 2, ET1 bit 3, ES bit 4
         /// and EA bit 7.
         /// </summary>
         private void EX0_CheckedChanged(object sender, EventArgs e)
         {
             if (EX0.Checked)
             {
-                mic.ram[0xa8] |= 0x01;
+                mic.ram[Micro.IE] |= 0x01;
             }
             else
             {
-                mic.ram[0xa8] &= 0xfe;
+                mic.ram[Micro.IE] &= 0xfe;
             }
             mic.ShowData();
         }
@@ -757,11 +755,11 @@ namespace Dravetec
         {
             if (ET0.Checked)
             {
-                mic.ram[0xa8] |= 0x02;
+                mic.ram[Micro.IE] |= 0x02;
             }
             else
             {
-                mic.ram[0xa8] &= 0xfd;
+                mic.ram[Micro.IE] &= 0xfd;
             }
             mic.ShowData();
         }
@@ -770,11 +768,11 @@ namespace Dravetec
         {
             if (EX1.Checked)
             {
-                mic.ram[0xa8] |= 0x04;
+                mic.ram[Micro.IE] |= 0x04;
             }
             else
             {
-                mic.ram[0xa8] &= 0xfb;
+                mic.ram[Micro.IE] &= 0xfb;
             }
             mic.ShowData();
         }
@@ -783,11 +781,11 @@ namespace Dravetec
         {
             if (ET1.Checked)
             {
-                mic.ram[0xa8] |= 0x08;
+                mic.ram[Micro.IE] |= 0x08;
             }
             else
             {
-                mic.ram[0xa8] &= 0xf7;
+                mic.ram[Micro.IE] &= 0xf7;
             }
             mic.ShowData();
         }
@@ -796,11 +794,11 @@ namespace Dravetec
         {
             if (ES.Checked)
             {
-                mic.ram[0xa8] |= 0x10;
+                mic.ram[Micro.IE] |= 0x10;
             }
             else
             {
-                mic.ram[0xa8] &= 0xef;
+                mic.ram[Micro.IE] &= 0xef;
             }
             mic.ShowData();
         }
@@ -812,28 +810,28 @@ namespace Dravetec
         {
             if (EA.Checked)
             {
-                mic.ram[0xa8] |= 0x80;
+                mic.ram[Micro.IE] |= 0x80;
             }
             else
             {
-                mic.ram[0xa8] &= 0x7f;
+                mic.ram[Micro.IE] &= 0x7f;
             }
             mic.ShowData();
         }
 
         /// <summary>
-        /// The byte at 0xb8 holds the priority bits in the same bit order as the enables at 0xa8:
+        /// IP holds the priority bits in the same bit order as the enables in IE:
         /// PX0 bit 0, PT0 bit 1, PX1 bit 2, PT1 bit 3, PS bit 4.
         /// </summary>
         private void PX0_CheckedChanged(object sender, EventArgs e)
         {
             if (PX0.Checked)
             {
-                mic.ram[0xb8] |= 0x01;
+                mic.ram[Micro.IP] |= 0x01;
             }
             else
             {
-                mic.ram[0xb8] &= 0xfe;
+                mic.ram[Micro.IP] &= 0xfe;
             }
             mic.ShowData();
         }
@@ -842,11 +840,11 @@ namespace Dravetec
         {
             if (PT0.Checked)
             {
-                mic.ram[0xb8] |= 0x02;
+                mic.ram[Micro.IP] |= 0x02;
             }
             else
             {
-                mic.ram[0xb8] &= 0xfd;
+                mic.ram[Micro.IP] &= 0xfd;
             }
             mic.ShowData();
         }
@@ -855,11 +853,11 @@ namespace Dravetec
         {
             if (PX1.Checked)
             {
-                mic.ram[0xb8] |= 0x04;
+                mic.ram[Micro.IP] |= 0x04;
             }
             else
             {
-                mic.ram[0xb8] &= 0xfb;
+                mic.ram[Micro.IP] &= 0xfb;
             }
             mic.ShowData();
         }
@@ -868,11 +866,11 @@ namespace Dravetec
         {
             if (PT1.Checked)
             {
-                mic.ram[0xb8] |= 0x08;
+                mic.ram[Micro.IP] |= 0x08;
             }
             else
             {
-                mic.ram[0xb8] &= 0xf7;
+                mic.ram[Micro.IP] &= 0xf7;
             }
             mic.ShowData();
         }
@@ -881,11 +879,11 @@ namespace Dravetec
         {
             if (PS.Checked)
             {
-                mic.ram[0xb8] |= 0x10;
+                mic.ram[Micro.IP] |= 0x10;
             }
             else
             {
-                mic.ram[0xb8] &= 0xef;
+                mic.ram[Micro.IP] &= 0xef;
             }
             mic.ShowData();
         }

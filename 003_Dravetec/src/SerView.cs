@@ -56,7 +56,7 @@ public class SerView : System.Windows.Forms.Form
       }
    }
 
-   void dispose_components()
+   void DisposeComponents()
    {
       if(components != null) components.Dispose();
       if(gc != null) gc.Dispose();
@@ -68,7 +68,7 @@ public class SerView : System.Windows.Forms.Form
       {
          try
          {
-            dispose_components();
+            DisposeComponents();
          }
          finally
          {
@@ -1141,9 +1141,9 @@ public class SerView : System.Windows.Forms.Form
       // guard makes only the newly selected button write the mode.
       if (radioButton1.Checked)
       {
-         // Mode lives in the top two bits of byte 152. Masking with 0x3F clears them and keeps
+         // Mode lives in the top two bits of SCON. Masking with 0x3F clears them and keeps
          // bits 5..0, so mode 0 is just this clear.
-         mic.ram[152] &= (byte)(0x3F);
+         mic.ram[Micro.SCON] &= 0x3F;
          mic.ShowData();
       }
    }
@@ -1154,8 +1154,8 @@ public class SerView : System.Windows.Forms.Form
       {
          // The clear has to come first. OR-ing alone would keep the old mode bits: going from mode
          // 2 (0x80) to mode 1 would give 0xC0, which is mode 3.
-         mic.ram[152] &= (byte)(0x3F);
-         mic.ram[152] |= 0x40;
+         mic.ram[Micro.SCON] &= 0x3F;
+         mic.ram[Micro.SCON] |= 0x40;
          mic.ShowData();
       }
    }       			   
@@ -1164,8 +1164,8 @@ public class SerView : System.Windows.Forms.Form
    {
       if (radioButton3.Checked)
       {
-         mic.ram[152] &= (byte)(0x3F);
-         mic.ram[152] |= 0x80;
+         mic.ram[Micro.SCON] &= 0x3F;
+         mic.ram[Micro.SCON] |= 0x80;
          mic.ShowData();
       }
    }       			   
@@ -1176,8 +1176,8 @@ public class SerView : System.Windows.Forms.Form
       {
          // Example: a byte of 0x52 becomes 0x12 after the mask and 0xD2 after OR with 0xC0. The
          // low six bits are unchanged.
-         mic.ram[152] &= (byte)(0x3F);
-         mic.ram[152] |= 0xC0;
+         mic.ram[Micro.SCON] &= 0x3F;
+         mic.ram[Micro.SCON] |= 0xC0;
          mic.ShowData();
       }
    }       			   
@@ -1187,9 +1187,9 @@ public class SerView : System.Windows.Forms.Form
 
    void SMOD_CheckedChanged(object sender, System.EventArgs e)
    {
-      // Only bit 7 of byte 135 is touched; the other bits keep their values.
-      if(SMOD.Checked)  mic.ram[135] |= 0x80;
-      else              mic.ram[135] &= unchecked((byte)(~0x80));
+      // Only bit 7 of PCON is touched; the other bits keep their values.
+      if(SMOD.Checked)  mic.ram[Micro.PCON] |= 0x80;
+      else              mic.ram[Micro.PCON] &= unchecked((byte)(~0x80));
       mic.ShowData();
    }       			
         
@@ -1198,8 +1198,8 @@ public class SerView : System.Windows.Forms.Form
 
    void RXEN_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RXEN.Checked)  mic.ram[152] |= 0x10;
-      else              mic.ram[152] &= unchecked((byte)(~0x10));
+      if(RXEN.Checked)  mic.ram[Micro.SCON] |= 0x10;
+      else              mic.ram[Micro.SCON] &= unchecked((byte)(~0x10));
       mic.ShowData();
    }       			
         
@@ -1208,66 +1208,66 @@ public class SerView : System.Windows.Forms.Form
    
    void RB8_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB8.Checked)   mic.ram[152] |= 0x04;
-      else              mic.ram[152] &= unchecked((byte)(~0x04));
+      if(RB8.Checked)   mic.ram[Micro.SCON] |= 0x04;
+      else              mic.ram[Micro.SCON] &= unchecked((byte)(~0x04));
       mic.ShowData();
    }																       
  
    void RB7_CheckedChanged(object sender, System.EventArgs e)
    {
-      // RB7..RB0 map bit for bit onto byte 153, from 0x80 down to 0x01. RB8 is bit 2 of byte 152
+      // RB7..RB0 map bit for bit onto SBUF, from 0x80 down to 0x01. RB8 is bit 2 of SCON
       // instead.
-      if(RB7.Checked)   mic.ram[153] |= 0x80;
-      else              mic.ram[153] &= unchecked((byte)(~0x80));
+      if(RB7.Checked)   mic.ram[Micro.SBUF] |= 0x80;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x80));
       mic.ShowData();
    }       			             
  
    void RB6_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB6.Checked)   mic.ram[153] |= 0x40;
-      else              mic.ram[153] &= unchecked((byte)(~0x40));
+      if(RB6.Checked)   mic.ram[Micro.SBUF] |= 0x40;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x40));
       mic.ShowData();
    }       			
  
    void RB5_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB5.Checked)   mic.ram[153] |= 0x20;
-      else              mic.ram[153] &= unchecked((byte)(~0x20));
+      if(RB5.Checked)   mic.ram[Micro.SBUF] |= 0x20;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x20));
       mic.ShowData();
    }       			   
  
    void RB4_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB4.Checked)   mic.ram[153] |= 0x10;
-      else              mic.ram[153] &= unchecked((byte)(~0x10));
+      if(RB4.Checked)   mic.ram[Micro.SBUF] |= 0x10;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x10));
       mic.ShowData();
    }       			
  
    void RB3_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB3.Checked)   mic.ram[153] |= 0x08;
-      else              mic.ram[153] &= unchecked((byte)(~0x08));
+      if(RB3.Checked)   mic.ram[Micro.SBUF] |= 0x08;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x08));
       mic.ShowData();
    }       			
  
    void RB2_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB2.Checked)   mic.ram[153] |= 0x04;
-      else              mic.ram[153] &= unchecked((byte)(~0x04));
+      if(RB2.Checked)   mic.ram[Micro.SBUF] |= 0x04;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x04));
       mic.ShowData();
    }       			
  
    void RB1_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB1.Checked)   mic.ram[153] |= 0x02;
-      else              mic.ram[153] &= unchecked((byte)(~0x02));
+      if(RB1.Checked)   mic.ram[Micro.SBUF] |= 0x02;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x02));
       mic.ShowData();
    }       			
  
    void RB0_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RB0.Checked)   mic.ram[153] |= 0x01;
-      else              mic.ram[153] &= unchecked((byte)(~0x01));
+      if(RB0.Checked)   mic.ram[Micro.SBUF] |= 0x01;
+      else              mic.ram[Micro.SBUF] &= unchecked((byte)(~0x01));
       mic.ShowData();
    }       
        
@@ -1276,10 +1276,10 @@ public class SerView : System.Windows.Forms.Form
    
    void TI_CheckedChanged(object sender, System.EventArgs e)
    {
-      // TI is bit 1 and RI is bit 0 of byte 152. SM2 is bit 5, RXEN bit 4 and TB8 bit 3 of the
+      // TI is bit 1 and RI is bit 0 of SCON. SM2 is bit 5, RXEN bit 4 and TB8 bit 3 of the
       // same byte.
-      if(TI.Checked)   mic.ram[152] |= 0x02;
-      else             mic.ram[152] &= unchecked((byte)(~0x02));
+      if(TI.Checked)   mic.ram[Micro.SCON] |= 0x02;
+      else             mic.ram[Micro.SCON] &= unchecked((byte)(~0x02));
       mic.ShowData();
    }
    
@@ -1288,8 +1288,8 @@ public class SerView : System.Windows.Forms.Form
    
    void RI_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(RI.Checked)   mic.ram[152] |= 0x01;
-      else             mic.ram[152] &= unchecked((byte)(~0x01));
+      if(RI.Checked)   mic.ram[Micro.SCON] |= 0x01;
+      else             mic.ram[Micro.SCON] &= unchecked((byte)(~0x01));
       mic.ShowData();
    }
    
@@ -1298,8 +1298,8 @@ public class SerView : System.Windows.Forms.Form
    
    void SM2_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(SM2.Checked)   mic.ram[152] |= 0x20;
-      else              mic.ram[152] &= unchecked((byte)(~0x20));
+      if(SM2.Checked)   mic.ram[Micro.SCON] |= 0x20;
+      else              mic.ram[Micro.SCON] &= unchecked((byte)(~0x20));
       mic.ShowData();
    }
    
@@ -1308,8 +1308,8 @@ public class SerView : System.Windows.Forms.Form
    
    void TB8MODO3_CheckedChanged(object sender, System.EventArgs e)
    {
-      if(TB8MODO3.Checked)   mic.ram[152] |= 0x08;
-      else                   mic.ram[152] &= unchecked((byte)(~0x08));
+      if(TB8MODO3.Checked)   mic.ram[Micro.SCON] |= 0x08;
+      else                   mic.ram[Micro.SCON] &= unchecked((byte)(~0x08));
       mic.ShowData();
    }
     
