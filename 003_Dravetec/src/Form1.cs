@@ -238,7 +238,7 @@ namespace Dravetec {
 		/// <summary>
 		/// Designer destructor
 		/// </summary>
-		private void fi() {
+		private void DisposeComponents() {
 			if (components != null) 
 				components.Dispose();
 		}
@@ -368,7 +368,6 @@ namespace Dravetec {
 			float q;
 			StreamReader file;
       string s;
-			int[] itab;
 
 			updateF1=false;
 			// set display variables depending in screen resolution
@@ -402,7 +401,6 @@ namespace Dravetec {
       cnxPath=Path.GetDirectoryName(s) ;
 			
 			// Load standard lcd file
-			s = lcdFileName = "";
       lcdFileName = Path.Combine(lcdPath, "standard.lcs");
 			this.Text="Calnoren51 System: "+cnxFileName;
 
@@ -508,12 +506,10 @@ namespace Dravetec {
 
 			// Ips array
 			maxipsindex=14;
-			itab=new int[14];
-			ipstable=itab;
-			itab[0]=5;itab[1]=10;itab[2]=20;itab[3]=50;itab[4]=100;itab[5]=200;itab[6]=500;itab[7]=1000;itab[8]=2000;itab[9]=5000;itab[10]=10000;itab[11]=20000;itab[12]=50000;itab[13]=100000;
+			ipstable=new int[] {5,10,20,50,100,200,500,1000,2000,5000,10000,20000,50000,100000};
 			// Start at index 10 (10000 ips), which is 2000 instructions per 200 ms tick.
 			ipsindex=10;n=ipstable[10];
-			ips=n;speed=(int)(n/5);
+			ips=n;speed=n/5;
 			
 			// Show ips
 			Paint+=new PaintEventHandler(Form1_Paint);
@@ -615,14 +611,12 @@ namespace Dravetec {
       // Returns null when there are no micros; Step would then fail on next.Execute().
       if (microsCount==0) return null;
       if (microsCount==1) return micros[0];
-      Micro[] m=micros;
-      int n=microsCount;
       // Find the micro with the smallest execution time
-      double min=m[0].microTime;
+      double min=micros[0].microTime;
       int j=0;
       // On equal times the lowest index wins, so micros[0] runs first in a tie.
-      for(int i=1;i<n;i++) {
-        double f=m[i].microTime;
+      for(int i=1;i<microsCount;i++) {
+        double f=micros[i].microTime;
         if (f<min){
           min=f;
           j=i;
@@ -672,10 +666,9 @@ namespace Dravetec {
 			int j;
 
 			if (microsCount>0) {
-				Micro[] m=micros;
 				// If mic is not found, i ends at microsCount and that number is shown in the
 				// message.
-				while (m[i]!=mic) {
+				while (micros[i]!=mic) {
 					i++;
 					if (i>=microsCount) {
 						break;
@@ -777,7 +770,6 @@ namespace Dravetec {
     }
     public void ShowLed(Led led) {
       int i,x,y;
-      bool[] j;
       Pen p,q;
       Brush b,c;
       Point[] r;
@@ -806,8 +798,7 @@ namespace Dravetec {
       }
       r=new Point[3];
       r[0]=new Point(x-7,y-7);r[1]=new Point(x-7,y+7);r[2]=new Point(x+8,y);
-      j=nodeStatus;
-			if ((j[led.nAnode]==true) && (j[led.nCathode]==false)) gc.FillPolygon(b,r);      
+			if ((nodeStatus[led.nAnode]==true) && (nodeStatus[led.nCathode]==false)) gc.FillPolygon(b,r);      
 		  else gc.FillPolygon(c,r);      
       
 			// Nodes
@@ -828,7 +819,6 @@ namespace Dravetec {
       int i,x,y,j,k;
       Pen p,q;
       Brush b,w,f;
-      bool[] nodes;
 			
 			// In position form < LCD m1 (V10:000001423)-6->
 			i=lcd.nc;
@@ -849,11 +839,10 @@ namespace Dravetec {
 			p.Dispose();q.Dispose();b.Dispose();w.Dispose();f.Dispose();
 
 			// Nodes
-			nodes=nodeStatus;
-			if (nodes[lcd.noders]==true) lcd.labNRS.ForeColor=Color.Black; else lcd.labNRS.ForeColor=Color.Red;
-			if (nodes[lcd.noderw]==true) lcd.labNRW.ForeColor=Color.Black; else lcd.labNRW.ForeColor=Color.Red;
-			if (nodes[lcd.nodee]==true) lcd.labNE.ForeColor=Color.Black; else lcd.labNE.ForeColor=Color.Red;
-			for(i=0;i<8;i++) if (nodes[lcd.nodedb[i]]==true) lcd.labND[i].ForeColor=Color.Black; else lcd.labND[i].ForeColor=Color.Red;
+			if (nodeStatus[lcd.noders]==true) lcd.labNRS.ForeColor=Color.Black; else lcd.labNRS.ForeColor=Color.Red;
+			if (nodeStatus[lcd.noderw]==true) lcd.labNRW.ForeColor=Color.Black; else lcd.labNRW.ForeColor=Color.Red;
+			if (nodeStatus[lcd.nodee]==true) lcd.labNE.ForeColor=Color.Black; else lcd.labNE.ForeColor=Color.Red;
+			for(i=0;i<8;i++) if (nodeStatus[lcd.nodedb[i]]==true) lcd.labND[i].ForeColor=Color.Black; else lcd.labND[i].ForeColor=Color.Red;
 			lcd.labNRS.Text=GetNodeId(lcd.noders);
 			lcd.labNRW.Text=GetNodeId(lcd.noderw);
 			lcd.labNE.Text=GetNodeId(lcd.nodee);
@@ -1289,7 +1278,7 @@ namespace Dravetec {
 			if (i<maxipsindex-1) ipsindex=i+1;
 			n=ipstable[ipsindex];
 			// The speed index is limited to 0..maxipsindex-1, so ipstable is never overrun.
-			ips=n;speed=(int)(n/5);
+			ips=n;speed=n/5;
 			label2.Text=String.Format("Speed: {0:d} ips",ips);
     }
     
@@ -1303,7 +1292,7 @@ namespace Dravetec {
 			// Slow down
 			if (i>0) ipsindex=i-1;
 			n=ipstable[ipsindex];
-			ips=n;speed=(int)(n/5);
+			ips=n;speed=n/5;
 			label2.Text=String.Format("Speed: {0:d} ips",ips);
     }
 
@@ -1360,8 +1349,7 @@ namespace Dravetec {
       for(n=0;n<switchesCount;n++) if ((b.TabIndex-2000)==n) break;
       if (n<switchesCount) {
         sw=switches[n];
-        bool pos=sw.position=!sw.position;
-        sw=switches[n];
+        sw.position=!sw.position;
 
 				// wx follows the position: n1 when on, n0 when off.
 				if (sw.position==true) sw.wx=sw.n1; else sw.wx=sw.n0;
@@ -1429,7 +1417,7 @@ namespace Dravetec {
 			// runs even after the return.
 			if (disposing==true) {
 				try {
-					fi();
+					DisposeComponents();
 					return;
 				}
 				finally {

@@ -96,7 +96,7 @@ namespace Dravetec
 		// Procesa las señales de entrada del LCD
 		public void Modif()
 		{
-			int	num, i, orden;
+			int	i, orden;
 			
 			this.estclk = this.system.nodeStatus[this.nodclk];
 			this.estdat = this.system.nodeStatus[this.noddat];
@@ -106,11 +106,10 @@ namespace Dravetec
 			{	// Flanco de bajada de LOAD: se procesa el registro recibido
 				// After 16 clock shifts the newest bit sits at bit 15; shifting right by 7 keeps
 				// the top 9 bits, so bit 8 tells a command from a character.
-				num = this.reg >> 7;
-				this.reg = num;
+				this.reg >>= 7;
 				// Bit 8 clear: the low 8 bits are a character code, e.g. 65 writes code 65 at the
 				// cursor.
-				if((num & 256) == 0)
+				if((this.reg & 256) == 0)
 				{	// Escritura de un carácter
 					// Insert mode moves the cells from the cursor up by one, and the last
 					// character is lost.
@@ -123,7 +122,7 @@ namespace Dravetec
 							i--;
 						}
 					}
-					this.texto[this.cursor] = (byte)num;
+					this.texto[this.cursor] = (byte)this.reg;
 					this.cursor = this.cursor + 1;
 					// The cursor stops at 31 and never wraps, so further writes overwrite the last
 					// cell.
@@ -132,17 +131,17 @@ namespace Dravetec
 						this.cursor = 31;
 					}
 				}
-				else if((num & 192) == 0)
+				else if((this.reg & 192) == 0)
 				{	// Posición del cursor
-					// Bits 1 to 5 give the cursor cell 0 to 31; e.g. num 262 (256 + 6) moves the
+					// Bits 1 to 5 give the cursor cell 0 to 31; e.g. reg 262 (256 + 6) moves the
 					// cursor to cell 3.
-					this.cursor = (num >> 1) & 31;
+					this.cursor = (this.reg >> 1) & 31;
 				}
 				else
 				{
 					// The top three of the low 8 bits choose the command; values 32 and below
 					// cannot reach here.
-					orden = num & 224;
+					orden = this.reg & 224;
 					if(orden == 64)
 					{
 						this.showcur = false;
@@ -187,11 +186,10 @@ namespace Dravetec
 			// sets bit 15.
 			if(this.estclk == false && this.lastclk == true)
 			{
-				num = this.reg >> 1;
-				this.reg = num;
+				this.reg >>= 1;
 				if(this.estdat)
 				{
-					this.reg = num | 32768;
+					this.reg |= 32768;
 				}
 			}
 			// Keep the levels for edge detection at the next call.

@@ -113,19 +113,19 @@ namespace Dravetec
 			this.nodedb[6] = (byte)db6;
 			this.nodedb[7] = (byte)db7;
 			this.labNRS = new Label();
-			this.labNRS.Text = this.system.GetNodeId((int)this.noders);
+			this.labNRS.Text = this.system.GetNodeId(this.noders);
 			this.labNRS.Size = new Size(40, 17);
 			this.labNRS.Visible = true;
 			this.labNRS.ForeColor = System.Drawing.Color.Black;
 			this.labNRS.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.labNRW = new Label();
-			this.labNRW.Text = this.system.GetNodeId((int)this.noderw);
+			this.labNRW.Text = this.system.GetNodeId(this.noderw);
 			this.labNRW.Size = new Size(40, 17);
 			this.labNRW.Visible = true;
 			this.labNRW.ForeColor = System.Drawing.Color.Black;
 			this.labNRW.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
 			this.labNE = new Label();
-			this.labNE.Text = this.system.GetNodeId((int)this.nodee);
+			this.labNE.Text = this.system.GetNodeId(this.nodee);
 			this.labNE.Size = new Size(40, 17);
 			this.labNE.Visible = true;
 			this.labNE.ForeColor = System.Drawing.Color.Black;
@@ -135,7 +135,7 @@ namespace Dravetec
 			do
 			{
 				this.labND[i] = new Label();
-				this.labND[i].Text = this.system.GetNodeId((int)this.nodedb[i]);
+				this.labND[i].Text = this.system.GetNodeId(this.nodedb[i]);
 				this.labND[i].Size = new Size(33, 17);
 				this.labND[i].Visible = true;
 				this.labND[i].ForeColor = System.Drawing.Color.Black;
@@ -162,8 +162,6 @@ namespace Dravetec
 		// Procesa las señales de entrada de un LCD de 2x16
 		public void Modif()
 		{
-			// ok is always true, so dl == ok is just a test of dl.
-			bool ok = true;
 			bool procE = false;
 			bool procEInv = false;
 
@@ -186,11 +184,10 @@ namespace Dravetec
 
 			if(procE)	// Ocurrió un flanco de E ascendente
 			{
-				int pasoi = this.paso + 1;
-				this.paso = pasoi;
+				this.paso++;
 				// RS and RW are latched from the last call, not the current one, and only at step
 				// 1, so both halves of a 4-bit transfer use the same mode.
-				if(pasoi == 1)
+				if(this.paso == 1)
 				{	// El primer paso en la E ascendente captura las señales de control
 					this.estrs = this.lastrs;
 					this.estrw = this.lastrw;
@@ -201,7 +198,7 @@ namespace Dravetec
 					// On a read, data lines are driven on rising E: in 8-bit mode all 8 lines, in
 					// 4-bit mode the high nibble on step 1 and the low nibble on step 2, both on
 					// DB4 to DB7.
-					if(pasoi == 1)	// Primer paso?
+					if(this.paso == 1)	// Primer paso?
 					{
 						if(!this.estrs) // El pin de RS indica acceso a los datos?
 						{	// Lectura del contador de direcciones
@@ -229,14 +226,13 @@ namespace Dravetec
 							}
 						}
 						// Bit j of valdb goes to statedb[j], e.g. 0x41 sets lines 0 and 6.
-						if(this.dl == ok)
+						if(this.dl)
 						{	// Activa el modo de 8 bits ?
 							byte vdb = this.valdb;
 							int j = 0;
 							do
 							{
-								int num = (int)(vdb & 1);
-								this.statedb[j] = (num != 0);
+								this.statedb[j] = (vdb & 1) != 0;
 								vdb = (byte)(vdb >> 1);
 								j++;
 							}
@@ -248,8 +244,7 @@ namespace Dravetec
 							int i = 4;
 							do
 							{
-								int num = (int)(vdb & 1);
-								this.statedb[i] = (num != 0);
+								this.statedb[i] = (vdb & 1) != 0;
 								vdb = (byte)(vdb >> 1);
 								i++;
 							}
@@ -261,8 +256,7 @@ namespace Dravetec
 						int i = 4;
 						do
 						{
-							int num = (int)(vdb & 1);
-							this.statedb[i] = (num != 0);
+							this.statedb[i] = (vdb & 1) != 0;
 							vdb = (byte)(vdb >> 1);
 							i++;
 						}
@@ -289,7 +283,7 @@ namespace Dravetec
 					{
 						// Shifting right and setting bit 7 builds valdb with line 0 as the least
 						// significant bit.
-						if(this.dl == ok)
+						if(this.dl)
 						{
 							this.valdb = 0;
 							byte vi = 0;
@@ -345,10 +339,9 @@ namespace Dravetec
 									// Here the cursor takes the raw 7-bit address, not checked
 									// against the row ranges, e.g. 0xC0 gives 64, the start of row
 									// 2.
-									byte vb = (byte)(this.valdb & 127);
-									this.ac = vb;
+									this.ac = (byte)(this.valdb & 127);
 									this.pac = false;
-									this.cursor = vb;
+									this.cursor = this.ac;
 								}
 								else if(this.estdb[6])
 								{
@@ -376,17 +369,15 @@ namespace Dravetec
 										}
 									} else if(this.estdb[2] == false)
 									{
-										sbyte vd = (sbyte)(this.desp + 1);
-										this.desp = vd;
-										if(vd > 39)
+										this.desp++;
+										if(this.desp > 39)
 										{
 											this.desp = 0;
 										}
 									} else
 									{
-										sbyte vd = (sbyte)(this.desp - 1);
-										this.desp = vd;
-										if(vd < 0)
+										this.desp--;
+										if(this.desp < 0)
 										{
 											this.desp = 39;
 										}
@@ -439,9 +430,8 @@ namespace Dravetec
 									this.decAc();
 									if(this.s != 0)
 									{
-										sbyte vd = (sbyte)(this.desp - 1);
-										this.desp = vd;
-										if(vd < 0)
+										this.desp--;
+										if(this.desp < 0)
 										{
 											this.desp = 39;
 										}
@@ -451,9 +441,8 @@ namespace Dravetec
 									this.incAc();
 									if(this.s != 0)
 									{
-										sbyte vd = (sbyte)(this.desp + 1);
-										this.desp = vd;
-										if(vd > 39)
+										this.desp++;
+										if(this.desp > 39)
 										{
 											this.desp = 0;
 										}
@@ -519,29 +508,29 @@ namespace Dravetec
 			this.statesio = 1;
 			
 			
-			int i2 = 0;
+			i = 0;
 			do
 			{
-				this.oldtext[i2] = 32;
-				i2++;
+				this.oldtext[i] = 32;
+				i++;
 			}
-			while(i2 < 32);
+			while(i < 32);
 			
-			int i4 = 0;
+			i = 0;
 			do
 			{
-				this.ddram[i4] = 32;
-				i4++;
+				this.ddram[i] = 32;
+				i++;
 			}
-			while(i4 < 128);
+			while(i < 128);
 			
-			int i3 = 0;
+			i = 0;
 			do
 			{
-				this.cgram[i3] = 0;
-				i3++;
+				this.cgram[i] = 0;
+				i++;
 			}
-			while(i3 < 64);
+			while(i < 64);
 			this.ac = 0;
 			this.pac = false;
 			this.desp = 0;
@@ -574,20 +563,19 @@ namespace Dravetec
 		/// </summary>
 		public void incAc()
 		{
-			byte vb = (byte)(this.ac + 1);
-			this.ac = vb;
+			this.ac++;
 			
 			if(!this.pac)
             {
-                if(vb == 40)
+                if(this.ac == 40)
                 {
                     this.ac = 64;
-                } else if(vb == 104)
+                } else if(this.ac == 104)
                 {
                     this.ac = 0;
                 }
             }
-            else if(vb == 64)
+            else if(this.ac == 64)
             {
                 this.ac = 0;
             }
@@ -598,20 +586,19 @@ namespace Dravetec
 		/// </summary>
 		public void decAc()
 		{
-			byte vb = (byte)(this.ac - 1);
-			this.ac = vb;
+			this.ac--;
 			
 			if(!this.pac)
             {
-                if(vb == 63)
+                if(this.ac == 63)
                 {
                     this.ac = 39;
-                } else if(vb == 255)
+                } else if(this.ac == 255)
                 {
                     this.ac = 103;
                 }
             }
-            else if(vb == 255)
+            else if(this.ac == 255)
             {
                 this.ac = 63;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 namespace Dravetec
 {
@@ -54,17 +53,15 @@ namespace Dravetec
 		public int numSymbols;
 		public Symbol[] symb;
 		public bool Is1;
-		public SymbolBlock([MarshalAs(UnmanagedType.U1)] bool IsThesymbolBlock1)
+		public SymbolBlock(bool IsThesymbolBlock1)
 		{
 			Is1 = IsThesymbolBlock1;
 			// Every block holds 400 symbols up front, and only the first numSymbols are refreshed.
 			symb = new Symbol[400];
-			int i;
-			String str = "";
-			i = 0;
+			int i = 0;
 			do
 			{
-				symb[i] = new Symbol(str, 0, 0, 0);
+				symb[i] = new Symbol("", 0, 0, 0);
 				i = i + 1;
 			} while (i < 400);
 		}
@@ -115,69 +112,61 @@ namespace Dravetec
 		}
 		public Symbol()
 		{
-
-			{
-				String vacio = "";
-				nombre = vacio;
-				tipo = 1;
-				direcc = 0;
-				valor = 0;
-				cadena = vacio;
-			}
+			nombre = "";
+			tipo = 1;
+			direcc = 0;
+			valor = 0;
+			cadena = "";
 		}
 		public int UpdateValue(Micro mic)
 		{
-			int a = 0;
-			int t;
-			int d;
-			t = tipo;
-			d = direcc;
-			if (t == 1)
+			int value = 0;
+			if (tipo == 1)
 			{
-				a = mic.ram[d];
-				strvalor = "  " + String.Format("{0:X2}", a);
+				value = mic.ram[direcc];
+				strvalor = "  " + String.Format("{0:X2}", value);
 			}
-			else if (t == 2)
+			else if (tipo == 2)
 			{
-				if (d < 128)
+				if (direcc < 128)
 				{
 					// Bit addresses below 128 map onto the bit-addressable bytes from 32 upward,
 					// eight bits per byte: bit 13 reads bit 5 of ram[33].
-					a = ((mic.ram[d / 8 + 32] & (1 << (d & 0x7))) == 0 ? 0 : 1);
+					value = ((mic.ram[direcc / 8 + 32] & (1 << (direcc & 0x7))) == 0 ? 0 : 1);
 				}
 				else
 				{
 					// Bit addresses of 128 and up carry their own byte address in the upper five
 					// bits, so bit 0x8B reads bit 3 of ram[0x88].
-					a = ((mic.ram[d & 0xF8] & (1 << (d & 0x7))) == 0 ? 0 : 1);
+					value = ((mic.ram[direcc & 0xF8] & (1 << (direcc & 0x7))) == 0 ? 0 : 1);
 				}
-				strvalor = "   " + String.Format("{0:X1}", a);
+				strvalor = "   " + String.Format("{0:X1}", value);
 			}
-			else if (t == 3)
+			else if (tipo == 3)
 			{
-				a = 0;
+				value = 0;
 				// Type 3 has no readable value, so it shows dashes and stores zero.
 				strvalor = "  --";
 			}
-			else if (t == 4)
+			else if (tipo == 4)
 			{
 				// The modulo wraps an address past the external memory size back into range
 				// instead of reading past the array.
-				a = mic.xram[d % mic.xramSize];
-				strvalor = "  " + String.Format("{0:X2}", a);
+				value = mic.xram[direcc % mic.xramSize];
+				strvalor = "  " + String.Format("{0:X2}", value);
 			}
-			else if (t == 5)
+			else if (tipo == 5)
 			{
 				// Type 5 reads indirectly: Gram gives the location, and ram is read there.
-				a = mic.ram[mic.Gram(d)];
-				strvalor = "  " + String.Format("{0:X2}", a);
+				value = mic.ram[mic.Gram(direcc)];
+				strvalor = "  " + String.Format("{0:X2}", value);
 			}
 			else
 			{
-				strvalor = "  " + String.Format("{0:X2}", a);
+				strvalor = "  " + String.Format("{0:X2}", value);
 			}
-			valor = a;
-			return a;
+			valor = value;
+			return value;
 		}
 		public void Clear()
 		{
