@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO.Ports;
 using System.Drawing.Drawing2D;
-using System.Xml.Serialization;
-using System.Drawing.Printing;
 
 namespace Prirafen
 {
@@ -238,13 +236,10 @@ namespace Prirafen
         /// </summary>
         private void DefineElements()
         {
-			Color Black = System.Drawing.Color.Black;
-			Color White = System.Drawing.Color.White; 
-			Color Green = System.Drawing.Color.Green; 
-            penBlack = new System.Drawing.Pen(Black);
-            penWhite = new System.Drawing.Pen(White);
-            penWhite3 = new System.Drawing.Pen(White, 3);
-            penGreen3 = new System.Drawing.Pen(Green, 3);
+            penBlack = new System.Drawing.Pen(System.Drawing.Color.Black);
+            penWhite = new System.Drawing.Pen(System.Drawing.Color.White);
+            penWhite3 = new System.Drawing.Pen(System.Drawing.Color.White, 3);
+            penGreen3 = new System.Drawing.Pen(System.Drawing.Color.Green, 3);
 
             this.labelTituloChar = new System.Windows.Forms.Label();
             this.labelTituloChar.AutoSize = true;
@@ -301,7 +296,7 @@ namespace Prirafen
             this.panelTracer = new System.Windows.Forms.Panel();
             this.panelTracer.Size = new System.Drawing.Size(514, 258);
             this.panelTracer.Location = new System.Drawing.Point(9, 65);
-            this.panelTracer.Name = "panelOscil";
+            this.panelTracer.Name = "panelTracer";
             this.panelTracer.BackColor = System.Drawing.Color.White;
             this.Controls.Add(panelTracer);
             this.gcPanelTracer = this.panelTracer.CreateGraphics();
@@ -410,7 +405,7 @@ namespace Prirafen
             float x, xstep;
             double xsample;
             int xs, j, xs1, x1, y1, x2, y2;
-            int lastsample = (int)(samplesinscreen);
+            int lastsample = samplesinscreen;
             // The screen width in samples spans 512 pixels. For example, 256 samples give a step
             // of about 2.008 px.
             xstep = (float)(512.0 / (lastsample - 1));
@@ -426,9 +421,9 @@ namespace Prirafen
             // in white over the old sweep and then in green.
             if (currentsample > 0)
             {
-                xs = (int)(currentsample - 1);
+                xs = currentsample - 1;
                 x = (float)xs;
-                int y = (int)oldvalue[xs];
+                int y = oldvalue[xs];
                 x1 = (int)(((x + 1.0) * xstep) + 0.5);
                 xs1 = (int)(((double)x * xstep) + 0.5);
                 this.gcPanelOscil.DrawLine(this.penWhite3, xs1, (int)(128 - y * 1.0 + 0.5), x1, (int)(128 - oldvalue[xs + 1] * 1.0 + 0.5));
@@ -438,7 +433,7 @@ namespace Prirafen
             {
                 j = i + 1;
                 x = (float)(j + oldxsync - 2);
-                xsample = ((double)(float)currentsample + (double)x);
+                xsample = currentsample + (double)x;
                 x1 = (int)(xstep * xsample + 0.5);
                 y1 = (int)(128 - oldvalue[currentsample + i] * 1.0 + 0.5);
                 x2 = (int)((xsample + 1) * xstep + 0.5);
@@ -452,7 +447,7 @@ namespace Prirafen
             {
                 j = i + 1;
                 x = (float)(j + xsync - 2);
-                xsample = ((double)(float)currentsample + (double)x);
+                xsample = currentsample + (double)x;
                 x1 = (int)(xstep * xsample + 0.5);
                 y1 = (int)(128 - value[currentsample + i] * 1.0 + 0.5);
                 x2 = (int)((xsample + 1) * xstep + 0.5);
@@ -506,10 +501,10 @@ namespace Prirafen
                         {
                             // Vce 0..255 is doubled to fill x 0..510. Ic 0..255 is flipped so that
                             // larger current is higher up.
-                            x1 = (int)Vce[i, j - 1] << 1;
-                            y1 = (int)(256 - Ic[i, j - 1]);
-                            x2 = (int)Vce[i, j] << 1;
-                            y2 = (int)(256 - Ic[i, j]);
+                            x1 = Vce[i, j - 1] << 1;
+                            y1 = 256 - Ic[i, j - 1];
+                            x2 = Vce[i, j] << 1;
+                            y2 = 256 - Ic[i, j];
                             oldxi[i, j] = x1;
                             oldyi[i, j] = y1;
                             oldxf[i, j] = x2;
@@ -639,8 +634,8 @@ namespace Prirafen
                                         // sum are compared.
                                         if (nbyte == (numsamples + 5))
                                         {
-                                            check = (int)m & 0x000000FF;
-                                            localcheck = (int)localcheck & 0x000000FF;
+                                            check = m & 0x000000FF;
+                                            localcheck = localcheck & 0x000000FF;
                                             if (check == localcheck) haydatos = true;
                                             nbyte = -1;
                                         }
@@ -655,7 +650,7 @@ namespace Prirafen
                                 // This runs for every byte, the checksum byte included. The value
                                 // added by the checksum byte does no harm, because the sum is
                                 // reset at byte 3 of the next frame.
-                                localcheck = ((int)m & 0x000000FF) + localcheck;
+                                localcheck = (m & 0x000000FF) + localcheck;
                                 nbyte += 1;
                                 if (haydatos == true)
                                 {
@@ -715,8 +710,8 @@ namespace Prirafen
                                         // give the checksum at index 46.
                                         if (nbyte == ((ncurvas * npuntos * 2) + 6))
                                         {
-                                            check = (int)m & 0x000000FF;
-                                            localcheck = (int)localcheck & 0x000000FF;
+                                            check = m & 0x000000FF;
+                                            localcheck = localcheck & 0x000000FF;
                                             if (check == localcheck) haydatos = true;
                                             nbyte = -1;
                                         }
@@ -731,16 +726,16 @@ namespace Prirafen
                                             ipuntos = (z / 2) % npuntos;
                                             if ((nbyte & 0x01) != 0)
                                             {
-                                                Ic[icurvas, ipuntos] = (int)m & 0x000000ff;
+                                                Ic[icurvas, ipuntos] = m & 0x000000ff;
                                             }
                                             else
                                             {
-                                                Vce[icurvas, ipuntos] = (int)m & 0x000000ff;
+                                                Vce[icurvas, ipuntos] = m & 0x000000ff;
                                             }
                                         }
                                         break;
                                 }
-                                localcheck = ((int)m & 0x000000FF) + localcheck;
+                                localcheck = (m & 0x000000FF) + localcheck;
                                 nbyte += 1;
                                 if (haydatos == true)
                                 {
