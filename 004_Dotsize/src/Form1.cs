@@ -15,7 +15,7 @@ namespace Dotsize
 		void DisposeComponents()
 		{
 			if (components != null)
-				((IDisposable)components).Dispose();
+				components.Dispose();
 		}
 
 		// Form overrides dispose to clean up the component list.
